@@ -1,0 +1,459 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+
+partial class Module1
+{
+    /// <summary>
+    /// Splits a System.Drawing bitmap into per-pixel R, G, B and grey float arrays, row by row with
+    /// no row padding in the output, so index = row * Width + column. Returns true for 8bpp
+    /// indexed, otherwise whether any pixel had unequal channels.
+    /// </summary>
+    static internal unsafe bool BmpToF2UC(Bitmap bmp, float* IM, float* IR, float* IG, float* IB)
+    {
+        BitmapData bmpData = null;
+
+        int Width = bmp.Width;
+        int Height = bmp.Height;
+        Rectangle rect = new Rectangle(0, 0, Width, Height);
+        Resize(IR, Width, Height);
+        Resize(IG, Width, Height);
+        Resize(IB, Width, Height);
+        Resize(IM, Width, Height);
+        // The copy below spans Stride * Height bytes, which can be larger than Width * bytes per
+        // pixel because each row is padded; offsets therefore step by Stride per row.
+        bmpData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
+        IntPtr ptrFirstPixel = bmpData.Scan0;
+        // A bottom-up bitmap reports a negative Stride, so the product is negative and no copy is
+        // attempted.
+        if (bmpData.Stride * bmpData.Height <= 0) return false;
+        byte[] FileBytes = new byte[bmpData.Stride * bmpData.Height];
+        Marshal.Copy(bmpData.Scan0, FileBytes, 0, bmpData.Stride * bmpData.Height);
+
+        int f, x;
+        int indx = 0;
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
+        {
+            for(x=0; x<Height; x++)
+            { 
+                int off = x * bmpData.Stride;
+                for(f=0; f<Width; f++)
+                {
+                    // Three bytes per pixel; byte order within the pixel is stored straight into
+                    // IR, IG, IB in that order.
+                    int xx = off + f * 3;
+                    IR[indx] = FileBytes[xx];
+                    IG[indx] = FileBytes[xx + 1];
+                    IB[indx] = FileBytes[xx + 2];
+                    indx++; 
+                }
+            }
+        }
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppRgb ||
+            bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb ||
+            bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppPArgb)
+        {
+            for (x = 0; x < Height; x++)
+            {
+                int off = x * bmpData.Stride;
+                for (f = 0; f < Width; f++)
+                {
+                    // Four bytes per pixel; the fourth byte is not read.
+                    int xx = off + f * 4;
+                    IR[indx] = FileBytes[xx];
+                    IG[indx] = FileBytes[xx + 1];
+                    IB[indx] = FileBytes[xx + 2];
+                    indx++;
+                }
+            }
+        }
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
+        {
+            for (x = 0; x < Height; x++)
+            {
+                int off = x * bmpData.Stride;
+                for (f = 0; f < Width; f++)
+                {
+                    // For indexed data the stored byte is the palette index, not a looked-up
+                    // colour, and it goes to all four arrays.
+                    int xx = off + f;
+                    IR[indx] = FileBytes[xx];
+                    IG[indx] = FileBytes[xx];
+                    IB[indx] = FileBytes[xx];
+                    IM[indx] = FileBytes[xx];
+                    indx++;
+                }
+            }
+            // Returns early because IM is already filled; the grey pass below is skipped.
+            bmp.UnlockBits(bmpData);
+            return true;
+        }
+
+        bmp.UnlockBits(bmpData);
+
+        int len, i;
+        bool colored = false;
+        len = Width * Height;
+        // Any other format leaves the channel arrays as Resize left them, so this scan and the
+        // grey pass run on those contents.
+        for (i=0; i< len; i++)
+        {
+            if( IR[i]!=IG[i] || IR[i] != IB[i])
+            {
+                colored = true;
+                break;
+            }
+        }
+
+        if (colored)
+        {
+            for (i = 0; i < len; i++)
+            {
+                // Integer division truncates, e.g. 10 + 20 + 31 = 61 gives 20.
+                int tot = (int)IR[i] + (int)IG[i] + (int)IB[i];
+                IM[i] = (float)(tot/3);
+            }
+        }
+        else
+        {
+            // When all three channels match everywhere, any one of them is already the grey value.
+            for (i = 0; i < len; i++)
+            {
+                IM[i] = IR[i];
+            }
+        }
+        return colored;
+    }
+
+    /// <summary>
+    /// Loads the file into a bitmap and converts it; returns false when the file does not exist.
+    /// </summary>
+    static internal unsafe bool BmpToF2UC(string fnIN, float* IM, float* IR, float* IG, float* IB)
+    {
+        FileStream fs=null;
+
+        if (!File.Exists(fnIN)) return false;
+        fs = File.Open(fnIN, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        Bitmap bmp=new Bitmap(fs);
+        // The stream is closed right after the bitmap is built from it.
+        fs.Close();
+
+        return BmpToF2UC(bmp, IM, IR, IG, IB);
+    }
+
+    //isrgb is set when the source pixel format is true color.
+    static internal unsafe bool BitmapToF2UC(string fn, float* IM, float* IR, float* IG, float* IB, bool* isrgb)
+    {
+        int x, i;
+        Bitmap bmp=null;
+        BitmapData bmpData = null;
+        int Width, Height;
+        byte[] FileBytes;
+        int indx = 0;
+        Bitmap bmp2 = null;
+        BitmapData bmp2Data = null;
+        byte[] FileBytes2 = null;
+
+        *isrgb = false;
+        // isrgb is cleared first so every early return leaves it false.
+        if (!File.Exists(fn)) return false;
+        FileStream fs=null;
+
+        try
+        {
+            fs = File.Open(fn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            bmp=new Bitmap(fs);
+            fs.Close();
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+
+        bool supported = false;
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format1bppIndexed) supported = true;
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed) supported = true;
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb) supported = true;
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppRgb) supported = true;
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb) supported = true;
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppPArgb) supported = true;
+
+        if (!supported) return false;
+
+        Width = bmp.Width;
+        Height = bmp.Height;
+        Rectangle rect = new Rectangle(0, 0, Width, Height);
+        Resize(IR, Width, Height);
+        Resize(IG, Width, Height);
+        Resize(IB, Width, Height);
+        Resize(IM, Width, Height);
+        bmpData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
+        IntPtr ptrFirstPixel = bmpData.Scan0;
+        FileBytes = new byte[bmpData.Stride * bmpData.Height];
+        System.Runtime.InteropServices.Marshal.Copy(bmpData.Scan0, FileBytes, 0, bmpData.Stride * bmpData.Height);
+        indx = 0;
+
+        int f;
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
+        {
+            for (x = 0; x < Height; x++)
+            {
+                int off = x * bmpData.Stride;
+                for (f = 0; f < Width; f++)
+                {
+                    int xx = off + f * 3;
+                    IR[indx] = FileBytes[xx];
+                    IG[indx] = FileBytes[xx + 1];
+                    IB[indx] = FileBytes[xx + 2];
+                    indx++;
+                }
+            }
+            *isrgb = true;
+        }
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppRgb ||
+            bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb ||
+            bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppPArgb)
+        {
+            for (x = 0; x < Height; x++)
+            {
+                int off = x * bmpData.Stride;
+                for (f = 0; f < Width; f++)
+                {
+                    int xx = off + f * 4;
+                    IR[indx] = FileBytes[xx];
+                    IG[indx] = FileBytes[xx + 1];
+                    IB[indx] = FileBytes[xx + 2];
+                    indx++;
+                }
+            }
+            *isrgb = true;
+        }
+
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
+        {
+            for (x = 0; x < Height; x++)
+            {
+                int off = x * bmpData.Stride;
+                for (f = 0; f < Width; f++)
+                {
+                    int xx = off + f;
+                    IR[indx] = FileBytes[xx];
+                    IG[indx] = FileBytes[xx];
+                    IB[indx] = FileBytes[xx];
+                    IM[indx] = FileBytes[xx];
+                    indx++;
+                }
+            }
+            bmp.UnlockBits(bmpData);
+            return true;
+        }
+        if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format1bppIndexed)
+        {
+            // 1bpp data is cloned into 8bpp so each pixel takes one byte and the same row layout
+            // as the 8bpp path can be used.
+            bmp2 = bmp.Clone(rect, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+            bmp2Data = bmp2.LockBits(rect, ImageLockMode.ReadWrite, bmp2.PixelFormat);
+            FileBytes2 = new byte[bmp2Data.Stride * bmp2Data.Height];
+            System.Runtime.InteropServices.Marshal.Copy(bmp2Data.Scan0, FileBytes2, 0, bmp2Data.Stride * bmp2Data.Height);
+            for (x = 0; x < Height; x++)
+            {
+                int off = x * bmp2Data.Stride;
+                for (f = 0; f < Width; f++)
+                {
+                    int xx = off + f;
+                    byte b = FileBytes2[xx];
+                    // Any nonzero index becomes 255, giving a pure black and white image with
+                    // values 0 or 255.
+                    if (b != 0) b = 255;
+                    IR[indx] = b;
+                    IG[indx] = b; 
+                    IB[indx] = b;
+                    IM[indx] = b;
+                    indx++;
+                }
+            }
+            // Both locks are released; bmpData was locked before the format check and still holds
+            // the original bitmap.
+            bmp2.UnlockBits(bmp2Data);
+            bmp.UnlockBits(bmpData);
+            return true;
+        }
+
+        bmp.UnlockBits(bmpData);
+
+        int len;
+        len = Width * Height;
+        // Reached only for 24 and 32 bit formats; grey is the truncated mean of the three
+        // channels.
+        for (i = 0; i < len; i++)
+        {
+            int tot = (int)IR[i] + (int)IG[i] + (int)IB[i];
+            IM[i] = (float)(tot / 3);
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    /// Converts a WPF BitmapSource into the same arrays and sets Type: 200 for 8-bit grey or
+    /// indexed, 210 for 24/32 bit colour, 201 for Gray16, 202 for Gray32Float. Returns false and
+    /// leaves Type unset for any other format.
+    /// </summary>
+    static internal unsafe bool BitmapSourceToFDA(BitmapSource bitmapSource, float* IM, float* IR, float* IG, float* IB, ushort* II, int* IF, int* Type)
+    {
+        int i, Width, Height, len;
+        byte[] pixels8 = null;
+        ushort[] pixels16 = null;
+        float[] pixels32f = null;
+        byte[] pixels24 = null;
+        byte[] pixels32 = null;
+
+        Height = bitmapSource.PixelHeight;
+        Width = bitmapSource.PixelWidth;
+        len = Width * Height;
+        if (bitmapSource.Format == PixelFormats.Indexed8 || bitmapSource.Format == PixelFormats.Gray8)
+        {
+            pixels8 = new byte[len];
+            // Stride is passed as Width, so the buffer has exactly Width * Height bytes with no
+            // row padding.
+            bitmapSource.CopyPixels(pixels8, Width, 0);
+            Resize(IM, Width, Height);
+            Resize(IR, Width, Height);
+            Resize(IG, Width, Height);
+            Resize(IB, Width, Height);
+            for (i = 0; i < len; i++)
+            {
+                IM[i] = pixels8[i];
+                IR[i] = pixels8[i];
+                IG[i] = pixels8[i];
+                IB[i] = pixels8[i];
+            }
+            *Type = 200;
+        }
+        else if (bitmapSource.Format == PixelFormats.Bgr24)
+        {
+            pixels24 = new byte[len * 3];
+            bitmapSource.CopyPixels(pixels24, Width * 3, 0);
+            Resize(IM, Width, Height);
+            Resize(IR, Width, Height);
+            Resize(IG, Width, Height);
+            Resize(IB, Width, Height);
+            int o = 0;
+            // The loop body advances i twice more per pixel, so each iteration consumes three
+            // bytes and o counts pixels.
+            for (i = 0; i < len*3; i++)
+            {
+                IR[o] = pixels24[i]; i++;
+                IG[o] = pixels24[i]; i++;
+                IB[o] = pixels24[i];
+                // Truncated mean, e.g. 100, 101, 102 gives 101.
+                int off = ((int)IB[o] + (int)IG[o] + (int)IR[o]) / 3;
+                IM[o] = (float)off;
+                o++;
+            }
+            *Type = 210;
+        }
+        else if (bitmapSource.Format == PixelFormats.Rgb24)
+        {
+            // Same loop as Bgr24; bytes are stored in source order, so IR receives the first byte
+            // of each pixel in either format.
+            pixels24 = new byte[len * 3];
+            bitmapSource.CopyPixels(pixels24, Width * 3, 0);
+            Resize(IM, Width, Height);
+            Resize(IR, Width, Height);
+            Resize(IG, Width, Height);
+            Resize(IB, Width, Height);
+            int o = 0;
+            for (i = 0; i < len*3; i++)
+            {
+                IR[o] = pixels24[i]; i++;
+                IG[o] = pixels24[i]; i++;
+                IB[o] = pixels24[i];
+                int off = ((int)IB[o] + (int)IG[o] + (int)IR[o]) / 3;
+                IM[o] = (float)off;
+                o++;
+            }
+            *Type = 210;
+        }
+        else if (bitmapSource.Format == PixelFormats.Bgr32 || bitmapSource.Format == PixelFormats.Bgra32 || bitmapSource.Format == PixelFormats.Pbgra32)
+        {
+            pixels32 = new byte[len * 4];
+            bitmapSource.CopyPixels(pixels32, Width * 4, 0);
+            Resize(IM, Width, Height);
+            Resize(IR, Width, Height);
+            Resize(IG, Width, Height);
+            Resize(IB, Width, Height);
+            int o = 0;
+            // Each iteration reads three bytes and the loop increment skips the fourth, so i
+            // advances four per pixel.
+            for (i = 0; i < len*4; i++)
+            {
+                IR[o] = pixels32[i]; i++;
+                IG[o] = pixels32[i]; i++;
+                IB[o] = pixels32[i]; i++;  //skip the fourth byte
+                int off = ((int)IB[o] + (int)IG[o] + (int)IR[o]) / 3;
+                IM[o] = (float)off;
+                o++;
+            }
+            *Type = 210;
+        }
+        else if (bitmapSource.Format == PixelFormats.Gray16)
+        {
+            pixels16 = new ushort[len];
+            bitmapSource.CopyPixels(pixels16, Width * 2, 0);
+            // The raw 16-bit values are kept in II as well as reduced into the float arrays.
+            Resize(II, Width, Height);
+            Resize(IM, Width, Height);
+            Resize(IR, Width, Height);
+            Resize(IG, Width, Height);
+            Resize(IB, Width, Height);
+            for (i = 0; i < len; i++)
+            {
+                II[i] = pixels16[i];
+            }
+            // The reduced values land in IR and are then copied to the other three arrays.
+            F2ItoF2UC(II, IR);  //we will consider this greyscale.
+            for (i = 0; i < len; i++)
+            {
+                IG[i] = IR[i];
+                IB[i] = IR[i];
+                IM[i] = IR[i];
+            }
+            *Type = 201;
+        }
+        else if (bitmapSource.Format == PixelFormats.Gray32Float)
+        {
+            pixels32f = new float[len];
+            bitmapSource.CopyPixels(pixels32f, Width * 4, 0);
+            Resize(IF, Width, Height);
+            Resize(IM, Width, Height);
+            Resize(IR, Width, Height);
+            Resize(IG, Width, Height);
+            Resize(IB, Width, Height);
+            for (i = 0; i < len; i++)
+            {
+                // Each float sample is truncated to an int before the reduction into IR, so
+                // fractional parts are lost.
+                IF[i] = (int)(double)pixels32f[i];
+            }
+            F2FtoF2UC(IF, IR);  //we will consider this greyscale.
+            for (i = 0; i < len; i++)
+            {
+                IG[i] = IR[i];
+                IB[i] = IR[i];
+                IM[i] = IR[i];
+            }
+            *Type = 202;
+        }
+        else
+        {
+            return false;
+        }
+
+        return true;
+    }
+}

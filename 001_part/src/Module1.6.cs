@@ -1,0 +1,972 @@
+using System;
+using System.Runtime.InteropServices;
+using std;
+
+using System.Windows;
+using System.Windows.Controls;
+using System.IO;
+using System.Drawing;
+using System.Drawing.Imaging;
+
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+
+using PixelFormat = System.Drawing.Imaging.PixelFormat;
+
+internal partial class Module1
+{
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool F2UCToPng(ea* TR, ea* TG, ea* TB, string fn)
+    {
+        FileStream fs = null;
+
+        Bitmap bmp = null;
+
+        try
+        {
+            bmp = F2UCToBmp(TR, TG, TB);
+            fs = new FileStream(fn, FileMode.Create);
+            // The file is created before encoding; a failure during Save returns false and may
+            // leave a partial file, with the stream left unclosed.
+            bmp.Save(fs, ImageFormat.Png);
+            fs.Close();
+            return true;
+        }
+        catch (System.Exception)
+        {
+            return false;
+        }
+    }
+
+
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool F2UCToTif(ea* TR, ea* TG, ea* TB, string fn)
+    {
+        FileStream fs = null;
+
+        Bitmap bmp = null;
+
+        try
+        {
+            bmp = F2UCToBmp(TR, TG, TB);
+            fs = new FileStream(fn, FileMode.Create);
+            bmp.Save(fs, ImageFormat.Tiff);
+            fs.Close();
+            return true;
+        }
+        catch (System.Exception)
+        {
+            return false;
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool F2UCToBmp(ea* TR, string fn)
+    {
+        FileStream fs = null;
+
+        Bitmap bmp = null;
+
+        try
+        {
+            bmp = F2UCToBmp(TR);
+            fs = new FileStream(fn, FileMode.Create);
+            bmp.Save(fs, ImageFormat.Bmp);
+            fs.Close();
+            return true;
+        }
+        catch (System.Exception)
+        {
+            return false;
+        }
+    }
+
+    unsafe internal static Bitmap F2UCToBmpWithCompose(Bitmap bmp, ea* TR, ea* TG, ea* TB, byte compose)
+
+    {
+        Bitmap output = null;
+
+        System.Drawing.Imaging.BitmapData bitmapData = null;
+        byte[] valuesInt = null;
+
+        int i, j, k, x, y;
+
+        byte value;
+
+        int movingX, movingY;
+
+        // Any size mismatch between the three channels, against bmp, or a bmp that is not 24bpp
+        // gives a 1x1 placeholder instead of an exception, and bmp is left untouched.
+        if ((bcu(TR) != bcu(TG)) || (bcu(TG) != bcu(TB)))
+        {
+            output = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
+        }
+        else
+        {
+
+            if ((bcv(TR) != bcv(TG)) || (bcv(TG) != bcv(TB)))
+            {
+                output = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
+            }
+            else
+            {
+                movingX = bcu(TR);
+                movingY = bcv(TR);
+
+                if ((movingX != bmp.Width) || (movingY != bmp.Height))
+
+                {
+                    output = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
+                }
+                else
+                {
+                    if (bmp.PixelFormat != PixelFormat.Format24bppRgb)
+                    {
+                        output = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
+                    }
+                    else
+                    {
+                        Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height); ;
+
+                        // Lock the bitmap's bits.  
+                        bitmapData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
+
+                        // Get the address of the first line.
+                        IntPtr ptr = bitmapData.Scan0;
+
+                        // Declare an array to hold the bytes of the bitmap.
+                        valuesInt = new byte[bitmapData.Stride * bitmapData.Height];
+                        System.Runtime.InteropServices.Marshal.Copy(ptr, valuesInt, 0, bitmapData.Stride * bitmapData.Height);
+
+                        k = 0;
+
+
+                        for (j = 0; j < movingY; j++)
+                        {
+                            int rowStart = j * bitmapData.Stride;
+                            for (i = 0; i < movingX; i++)
+                            {
+                                // Each 24bpp pixel is three bytes wide and each row starts at j *
+                                // Stride, so padding bytes at the row end are never touched.
+                                int indPix = rowStart + (i * 3);
+                                value = *yt(TR, k);
+                                // Linear blend of channel and bitmap byte weighted by compose out
+                                // of 255: compose 255 gives the channel value, 0 keeps the bitmap,
+                                // and 128 with channel 200 over bitmap 100 gives (25600 + 12700) /
+                                // 255 = 150.
+                                x = (int)((compose * value + (255 - compose) * valuesInt[indPix]) / 255);
+                                valuesInt[indPix] = (byte)x;
+
+                                value = *yt(TG, k);
+                                x = (int)((compose * value + (255 - compose) * valuesInt[indPix + 1]) / 255);
+                                valuesInt[indPix + 1] = (byte)x;
+
+
+                                value = *yt(TB, k);
+                                x = (int)((compose * value + (255 - compose) * valuesInt[indPix + 2]) / 255);
+                                valuesInt[indPix + 2] = (byte)x;
+                                // k walks the channel buffers in row-major order, one step per
+                                // pixel, so the channel buffers must be laid out row by row with
+                                // exactly movingX entries per row.
+                                k++;
+                            }
+                        }
+
+                        ptr = bitmapData.Scan0;
+
+                        System.Runtime.InteropServices.Marshal.Copy(valuesInt, 0, ptr, bitmapData.Stride * bitmapData.Height);
+                        bmp.UnlockBits(bitmapData);
+                        // The blend is written back into bmp itself, so the caller's bitmap is
+                        // changed; the returned clone is a separate 32bpp premultiplied ARGB copy.
+                        output = bmp.Clone(rect, PixelFormat.Format32bppPArgb);
+
+                    }
+                }
+            }
+        }
+        return output;
+
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool F2UCPourAffichage(ea* IM0R, ea* IM0G, ea* IM0B, ea* IMR, ea* IMG, ea* IMB, int WB, int HB, cLUT* CLUT,
+                                                  System.Int32 decalX, System.Int32 decalY, System.Double s, System.Int32 fact)
+    {
+
+        // The destination buffers are sized to the display area divided by fact, with integer
+        // division: WB 1001 and fact 2 give 500.
+        bcg(IMR, WB / fact, HB / fact);
+        bcg(IMG, WB / fact, HB / fact);
+        bcg(IMB, WB / fact, HB / fact);
+
+        int horIN, verIN;
+
+        // Reads the second and third int stored at the start of IM0R, scaled by s; the result is
+        // then divided by fact like the offsets, so fact 2 halves both the target size and the
+        // shift.
+        horIN = (int)((*((int*)IM0R + 1)) * (s));
+        verIN = (int)((*((int*)IM0R + 2)) * (s));
+
+        MiseAEchelle(IM0R, IMR, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1, (byte)64);
+        MiseAEchelle(IM0G, IMG, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1, (byte)64);
+        MiseAEchelle(IM0B, IMB, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1, (byte)64);
+
+        wt(CLUT, IMR, IMG, IMB);
+
+        return (true);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool F3UCPourAffichage(int Type, cLUT *CLUT, ef* VOL, ef* VOLR, ef* VOLG, ef* VOLB,
+                                                  ea* IMR, ea* IMG, ea* IMB, int WB, int HB, int Plan3D, int Axe3D,
+                                                  int decalX, int decalY, double scale, int fAcc)
+    {
+        // Type 310 takes three separate colour volumes, one per channel; every other Type builds
+        // all three display channels from the single volume VOL.
+        if(Type == 310)
+        {
+            F3UCPourAffichage(VOLR, IMR, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);
+            F3UCPourAffichage(VOLG, IMG, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);
+            F3UCPourAffichage(VOLB, IMB, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);
+            
+            wt(CLUT, IMR, IMG, IMB);
+            return(true);
+        }
+        else
+            {
+            F3UCPourAffichage(VOL, IMR, IMG, IMB, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);    
+            wt(CLUT, IMR, IMG, IMB);
+            return (true);
+        }
+    }
+
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool F2UCAddPourAffichage(ea* IM0R, ea* IM0G, ea* IM0B, ea* IMR, ea* IMG, ea* IMB, int WB, int HB,
+                                                  System.Int32 decalX, System.Int32 decalY, System.Double s, System.Int32 fact)
+    {
+        int horIN, verIN;
+
+        horIN = (int)((*((int*)IM0R + 1)) * (s));
+        verIN = (int)((*((int*)IM0R + 2)) * (s));
+
+        // Unlike F2UCPourAffichage, this neither resizes the destination buffers nor applies a
+        // colour table, so IMR, IMG and IMB must already be sized by the caller.
+        MiseAEchelleWithoutInit(IM0R, IMR, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1);
+        MiseAEchelleWithoutInit(IM0G, IMG, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1);
+        MiseAEchelleWithoutInit(IM0B, IMB, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1);
+
+        return (true);
+    }
+
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool F2UCPourAffichage(ea* IM, ea* IMR, ea* IMG, ea* IMB, int WB, int HB, cLUT* CLUT,
+                                                  System.Int32 decalX, System.Int32 decalY, System.Double s, System.Int32 fact)
+    {
+
+        // A single channel is displayed by passing it as red, green and blue, so the colour table
+        // alone decides the displayed colours.
+        bool res = F2UCPourAffichage(IM, IM, IM, IMR, IMG, IMB, WB, HB, CLUT,
+                                               decalX, decalY, s, fact);
+        return(res);
+
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool SendToClipboard(ea* I)
+    {
+        int i, w, h, rawSize;
+        byte[] rawImage = null;
+
+        w = bcu(I);
+        h = bcv(I);
+        // The clipboard image is 8-bit grey, one byte per pixel, with stride equal to w, so the
+        // source buffer is read as w * h consecutive bytes.
+        rawSize = w * h;
+        rawImage = new byte[rawSize];
+
+        i = 0;
+
+
+        for(i = 0; i < rawSize; i++)
+        {
+            rawImage[i] = *yt(I, i);
+        }
+
+        BitmapSource bitMapSrc = null;
+
+        System.Windows.Media.PixelFormat pixelFormat = PixelFormats.Gray8;
+        bitMapSrc = BitmapSource.Create(w, h, 96, 96, pixelFormat, BitmapPalettes.Gray256, rawImage, w);
+        try
+        {
+            // Clipboard access can fail when another process holds the clipboard; that failure is
+            // reported as false rather than thrown.
+            System.Windows.Clipboard.SetImage(bitMapSrc);
+            Console.WriteLine("SPECIAL CLIPBOARDLOAD CLIPBOARDIMAGE");
+        }
+        catch (Exception)
+        {
+            return (false);
+        }
+        return (true);
+    }
+
+    internal unsafe static int GetW(ek* I)
+    {
+        int w = (int)aae(I);
+        return (w);
+    }
+
+    internal unsafe static int GetW(el* I)
+    {
+        int w = (int)aak(I);
+        return (w);
+    }
+
+    internal unsafe static int GetW(em* I)
+    {
+        int w = (int)xs(I);
+        return (w);
+    }
+
+    internal unsafe static int GetW(en* I)
+    {
+        int w = (int)ye(I);
+        return (w);
+    }
+
+    internal unsafe static void Resize(ek* T, int W)
+    {
+        aad(T, (uint)W);
+    }
+
+    internal unsafe static void Resize(em* T, int W)
+    {
+        xr(T, (uint)W);
+    }
+
+    internal unsafe static void Resize(en* T, int W)
+    {
+        yd(T, (uint)W);
+    }
+
+    internal unsafe static void Resize(el* T, int W)
+    {
+        aaj(T, (uint)W);
+    }
+
+    internal unsafe static int GetH(eo* I)
+    {
+        int h = (int)aaq(I);
+        return (h);
+    }
+
+    internal unsafe static int GetH(ep* I)
+    {
+        int h = (int)aaw(I);
+        return (h);
+    }
+
+    internal unsafe static int GetH(eq* I)
+    {
+        int h = (int)abe(I);
+        return (h);
+    }
+
+    internal unsafe static int GetH(er* I)
+    {
+        int h = (int)abl(I);
+        return (h);
+    }
+
+    internal unsafe static int GetH(es* I)
+    {
+        int h = (int)abq(I);
+        return (h);
+    }
+
+    internal unsafe static int GetW(eo* I)
+    {
+        // Width is taken from row 0, which assumes all rows share one width and at least one row
+        // exists.
+        int w = (int)aae(aar(I, 0));
+        return (w);
+    }
+
+    internal unsafe static int GetW(ep* I)
+    {
+        int w = (int)aak(aax(I, 0));
+        return (w);
+    }
+
+    internal unsafe static int GetW(eq* I)
+    {
+        int w = (int)xs(abf(I, 0));
+        return (w);
+    }
+
+    internal unsafe static int GetW(er* I)
+    {
+        int w = (int)ye(abm(I, 0));
+        return (w);
+    }
+
+    internal unsafe static int GetW(es* I)
+    {
+        int w = (int)abu(abr(I, 0));
+        return (w);
+    }
+
+    internal unsafe static void Resize(eo* T, int W, int H)
+    {
+        int j;
+
+        // The outer count is set first so each row exists before it is sized; every row gets the
+        // same width W.
+        aap(T, (uint)H);
+        for (j = 0; j < H; j++)
+        {
+            aad(aar(T, (uint)j), (uint)W);
+        }
+    }
+
+    internal unsafe static void Resize(ep* T, int W, int H)
+    {
+        int j;
+
+        aav(T, (uint)H);
+        for (j = 0; j < H; j++)
+        {
+            aaj(aax(T, (uint)j), (uint)W);
+        }
+    }
+
+    internal unsafe static void Resize(eq* T, int W, int H)
+    {
+        int j;
+
+        abd(T, (uint)H);
+        for (j = 0; j < H; j++)
+        {
+            xr(abf(T, (uint)j), (uint)W);
+        }
+    }
+
+    internal unsafe static void Resize(er* T, int W, int H)
+    {
+        int j;
+
+        abk(T, (uint)H);
+        for (j = 0; j < H; j++)
+        {
+            yd(abm(T, (uint)j), (uint)W);
+        }
+    }
+
+    internal unsafe static void Resize(es* T, int W, int H)
+    {
+        int j;
+
+        abp(T, (uint)H);
+        for (j = 0; j < H; j++)
+        {
+            abt(abr(T, (uint)j), (uint)W);
+        }
+    }
+
+    internal unsafe static int GetZ(et* I)
+    {
+        int z = (int)abz(I);
+        return (z);
+    }
+
+    internal unsafe static int GetH(et* I)
+    {
+        int h = (int)abl(aca(I, 0));
+        return (h);
+    }
+
+    internal unsafe static int GetW(et* I)
+    {
+        // Height and width come from slice 0 and its row 0, so at least one slice and one row must
+        // exist.
+        int w = (int)ye(abm(aca(I, 0), 0));
+        return (w);
+    }
+
+    internal unsafe static void Resize(et* T, int W, int H, int Z)
+    {
+        int i, j;
+
+        // Each slice is given H rows and each row W entries, so every slice ends up with the same
+        // W x H shape.
+        aby(T, (uint)Z);
+        for (i = 0; i < Z; i++)
+        {
+            abk(aca(T, (uint)i), (uint)H);
+            for (j = 0; j < H; j++)
+            {
+                yd(abm(aca(T, (uint)i), (uint)j), (uint)W);
+            }
+    }
+    }
+
+    internal unsafe static int GetZ(eu* I)
+    {
+        int z = (int)acf(I);
+        return (z);
+    }
+
+    internal unsafe static int GetH(eu* I)
+    {
+        int h = (int)abe(acg(I, 0));
+        return (h);
+    }
+
+    internal unsafe static int GetW(eu* I)
+    {
+        int w = (int)xs(abf(acg(I, 0), 0));
+        return (w);
+    }
+
+    internal unsafe static void Resize(eu* T, int W, int H, int Z)
+    {
+        int i, j;
+
+        ace(T, (uint)Z);
+        for (i = 0; i < Z; i++)
+        {
+            abd(acg(T, (uint)i), (uint)H);
+            for (j = 0; j < H; j++)
+            {
+                xr(abf(acg(T, (uint)i), (uint)j), (uint)W);
+            }
+        }
+    }
+    internal unsafe static int GetZ(ev* I)
+    {
+        int z = (int)ack(I);
+        return (z);
+    }
+
+    internal unsafe static int GetH(ev* I)
+    {
+        int h = (int)abq(acl(I, 0));
+        return (h);
+    }
+
+    internal unsafe static int GetW(ev* I)
+    {
+        int w = (int)abu(abr(acl(I, 0), 0));
+        return (w);
+    }
+
+    internal unsafe static void Resize(ev* T, int W, int H, int Z)
+    {
+        int i, j;
+
+        acj(T, (uint)Z);
+        for (i = 0; i < Z; i++)
+        {
+            abp(acl(T, (uint)i), (uint)H);
+            for (j = 0; j < H; j++)
+            {
+                abt(abr(acl(T, (uint)i), (uint)j), (uint)W);
+            }
+        }
+    }
+
+    internal unsafe static int GetZ(ew* I)
+    {
+        int z = (int)acp(I);
+        return (z);
+    }
+
+    internal unsafe static int GetH(ew* I)
+    {
+        int h = (int)aaw(acq(I, 0));
+        return (h);
+    }
+
+    internal unsafe static int GetW(ew* I)
+    {
+        int w = (int)aak(aax(acq(I, 0), 0));
+        return (w);
+    }
+
+    internal unsafe static void Resize(ew* T, int W, int H, int Z)
+    {
+        int i, j;
+
+        aco(T, (uint)Z);
+        for (i = 0; i < Z; i++)
+        {
+            aav(acq(T, (uint)i), (uint)H);
+            for (j = 0; j < H; j++)
+            {
+                aaj(aax(acq(T, (uint)i), (uint)j), (uint)W);
+            }
+        }
+    }
+
+    internal unsafe static int GetZ(ex* I)
+    {
+        int z = (int)acu(I);
+        return (z);
+    }
+
+    internal unsafe static int GetH(ex* I)
+    {
+        int h = (int)aaq(acv(I, 0));
+        return (h);
+    }
+
+    internal unsafe static int GetW(ex* I)
+    {
+        int w = (int)aae(aar(acv(I, 0), 0));
+        return (w);
+    }
+
+    internal unsafe static void Resize(ex* T, int W, int H, int Z)
+    {
+        int i, j;
+
+        act(T, (uint)Z);
+        for (i = 0; i < Z; i++)
+        {
+            aap(acv(T, (uint)i), (uint)H);
+            for (j = 0; j < H; j++)
+            {
+                aad(aar(acv(T, (uint)i), (uint)j), (uint)W);
+            }
+        }
+    }
+
+
+
+    internal static int RawType (string  fnIN, int W, int H, int Z)
+    {
+        BinaryReader binReader = null;
+
+        if (!File.Exists(fnIN))
+        {
+            return (0);
+        }
+        // W must be positive and H and Z non-negative; a zero H or Z passes this check but then
+        // makes the divisor zero.
+        if((W <= 0) || (H < 0) || (Z < 0))
+        {
+            return (0);
+        }
+
+        int siz = 0;
+        try
+        {
+            FileStream fs = File.Open(fnIN, FileMode.Open);
+            binReader = new BinaryReader(fs);
+            // The result is the number of bytes per voxel: a 100x100x10 volume in a 400000-byte
+            // file gives 4. Integer division drops any extra trailing bytes.
+            siz = (int)binReader.BaseStream.Length / (W * H * Z);
+        }
+        catch (EndOfStreamException)
+        {
+            if (binReader != null) binReader.Close();
+        }
+
+        // Close the file.
+        if (binReader != null) binReader.Close();
+        return (siz);
+    }
+
+    internal static int RawType(string fnIN)
+    {
+        string referenceFN = Path.GetFileNameWithoutExtension(fnIN);
+        int W; int H; int Z;
+        int res;
+        
+        try
+        {
+            // The size is parsed from the last three '-' separated fields of the file name, read
+            // right to left as Z, H, W; a name with fewer than three '-' makes LastIndexOf return
+            // -1, Substring throws, and 0 is returned.
+            Z = GetIntFromStr(referenceFN.Substring(referenceFN.LastIndexOf('-')));
+            referenceFN = referenceFN.Substring(0, referenceFN.LastIndexOf('-'));
+            H = GetIntFromStr(referenceFN.Substring(referenceFN.LastIndexOf('-')));
+            referenceFN = referenceFN.Substring(0, referenceFN.LastIndexOf('-'));
+            W = GetIntFromStr(referenceFN.Substring(referenceFN.LastIndexOf('-')));
+        }
+        catch (ArgumentOutOfRangeException)
+        {
+            return (0);
+        }
+
+        // The parsed fields still carry their leading '-', so negative results are turned positive
+        // here.
+        if (W < 0) W = -W;
+        if (H < 0) H = -H;
+        if (Z < 0) Z = -Z;
+
+        res = RawType(fnIN, W, H, Z);
+
+        return (res);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool V3UCToRaw(et* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    {
+        int x, y, z;
+        BinaryWriter binWriter = null;
+
+        int  W, H, Z;
+        string dir = null; string fn = null;
+
+        W = GetW(IM);
+        H = GetH(IM);
+        Z = GetZ(IM);
+        if (indicWHZ)
+        {
+            dir = Path.GetDirectoryName(fnOUT);
+            fn = Path.GetFileNameWithoutExtension(fnOUT);
+            // With indicWHZ the output name gets a -W-H-Z suffix, e.g. "vol.raw" for 64x32x8
+            // becomes "vol-64-32-8.raw", the pattern RawType(string) parses back.
+            fnOUT = dir + "\\" + fn + "-" + W + "-" + H + "-"+ Z + ".raw";
+        }
+
+        try
+        {
+            // Create a file to write to.
+            binWriter =
+                new BinaryWriter(File.Create(fnOUT));
+            // Voxels are written with x fastest, then y, then z, the order a reader of this raw
+            // file must follow; the size of each value is set by the pointer type returned per
+            // voxel.
+            for (z = 0; z < Z; z++)
+            {
+                for (y = 0; y < H; y++)
+                {
+                    for (x = 0; x < W; x++)
+                    {
+                        binWriter.Write(*yg(abm(aca(IM, (uint)z), (uint)y), (uint)x));
+                    }
+                }
+
+            }
+        }
+        finally
+        {
+            if (binWriter != null) binWriter.Close();
+        }
+
+        return (true);
+
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool V3DToRaw(ew* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+
+    {
+        int x, y, z;
+        BinaryWriter binWriter = null;
+
+        int W, H, Z;
+        string dir = null; string fn = null;
+
+        W = GetW(IM);
+        H = GetH(IM);
+        Z = GetZ(IM);
+        if (indicWHZ)
+        {
+            dir = Path.GetDirectoryName(fnOUT);
+            fn = Path.GetFileNameWithoutExtension(fnOUT);
+            fnOUT = dir + "\\" + fn + "-" + W + "-" + H + "-" + Z + ".raw";
+        }
+
+        try
+        {
+            // Create a file to write to.
+            binWriter =
+                new BinaryWriter(File.Create(fnOUT));
+            for (z = 0; z < Z; z++)
+            {
+                for (y = 0; y < H; y++)
+                {
+                    for (x = 0; x < W; x++)
+                    {
+                        binWriter.Write(*aal(aax(acq(IM, (uint)z), (uint)y), (uint)x));
+                    }
+                }
+            }
+        }
+        finally
+        {
+            if (binWriter != null) binWriter.Close();
+        }
+
+        return (true);
+
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool V3UIToRaw(ev* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+
+    {
+        int x, y, z;
+        BinaryWriter binWriter = null;
+        
+        int W, H, Z;
+        string dir = null; string fn = null;
+
+        W = GetW(IM);
+        H = GetH(IM);
+        Z = GetZ(IM);
+        if (indicWHZ)
+        {
+            dir = Path.GetDirectoryName(fnOUT);
+            fn = Path.GetFileNameWithoutExtension(fnOUT);
+            fnOUT = dir + "\\" + fn + "-" + W + "-" + H + "-" + Z + ".raw";
+        }
+
+        try
+        {
+            // Create a file to write to.
+            binWriter =
+                new BinaryWriter(File.Create(fnOUT));
+            for (z = 0; z < Z; z++)
+            {
+                for (y = 0; y < H; y++)
+                {
+                    for (x = 0; x < W; x++)
+                    {
+                      
+                        // Each voxel is read as a 32-bit int and written as a 4-byte unsigned
+                        // value, so the file holds 4 * W * H * Z bytes.
+                        binWriter.Write((uint)(*((int*)abv(abr(acl(IM, (uint)z), (uint)y), (uint)x))));
+                    }
+                }
+             }
+        }
+        finally
+        {
+            if (binWriter != null) binWriter.Close();
+        }
+
+        return (true);
+
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe internal static bool BmpToV2UC(Bitmap bmp, er* IM, er* IR, er* IG, er* IB)
+    {
+        int i, j, ind;
+
+        byte[] valuesInt = null;
+        System.Drawing.Imaging.BitmapData bitmapData = null;
+
+        int width, height;
+        width = bmp.Width;
+        height = bmp.Height;
+        Rectangle rect = new Rectangle(0, 0, width, height);
+
+        // All four buffers are sized to the bitmap before any pixel is written, since the writes
+        // below index rows and columns up to width and height.
+        Resize(IR, width, height);
+        Resize(IG, width, height);
+        Resize(IB, width, height);
+        Resize(IM, width, height);
+
+        // Lock the bitmap's bits.  
+        bitmapData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
+        
+        // Get the address of the first line.
+        IntPtr ptr = bitmapData.Scan0;
+        
+        // Declare an array to hold the bytes of the bitmap.
+        valuesInt = new byte[bitmapData.Stride * bitmapData.Height];
+
+        System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, valuesInt, 0, bitmapData.Stride * bitmapData.Height);
+
+        if (bmp.PixelFormat == PixelFormat.Format24bppRgb)
+        {
+            for (j = 0; j < height; j++)
+            {
+                 int rowStart = j * bitmapData.Stride;
+                for (i = 0; i < width; i++)
+                {        
+                    // 24bpp rows are stored by GDI+ in B,G,R byte order, so IR receives the first
+                    // (blue) byte and IB the third; the loop keeps that order as is, and the
+                    // per-row Stride offset skips the padding that aligns each row to four bytes.
+                    ind = (rowStart + (i * 3));
+                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind];
+                    *yg(abm(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
+                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind + 2];
+
+                }
+            }
+        }
+
+        if (bmp.PixelFormat == PixelFormat.Format32bppRgb || bmp.PixelFormat == PixelFormat.Format32bppArgb)
+        {
+            for (j = 0; j < height; j++)
+            {
+                int rowStart = j * bitmapData.Stride;
+                for (i = 0; i < width; i++)
+                {
+                    // 32bpp pixels are four bytes apart; the fourth (alpha or unused) byte is
+                    // skipped, and the first three bytes go to IR, IG and IB in the same stored
+                    // order as the 24bpp case.
+                    ind = (rowStart + (i * 4));
+                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind];
+                    *yg(abm(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
+                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind + 2];
+
+                }
+            }
+        }
+
+        // For 8bpp indexed images the palette index itself is copied into all four buffers; the
+        // palette is not applied, so a non-grey palette gives index values rather than colours.
+        if (bmp.PixelFormat == PixelFormat.Format8bppIndexed)
+        {
+            for (j = 0; j < height; j++)
+            {
+                int rowStart = j*bitmapData.Stride;
+                for (i = 0; i < width; i++)
+                {
+                    ind = rowStart  + i;
+                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind];
+                    *yg(abm(IG, (uint)j), (uint)i) = valuesInt[ind];
+                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind];
+                    *yg(abm(IM, (uint)j), (uint)i) = valuesInt[ind];
+                }
+            }
+
+            bmp.UnlockBits(bitmapData);
+            
+            return (true);
+        }
+
+        else
+        {
+            // Other formats (24bpp and 32bpp) build IM as the integer mean of the three channels,
+            // e.g. (10 + 20 + 31) / 3 = 20; any format matched by none of the branches leaves IR,
+            // IG and IB unset and IM is averaged from whatever they held.
+            bmp.UnlockBits(bitmapData);
+            for (j = 0; j < height; j++)
+            {
+                for (i = 0; i < width; i++)
+                {
+                    *((sbyte*)yg(abm(IM, (uint)j), (uint)i)) =
+                           (sbyte)((*yg(abm(IR, (uint)j), (uint)i) + *yg(abm(IG, (uint)j), (uint)i) +
+                            *yg(abm(IB, (uint)j), (uint)i)) / 3);
+
+                }
+
+            }
+            return (true);
+        }
+
+    }
+
+}

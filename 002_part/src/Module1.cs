@@ -1,0 +1,1488 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Globalization;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Windows.Media.Imaging;
+using System.Xml;
+
+internal unsafe partial class Module1
+{
+    internal static int GetW(std.dw* I)
+    {
+        return (int)cvy(I);
+    }
+
+    internal static int GetW(std.dx* I)
+    {
+        return (int)cwe(I);
+    }
+
+    internal static int GetW(std.dy* I)
+    {
+        return (int)cwn(I);
+    }
+
+    internal static int GetW(std.dz* I)
+    {
+        return (int)cwz(I);
+    }
+
+    internal static void Resize(std.dw* T, int W)
+    {
+        cvx(T, (ulong)W);
+    }
+
+    internal static void Resize(std.dy* T, int W)
+    {
+        cwm(T, (ulong)W);
+    }
+
+    internal static void Resize(std.dz* T, int W)
+    {
+        cwy(T, (ulong)W);
+    }
+
+    internal static void Resize(std.dx* T, int W)
+    {
+        cwd(T, (ulong)W);
+    }
+
+    internal static int GetH(std.ea* I)
+    {
+        return (int)cxf(I);
+    }
+
+    internal static int GetH(std.eb* I)
+    {
+        return (int)cxl(I);
+    }
+
+    internal static int GetH(std.ec* I)
+    {
+        return (int)cxt(I);
+    }
+
+    internal static int GetH(std.ed* I)
+    {
+        return (int)cya(I);
+    }
+
+    internal static int GetH(std.ee* I)
+    {
+        return (int)cye(I);
+    }
+
+    internal static int GetW(std.ea* I)
+    {
+        return (int)cvy(cxg(I, 0ul));
+    }
+
+    internal static int GetW(std.eb* I)
+    {
+        return (int)cwe(cxm(I, 0ul));
+    }
+
+    internal static int GetW(std.ec* I)
+    {
+        return (int)cwn(cxu(I, 0ul));
+    }
+
+    internal static int GetW(std.ed* I)
+    {
+        return (int)cwz(cyb(I, 0ul));
+    }
+
+    internal static int GetW(std.ee* I)
+    {
+        return (int)cyh(cyf(I, 0ul));
+    }
+
+    /// <summary>
+    /// Sizes the outer vector to H rows, then each row to W elements; the getters read the width
+    /// from row 0 only.
+    /// </summary>
+    internal static void Resize(std.ea* T, int W, int H)
+    {
+        cxe(T, (ulong)H);
+        for (int row = 0; row < H; row++)
+        {
+            cvx(cxg(T, (ulong)row), (ulong)W);
+        }
+    }
+
+    internal static void Resize(std.eb* T, int W, int H)
+    {
+        cxk(T, (ulong)H);
+        for (int row = 0; row < H; row++)
+        {
+            cwd(cxm(T, (ulong)row), (ulong)W);
+        }
+    }
+
+    internal static void Resize(std.ec* T, int W, int H)
+    {
+        cxs(T, (ulong)H);
+        for (int row = 0; row < H; row++)
+        {
+            cwm(cxu(T, (ulong)row), (ulong)W);
+        }
+    }
+
+    internal static void Resize(std.ed* T, int W, int H)
+    {
+        cxz(T, (ulong)H);
+        for (int row = 0; row < H; row++)
+        {
+            cwy(cyb(T, (ulong)row), (ulong)W);
+        }
+    }
+
+    internal static void Resize(std.ee* T, int W, int H)
+    {
+        cyd(T, (ulong)H);
+        for (int row = 0; row < H; row++)
+        {
+            cyg(cyf(T, (ulong)row), (ulong)W);
+        }
+    }
+
+    internal static int GetZ(std.ef* I)
+    {
+        return (int)cym(I);
+    }
+
+    internal static int GetH(std.ef* I)
+    {
+        return (int)cya(cyn(I, 0ul));
+    }
+
+    internal static int GetW(std.ef* I)
+    {
+        return (int)cwz(cyb(cyn(I, 0ul), 0ul));
+    }
+
+    /// <summary>
+    /// Sizes every slice and every row, so all slices share one H and W; the getters read them from
+    /// slice 0 and row 0.
+    /// </summary>
+    internal static void Resize(std.ef* T, int W, int H, int Z)
+    {
+        cyl(T, (ulong)Z);
+        for (int slice = 0; slice < Z; slice++)
+        {
+            cxz(cyn(T, (ulong)slice), (ulong)H);
+            for (int row = 0; row < H; row++)
+            {
+                cwy(cyb(cyn(T, (ulong)slice), (ulong)row), (ulong)W);
+            }
+        }
+    }
+
+    internal static int GetZ(std.eg* I)
+    {
+        return (int)cys(I);
+    }
+
+    internal static int GetH(std.eg* I)
+    {
+        return (int)cxt(cyt(I, 0ul));
+    }
+
+    internal static int GetW(std.eg* I)
+    {
+        return (int)cwn(cxu(cyt(I, 0ul), 0ul));
+    }
+
+    internal static void Resize(std.eg* T, int W, int H, int Z)
+    {
+        cyr(T, (ulong)Z);
+        for (int slice = 0; slice < Z; slice++)
+        {
+            cxs(cyt(T, (ulong)slice), (ulong)H);
+            for (int row = 0; row < H; row++)
+            {
+                cwm(cxu(cyt(T, (ulong)slice), (ulong)row), (ulong)W);
+            }
+        }
+    }
+
+    internal static int GetZ(std.eh* I)
+    {
+        return (int)cyx(I);
+    }
+
+    internal static int GetH(std.eh* I)
+    {
+        return (int)cye(cyy(I, 0ul));
+    }
+
+    internal static int GetW(std.eh* I)
+    {
+        return (int)cyh(cyf(cyy(I, 0ul), 0ul));
+    }
+
+    internal static void Resize(std.eh* T, int W, int H, int Z)
+    {
+        cyw(T, (ulong)Z);
+        for (int slice = 0; slice < Z; slice++)
+        {
+            cyd(cyy(T, (ulong)slice), (ulong)H);
+            for (int row = 0; row < H; row++)
+            {
+                cyg(cyf(cyy(T, (ulong)slice), (ulong)row), (ulong)W);
+            }
+        }
+    }
+
+    internal static int GetZ(std.ei* I)
+    {
+        return (int)czc(I);
+    }
+
+    internal static int GetH(std.ei* I)
+    {
+        return (int)cxl(czd(I, 0ul));
+    }
+
+    internal static int GetW(std.ei* I)
+    {
+        return (int)cwe(cxm(czd(I, 0ul), 0ul));
+    }
+
+    internal static void Resize(std.ei* T, int W, int H, int Z)
+    {
+        czb(T, (ulong)Z);
+        for (int slice = 0; slice < Z; slice++)
+        {
+            cxk(czd(T, (ulong)slice), (ulong)H);
+            for (int row = 0; row < H; row++)
+            {
+                cwd(cxm(czd(T, (ulong)slice), (ulong)row), (ulong)W);
+            }
+        }
+    }
+
+    internal static int GetZ(std.ej* I)
+    {
+        return (int)czh(I);
+    }
+
+    internal static int GetH(std.ej* I)
+    {
+        return (int)cxf(czi(I, 0ul));
+    }
+
+    internal static int GetW(std.ej* I)
+    {
+        return (int)cvy(cxg(czi(I, 0ul), 0ul));
+    }
+
+    internal static void Resize(std.ej* T, int W, int H, int Z)
+    {
+        czg(T, (ulong)Z);
+        for (int slice = 0; slice < Z; slice++)
+        {
+            cxe(czi(T, (ulong)slice), (ulong)H);
+            for (int row = 0; row < H; row++)
+            {
+                cvx(cxg(czi(T, (ulong)slice), (ulong)row), (ulong)W);
+            }
+        }
+    }
+
+    internal static XmlNodeList GetTag(XmlDocument doc, string TagName)
+    {
+        XmlNodeList list = null;
+        try
+        {
+            list = doc.GetElementsByTagName(TagName);
+        }
+        catch (XmlException)
+        {
+        }
+        return list;
+    }
+
+    internal static string GetAttribute(XmlNode elem, string AttributeName)
+    {
+        string value = "";
+        try
+        {
+            // A missing attribute makes the indexer return null, so the NullReferenceException is
+            // caught and the result is "".
+            value = elem.Attributes[AttributeName].Value.ToString();
+        }
+        catch (NullReferenceException)
+        {
+        }
+        return value;
+    }
+
+    internal static int GetIntFromStr(string str)
+    {
+        int value = 0;
+        // Uses French number formatting (comma decimal separator), matching the files written
+        // below; a parse failure gives 0.
+        int.TryParse(str, NumberStyles.Any, CultureInfo.CreateSpecificCulture("fr-FR"), out value);
+        return value;
+    }
+
+    internal static double GetDoubleFromStr(string str)
+    {
+        double value = 0d;
+        double.TryParse(str, NumberStyles.Any, CultureInfo.CreateSpecificCulture("fr-FR"), out value);
+        return value;
+    }
+
+    internal static string GetStrFromTagAttribute(XmlDocument doc, string TagName, string AttributeName)
+    {
+        // Reads only the first matching element; with no match the [0] index on the list gives
+        // null.
+        return GetAttribute(GetTag(doc, TagName)[0], AttributeName);
+    }
+
+    internal static int GetIntFromTagAttribute(XmlDocument doc, string TagName, string AttributeName)
+    {
+        return GetIntFromStr(GetStrFromTagAttribute(doc, TagName, AttributeName));
+    }
+
+    internal static double GetDoubleFromTagAttribute(XmlDocument doc, string TagName, string AttributeName)
+    {
+        return GetDoubleFromStr(GetStrFromTagAttribute(doc, TagName, AttributeName));
+    }
+
+    internal static int RawType(string fnIN, int W, int H, int Z)
+    {
+        if (!File.Exists(fnIN))
+        {
+            return 0;
+        }
+        // W must be positive, but H and Z may be zero here.
+        if (W <= 0 || H < 0 || Z < 0)
+        {
+            return 0;
+        }
+        int type = 0;
+        BinaryReader reader = null;
+        try
+        {
+            FileStream stream = File.Open(fnIN, FileMode.Open);
+            reader = new BinaryReader(stream);
+            // Bytes per voxel, derived from file length; e.g. a 2,000,000 byte file with
+            // 100x100x100 gives 2. The product W*H*Z is int and a zero H or Z passes the guard
+            // above and divides by zero.
+            type = (int)reader.BaseStream.Length / (W * H * Z);
+        }
+        catch (EndOfStreamException)
+        {
+            if (reader != null)
+            {
+                reader.Close();
+            }
+        }
+        if (reader != null)
+        {
+            reader.Close();
+        }
+        return type;
+    }
+
+    /// <summary>
+    /// Reads the dimensions from a name shaped like "base-W-H-D": each Substring keeps the leading
+    /// '-', which parses as a minus sign, hence the sign flips below.
+    /// </summary>
+    internal static int RawType(string fnIN)
+    {
+        string name = Path.GetFileNameWithoutExtension(fnIN);
+        int width;
+        int height;
+        int depth;
+        try
+        {
+            // With fewer than three '-' separators LastIndexOf returns -1 and Substring throws,
+            // which is reported as type 0.
+            depth = GetIntFromStr(name.Substring(name.LastIndexOf('-')));
+            name = name.Substring(0, name.LastIndexOf('-'));
+            height = GetIntFromStr(name.Substring(name.LastIndexOf('-')));
+            name = name.Substring(0, name.LastIndexOf('-'));
+            width = GetIntFromStr(name.Substring(name.LastIndexOf('-')));
+        }
+        catch (ArgumentOutOfRangeException)
+        {
+            return 0;
+        }
+        // The '-' prefix makes every parsed size negative; negating restores the real value, e.g.
+        // "-128" becomes 128.
+        if (width < 0)
+        {
+            width = -width;
+        }
+        if (height < 0)
+        {
+            height = -height;
+        }
+        if (depth < 0)
+        {
+            depth = -depth;
+        }
+        return RawType(fnIN, width, height, depth);
+    }
+
+    private static string RawFileName(string fnOUT, int width, int height, int depth)
+    {
+        string directory = Path.GetDirectoryName(fnOUT);
+        string name = Path.GetFileNameWithoutExtension(fnOUT);
+        // Produces "dir\name-W-H-D.raw", the exact form the file-name overload of RawType parses
+        // back.
+        return directory + "\\" + name + "-" + width.ToString() + "-" + height.ToString() + "-" + depth.ToString() + ".raw";
+    }
+
+    /// <summary>
+    /// Writes the volume as raw bytes, x fastest, then y, then z; with indicWHZ the sizes are
+    /// written into the file name so RawType can recover them.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool V3UCToRaw(std.ef* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    {
+        int width = GetW(IM);
+        int height = GetH(IM);
+        int depth = GetZ(IM);
+        if (indicWHZ)
+        {
+            fnOUT = RawFileName(fnOUT, width, height, depth);
+        }
+        BinaryWriter writer = null;
+        try
+        {
+            writer = new BinaryWriter(File.Create(fnOUT));
+            for (int z = 0; z < depth; z++)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        writer.Write(*cxa(cyb(cyn(IM, (ulong)z), (ulong)y), (ulong)x));
+                    }
+                }
+            }
+        }
+        finally
+        {
+            if (writer != null)
+            {
+                writer.Close();
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Same layout as V3UCToRaw, with each element written by BinaryWriter as an 8-byte double.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool V3DToRaw(std.ei* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    {
+        int width = GetW(IM);
+        int height = GetH(IM);
+        int depth = GetZ(IM);
+        if (indicWHZ)
+        {
+            fnOUT = RawFileName(fnOUT, width, height, depth);
+        }
+        BinaryWriter writer = null;
+        try
+        {
+            writer = new BinaryWriter(File.Create(fnOUT));
+            for (int z = 0; z < depth; z++)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        writer.Write(*cwf(cxm(czd(IM, (ulong)z), (ulong)y), (ulong)x));
+                    }
+                }
+            }
+        }
+        finally
+        {
+            if (writer != null)
+            {
+                writer.Close();
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Same layout as V3UCToRaw, with each element written in the size of its type by the matching
+    /// BinaryWriter overload.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool V3UIToRaw(std.eh* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    {
+        int width = GetW(IM);
+        int height = GetH(IM);
+        int depth = GetZ(IM);
+        if (indicWHZ)
+        {
+            fnOUT = RawFileName(fnOUT, width, height, depth);
+        }
+        BinaryWriter writer = null;
+        try
+        {
+            writer = new BinaryWriter(File.Create(fnOUT));
+            for (int z = 0; z < depth; z++)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        writer.Write(*cyi(cyf(cyy(IM, (ulong)z), (ulong)y), (ulong)x));
+                    }
+                }
+            }
+        }
+        finally
+        {
+            if (writer != null)
+            {
+                writer.Close();
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Resizes all four grids to the bitmap size before filling; every grid ends up height rows of
+    /// width bytes.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool BmpToV2UC(Bitmap bmp, std.ed* IM, std.ed* IR, std.ed* IG, std.ed* IB)
+    {
+        int width = bmp.Width;
+        int height = bmp.Height;
+        Rectangle rect = new Rectangle(0, 0, width, height);
+        Resize(IR, width, height);
+        Resize(IG, width, height);
+        Resize(IB, width, height);
+        Resize(IM, width, height);
+        // LockBits uses the bitmap's own format, so each branch below must match its bytes per
+        // pixel; a format not listed leaves the channel grids as they were and only the average is
+        // computed.
+        BitmapData data = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
+        byte[] pixels = new byte[data.Stride * data.Height];
+        // The whole locked block, including row padding, is copied, so rows are addressed with
+        // data.Stride, not width times bytes per pixel.
+        Marshal.Copy(data.Scan0, pixels, 0, data.Stride * data.Height);
+        if (bmp.PixelFormat == PixelFormat.Format24bppRgb)
+        {
+            for (int y = 0; y < height; y++)
+            {
+                int rowStart = y * data.Stride;
+                for (int x = 0; x < width; x++)
+                {
+                    // Bytes are copied in memory order (blue, green, red for GDI+ 24-bit data)
+                    // into IR, IG, IB as they stand, so IR receives the first byte of each pixel.
+                    int index = rowStart + x * 3;
+                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index];
+                    *cxa(cyb(IG, (ulong)y), (ulong)x) = pixels[index + 1];
+                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index + 2];
+                }
+            }
+        }
+        if (bmp.PixelFormat == PixelFormat.Format32bppRgb || bmp.PixelFormat == PixelFormat.Format32bppArgb)
+        {
+            for (int y = 0; y < height; y++)
+            {
+                int rowStart = y * data.Stride;
+                for (int x = 0; x < width; x++)
+                {
+                    // Same byte order as the 24-bit case with a stride of 4; the fourth byte of
+                    // each pixel is ignored.
+                    int index = rowStart + x * 4;
+                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index];
+                    *cxa(cyb(IG, (ulong)y), (ulong)x) = pixels[index + 1];
+                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index + 2];
+                }
+            }
+        }
+        // Indexed images copy the raw palette index into all four grids, not the palette colour,
+        // and return before the averaging pass so IM keeps the index.
+        if (bmp.PixelFormat == PixelFormat.Format8bppIndexed)
+        {
+            for (int y = 0; y < height; y++)
+            {
+                int rowStart = y * data.Stride;
+                for (int x = 0; x < width; x++)
+                {
+                    int index = rowStart + x;
+                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index];
+                    *cxa(cyb(IG, (ulong)y), (ulong)x) = pixels[index];
+                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index];
+                    *cxa(cyb(IM, (ulong)y), (ulong)x) = pixels[index];
+                }
+            }
+            bmp.UnlockBits(data);
+            return true;
+        }
+        bmp.UnlockBits(data);
+        // Mean channel for colour formats: the sum of three bytes is at most 765, so integer
+        // division by 3 always fits a byte, e.g. (10+20+31)/3 = 20.
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                *cxa(cyb(IM, (ulong)y), (ulong)x) = (byte)((*cxa(cyb(IR, (ulong)y), (ulong)x) + *cxa(cyb(IG, (ulong)y), (ulong)x) + *cxa(cyb(IB, (ulong)y), (ulong)x)) / 3);
+            }
+        }
+        return true;
+    }
+
+    internal static int TiffMPGetZ(string fn)
+    {
+        if (!File.Exists(fn))
+        {
+            return 0;
+        }
+        FileStream stream = File.Open(fn, FileMode.Open, FileAccess.Read);
+        TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+        int count = decoder.Frames.Count;
+        stream.Close();
+        return count;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TiffMPGetWHZ(string fn, int* W, int* H, int* Z)
+    {
+        if (!File.Exists(fn))
+        {
+            return false;
+        }
+        FileStream stream = File.Open(fn, FileMode.Open, FileAccess.Read);
+        TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+        *W = (int)decoder.Frames[0].Width;
+        *H = (int)decoder.Frames[0].Height;
+        *Z = decoder.Frames.Count;
+        stream.Close();
+        return true;
+    }
+
+    /// <summary>
+    /// Decodes one frame of a multi-page TIFF into the four grids; returns the frame count, 0 for a
+    /// missing or empty file, or -10 for a Gray16 frame.
+    /// </summary>
+    internal static int TiffMPToV2UC(string fn, int* number, std.ed* IM, std.ed* IMR, std.ed* IMG, std.ed* IMB)
+    {
+        if (!File.Exists(fn))
+        {
+            return 0;
+        }
+        FileStream stream = File.Open(fn, FileMode.Open, FileAccess.Read);
+        TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+        if (decoder.Frames.Count < 1)
+        {
+            stream.Close();
+            return 0;
+        }
+        // Clamps the requested frame into range and writes the clamped index back through the
+        // pointer, so the caller sees the frame actually used.
+        if (*number >= decoder.Frames.Count)
+        {
+            *number = decoder.Frames.Count - 1;
+        }
+        if (*number < 0)
+        {
+            *number = 0;
+        }
+        BitmapSource frame = decoder.Frames[*number];
+        MemoryStream memory = new MemoryStream();
+        // The frame is re-encoded as PNG in memory so System.Drawing can load a WPF BitmapSource
+        // as a Bitmap.
+        BitmapEncoder encoder = new PngBitmapEncoder();
+        encoder.Frames.Add(BitmapFrame.Create(frame));
+        encoder.Save(memory);
+        memory.Seek(0L, SeekOrigin.Begin);
+        Bitmap bitmap = new Bitmap(memory);
+        stream.Close();
+        BmpToV2UC(bitmap, IM, IMR, IMG, IMB);
+        // The marker is returned after the grids are filled, so a caller receiving -10 still has
+        // the data but loses the frame count.
+        if (frame.Format == System.Windows.Media.PixelFormats.Gray16)
+        {
+            return -10;
+        }
+        return decoder.Frames.Count;
+    }
+
+    /// <summary>
+    /// Writes a single-frame 16-bit greyscale TIFF; the values are cast to short and the stride is
+    /// width*2 bytes.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool V2IToTiff16bits(std.ec* I, string fn)
+    {
+        try
+        {
+            int width = GetW(I);
+            int height = GetH(I);
+            short[] pixels = new short[width * height];
+            for (int y = 0; y < height; y++)
+            {
+                int rowStart = y * width;
+                for (int x = 0; x < width; x++)
+                {
+                    pixels[rowStart + x] = (short)*cwp(cxu(I, (ulong)y), (ulong)x);
+                }
+            }
+            TiffBitmapEncoder encoder = new TiffBitmapEncoder();
+            BitmapSource source = BitmapSource.Create(width, height, 96d, 96d, System.Windows.Media.PixelFormats.Gray16, BitmapPalettes.Gray16, pixels, width * 2);
+            encoder.Frames.Add(BitmapFrame.Create(source));
+            FileStream stream = File.Create(fn);
+            encoder.Save(stream);
+            stream.Close();
+        }
+        catch (ArgumentException)
+        {
+            return false;
+        }
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool BmpToV2UC(string fnIN, std.ed* IM, std.ed* IR, std.ed* IG, std.ed* IB)
+    {
+        if (!File.Exists(fnIN))
+        {
+            return false;
+        }
+        FileStream stream = null;
+        Bitmap bitmap = null;
+        try
+        {
+            stream = File.Open(fnIN, FileMode.Open, FileAccess.Read, FileShare.Read);
+            try
+            {
+                // Tries TIFF first; other formats raise FileFormatException and fall back to
+                // loading the same stream with System.Drawing.
+                TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                if (decoder.Frames.Count < 1)
+                {
+                    stream.Close();
+                    return false;
+                }
+                BitmapSource frame = decoder.Frames[0];
+                MemoryStream memory = new MemoryStream();
+                BitmapEncoder encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(frame));
+                encoder.Save(memory);
+                memory.Seek(0L, SeekOrigin.Begin);
+                bitmap = new Bitmap(memory);
+                stream.Close();
+            }
+            catch (FileFormatException)
+            {
+                // The fallback decodes from the stream's current position, which the failed TIFF
+                // attempt may already have moved.
+                bitmap = new Bitmap(stream);
+                stream.Close();
+            }
+        }
+        catch (ArgumentException)
+        {
+            return false;
+        }
+        catch (IOException)
+        {
+            return false;
+        }
+        catch (OutOfMemoryException)
+        {
+            stream.Close();
+            return false;
+        }
+        catch (FileFormatException)
+        {
+            stream.Close();
+            return false;
+        }
+        return BmpToV2UC(bitmap, IM, IR, IG, IB);
+    }
+
+    internal static int* BmpToI(string fnIN, int* W, int* H)
+    {
+        if (!File.Exists(fnIN))
+        {
+            return null;
+        }
+        FileStream stream = null;
+        Bitmap bitmap = null;
+        try
+        {
+            stream = File.Open(fnIN, FileMode.Open, FileAccess.Read, FileShare.Read);
+            try
+            {
+                // Same TIFF-then-System.Drawing loading as the BmpToV2UC file overload.
+                TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                if (decoder.Frames.Count < 1)
+                {
+                    stream.Close();
+                    return null;
+                }
+                BitmapSource frame = decoder.Frames[0];
+                MemoryStream memory = new MemoryStream();
+                BitmapEncoder encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(frame));
+                encoder.Save(memory);
+                memory.Seek(0L, SeekOrigin.Begin);
+                bitmap = new Bitmap(memory);
+                stream.Close();
+            }
+            catch (FileFormatException)
+            {
+                bitmap = new Bitmap(stream);
+                stream.Close();
+            }
+        }
+        catch (ArgumentException)
+        {
+            return null;
+        }
+        catch (IOException)
+        {
+            return null;
+        }
+        catch (OutOfMemoryException)
+        {
+            stream.Close();
+            return null;
+        }
+        catch (FileFormatException)
+        {
+            stream.Close();
+            return null;
+        }
+        return BmpToI(bitmap, W, H);
+    }
+
+    /// <summary>
+    /// Mismatched or empty channels give a 1x1 bitmap instead of an error, so the caller always
+    /// receives a bitmap.
+    /// </summary>
+    internal static Bitmap V2UCToBmp(std.ed* TR, std.ed* TG, std.ed* TB)
+    {
+        if (GetW(TR) != GetW(TG) || GetW(TG) != GetW(TB))
+        {
+            return new Bitmap(1, 1, PixelFormat.Format24bppRgb);
+        }
+        if (GetH(TR) != GetH(TG) || GetH(TG) != GetH(TB))
+        {
+            return new Bitmap(1, 1, PixelFormat.Format24bppRgb);
+        }
+        int width = GetW(TR);
+        int height = GetH(TR);
+        if (width <= 0 || height <= 0)
+        {
+            return new Bitmap(1, 1, PixelFormat.Format24bppRgb);
+        }
+        Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+        Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+        BitmapData data = bitmap.LockBits(rect, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+        byte[] pixels = new byte[data.Stride * data.Height];
+        for (int y = 0; y < height; y++)
+        {
+            int rowStart = y * data.Stride;
+            for (int x = 0; x < width; x++)
+            {
+                // Channel bytes are written in the order TR, TG, TB, the same order BmpToV2UC
+                // reads them, so a round trip keeps each grid in place.
+                pixels[rowStart + x * 3] = *cxa(cyb(TR, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 1] = *cxa(cyb(TG, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 2] = *cxa(cyb(TB, (ulong)y), (ulong)x);
+            }
+        }
+        Marshal.Copy(pixels, 0, data.Scan0, data.Stride * data.Height);
+        bitmap.UnlockBits(data);
+        return bitmap;
+    }
+
+    internal static Bitmap V2UCToBmp(std.ed* TR)
+    {
+        return V2UCToBmp(TR, TR, TR);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool V2UCToBmp(std.ed* TR, std.ed* TG, std.ed* TB, string fnOUT)
+    {
+        if (GetW(TR) != GetW(TG) || GetW(TG) != GetW(TB))
+        {
+            return false;
+        }
+        if (GetH(TR) != GetH(TG) || GetH(TG) != GetH(TB))
+        {
+            return false;
+        }
+        int width = GetW(TR);
+        int height = GetH(TR);
+        Bitmap bitmap;
+        // A zero or negative size makes the Bitmap constructor throw ArgumentException, reported
+        // here as false.
+        try
+        {
+            bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+        }
+        catch (ArgumentException)
+        {
+            return false;
+        }
+        Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+        BitmapData data = bitmap.LockBits(rect, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+        byte[] pixels = new byte[data.Stride * data.Height];
+        for (int y = 0; y < height; y++)
+        {
+            int rowStart = y * data.Stride;
+            for (int x = 0; x < width; x++)
+            {
+                pixels[rowStart + x * 3] = *cxa(cyb(TR, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 1] = *cxa(cyb(TG, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 2] = *cxa(cyb(TB, (ulong)y), (ulong)x);
+            }
+        }
+        Marshal.Copy(pixels, 0, data.Scan0, data.Stride * data.Height);
+        bitmap.UnlockBits(data);
+        try
+        {
+            bitmap.Save(fnOUT, ImageFormat.Bmp);
+        }
+        catch (ExternalException)
+        {
+            return false;
+        }
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool V2UCToBmp(std.ed* TR, string fnOUT)
+    {
+        return V2UCToBmp(TR, TR, TR, fnOUT);
+    }
+
+    internal static double[] ToCLIArray(std.dx* T)
+    {
+        double[] empty = new double[0];
+        if (cwe(T) == 0ul)
+        {
+            return empty;
+        }
+        double[] array = new double[(int)cwe(T)];
+        for (uint i = 0u; i < cwe(T); i++)
+        {
+            array[(int)i] = *cwf(T, i);
+        }
+        return array;
+    }
+
+    internal static List<double> ToList(std.dx* T)
+    {
+        List<double> empty = new List<double>(0);
+        if (cwe(T) == 0ul)
+        {
+            return empty;
+        }
+        List<double> list = new List<double>((int)cwe(T));
+        for (uint i = 0u; i < cwe(T); i++)
+        {
+            list.Add(*cwf(T, i));
+        }
+        return list;
+    }
+
+    /// <summary>
+    /// Writes "minute;intensity" lines using the current culture's number format; lists of
+    /// different lengths produce an empty file.
+    /// </summary>
+    internal static void SauvegardeARW(string fn, std.dx* tabMinute, std.dx* tabIntensity)
+    {
+        StreamWriter writer = new StreamWriter(fn);
+        if (cwe(tabMinute) == cwe(tabIntensity))
+        {
+            for (uint i = 0u; i < cwe(tabMinute); i++)
+            {
+                double intensity = *cwf(tabIntensity, i);
+                double minute = *cwf(tabMinute, i);
+                writer.WriteLine(minute.ToString() + ";" + intensity.ToString());
+            }
+        }
+        writer.Close();
+    }
+
+    /// <summary>
+    /// Returns the line following the first "NEWTITRE" marker, or "" if there is no marker or no
+    /// file.
+    /// </summary>
+    internal static string LectureTITRECUR(string fn)
+    {
+        if (File.Exists(fn))
+        {
+            StreamReader reader = new StreamReader(fn);
+            string line = reader.ReadLine();
+            while (line != null)
+            {
+                if (line == "NEWTITRE")
+                {
+                    string title = reader.ReadLine();
+                    reader.Close();
+                    return title;
+                }
+                line = reader.ReadLine();
+            }
+            reader.Close();
+        }
+        return "";
+    }
+
+    /// <summary>
+    /// Appends or overwrites a curve block: "NEW", thickness (at least 1), R, G, B, A, then one
+    /// "minute intensity" line per point in French number format.
+    /// </summary>
+    internal static void SauvegardeCUR(string fn, std.dx* tabMinute, std.dx* tabIntensity, int _tt, byte tR, byte tG, byte tB, byte tA, [MarshalAs(UnmanagedType.U1)] bool notnew)
+    {
+        StreamWriter writer = new StreamWriter(fn, notnew);
+        CultureInfo culture = CultureInfo.CreateSpecificCulture("fr-FR");
+        writer.WriteLine("NEW");
+        int thickness = _tt;
+        if (thickness <= 0)
+        {
+            thickness = 1;
+        }
+        writer.WriteLine(thickness.ToString());
+        writer.WriteLine(tR.ToString());
+        writer.WriteLine(tG.ToString());
+        writer.WriteLine(tB.ToString());
+        writer.WriteLine(tA.ToString());
+        if (cwe(tabMinute) == cwe(tabIntensity))
+        {
+            for (uint i = 0u; i < cwe(tabMinute); i++)
+            {
+                double intensity = *cwf(tabIntensity, i);
+                double minute = *cwf(tabMinute, i);
+                writer.WriteLine(minute.ToString(culture) + " " + intensity.ToString(culture));
+            }
+        }
+        writer.Close();
+    }
+
+    /// <summary>
+    /// Text annotation block: "NEWTEXT", size (at least 6), R, G, B, A, type, position, then the
+    /// text decoded from a null-terminated sbyte string.
+    /// </summary>
+    internal static void SauvegardeCUR(string fn, sbyte* TX, double _tt, byte tR, byte tG, byte tB, byte tA, int type, double posX, double posY, [MarshalAs(UnmanagedType.U1)] bool notnew)
+    {
+        StreamWriter writer = new StreamWriter(fn, notnew);
+        CultureInfo culture = CultureInfo.CreateSpecificCulture("fr-FR");
+        writer.WriteLine("NEWTEXT");
+        double size = _tt;
+        if (size <= 6d)
+        {
+            size = 6d;
+        }
+        writer.WriteLine(size.ToString(culture));
+        writer.WriteLine(tR.ToString());
+        writer.WriteLine(tG.ToString());
+        writer.WriteLine(tB.ToString());
+        writer.WriteLine(tA.ToString());
+        writer.WriteLine(type.ToString());
+        writer.WriteLine(posX.ToString(culture) + " " + posY.ToString(culture));
+        string text = new string(TX);
+        writer.WriteLine(text);
+        writer.Close();
+    }
+
+    /// <summary>
+    /// A cross drawn as one "NEW" curve: horizontal end points, centre, then vertical end points,
+    /// each offset by half of crosssize.
+    /// </summary>
+    internal static void SauvegardeCUR(string fn, double crosssize, double Minute, double Intensity, int _tt, byte tR, byte tG, byte tB, byte tA, [MarshalAs(UnmanagedType.U1)] bool notnew)
+    {
+        StreamWriter writer = new StreamWriter(fn, notnew);
+        CultureInfo culture = CultureInfo.CreateSpecificCulture("fr-FR");
+        writer.WriteLine("NEW");
+        int thickness = _tt;
+        if (thickness <= 0)
+        {
+            thickness = 1;
+        }
+        writer.WriteLine(thickness.ToString());
+        writer.WriteLine(tR.ToString());
+        writer.WriteLine(tG.ToString());
+        writer.WriteLine(tB.ToString());
+        writer.WriteLine(tA.ToString());
+        double half = crosssize / 2d;
+        writer.WriteLine((Minute - half).ToString(culture) + " " + Intensity.ToString(culture));
+        writer.WriteLine((Minute + half).ToString(culture) + " " + Intensity.ToString(culture));
+        writer.WriteLine(Minute.ToString(culture) + " " + Intensity.ToString(culture));
+        writer.WriteLine(Minute.ToString(culture) + " " + (Intensity + half).ToString(culture));
+        writer.WriteLine(Minute.ToString(culture) + " " + (Intensity - half).ToString(culture));
+        writer.Close();
+    }
+
+    internal static void SauvegardeCUR(string fn, std.dx* tabMinute, std.dx* tabIntensity, [MarshalAs(UnmanagedType.U1)] bool notnew)
+    {
+        // Default curve style: thickness 2, opaque black.
+        SauvegardeCUR(fn, tabMinute, tabIntensity, 2, (byte)0, (byte)0, (byte)0, (byte)255, notnew);
+    }
+
+    internal static void SauvegardeCUR(string fn, double val, [MarshalAs(UnmanagedType.U1)] bool notnew)
+    {
+        StreamWriter writer = new StreamWriter(fn, notnew);
+        CultureInfo culture = CultureInfo.CreateSpecificCulture("fr-FR");
+        writer.WriteLine(val.ToString(culture));
+        writer.Close();
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool AffichageLueurExterne(Graphics g, string str, Font Ft, Color col, int cx, int cy)
+    {
+        // Draws the text four times in black offset by one pixel, then once on top in the chosen
+        // colour, producing a one-pixel outline.
+        SolidBrush brush = new SolidBrush(Color.Black);
+        g.DrawString(str, Ft, brush, (float)(cx - 1), (float)cy);
+        g.DrawString(str, Ft, brush, (float)(cx + 1), (float)cy);
+        g.DrawString(str, Ft, brush, (float)cx, (float)(cy - 1));
+        g.DrawString(str, Ft, brush, (float)cx, (float)(cy + 1));
+        brush = new SolidBrush(col);
+        g.DrawString(str, Ft, brush, (float)cx, (float)cy);
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool AffichageLueurExterne(Graphics g, string str, Font Ft, int cx, int cy)
+    {
+        SolidBrush brush = new SolidBrush(Color.Black);
+        g.DrawString(str, Ft, brush, (float)(cx - 1), (float)cy);
+        g.DrawString(str, Ft, brush, (float)(cx + 1), (float)cy);
+        g.DrawString(str, Ft, brush, (float)cx, (float)(cy - 1));
+        g.DrawString(str, Ft, brush, (float)cx, (float)(cy + 1));
+        brush = new SolidBrush(Color.White);
+        g.DrawString(str, Ft, brush, (float)cx, (float)cy);
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool AffichageLueurExterne(Graphics g, string str, int cx, int cy)
+    {
+        Font font = new Font("Arial Narrow", 9.75f, FontStyle.Bold);
+        return AffichageLueurExterne(g, str, font, cx, cy);
+    }
+
+    /// <summary>
+    /// 256-entry glow table. Below 150, red stays at 225, green rises to 225 and blue is i/2. From
+    /// 150 to 255, red and green rise from 225 to 255 and blue rises from 75 to 255; e.g. at 255
+    /// red is 105*30/105+225 = 255.
+    /// </summary>
+    internal static void CreateLUTGlow(std.dz* R, std.dz* G, std.dz* B)
+    {
+        int size = 256;
+        Resize(R, size);
+        Resize(G, size);
+        Resize(B, size);
+        int threshold = 150;
+        for (int i = 0; i < threshold; i++)
+        {
+            *cxa(R, (ulong)i) = 225;
+            *cxa(G, (ulong)i) = (byte)(i * 225 / threshold);
+            *cxa(B, (ulong)i) = (byte)(i / 2);
+        }
+        for (int i = threshold; i < size; i++)
+        {
+            *cxa(R, (ulong)i) = (byte)((i - threshold) * 30 / (255 - threshold) + 225);
+            *cxa(G, (ulong)i) = *cxa(R, (ulong)i);
+            *cxa(B, (ulong)i) = (byte)(threshold / 2 + (i - threshold) * (255 - threshold / 2) / (255 - threshold));
+        }
+    }
+
+    /// <summary>
+    /// Fills luminance and per-channel 256-bin histograms; the luminance bin is the integer mean of
+    /// R, G and B, which is at most 255.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool Histo(std.ed* R, std.ed* G, std.ed* B, std.dy* HH, std.dy* HR, std.dy* HG, std.dy* HB)
+    {
+        int width = GetW(R);
+        int height = GetH(R);
+        if (width != GetW(G) || width != GetW(B) || height != GetH(G) || height != GetH(B))
+        {
+            return false;
+        }
+        // Each histogram is resized and then zeroed, because Resize alone does not show the bins
+        // being cleared.
+        Resize(HH, 256);
+        Resize(HR, 256);
+        Resize(HG, 256);
+        Resize(HB, 256);
+        for (int i = 0; i < 256; i++)
+        {
+            *cwp(HH, (ulong)i) = 0;
+            *cwp(HR, (ulong)i) = 0;
+            *cwp(HG, (ulong)i) = 0;
+            *cwp(HB, (ulong)i) = 0;
+        }
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                byte red = *cxa(cyb(R, (ulong)y), (ulong)x);
+                byte green = *cxa(cyb(G, (ulong)y), (ulong)x);
+                byte blue = *cxa(cyb(B, (ulong)y), (ulong)x);
+                (*cwp(HH, (ulong)((red + green + blue) / 3)))++;
+                (*cwp(HR, red))++;
+                (*cwp(HG, green))++;
+                (*cwp(HB, blue))++;
+            }
+        }
+        return true;
+    }
+
+    internal static int ValMax(std.ed* I)
+    {
+        int width = GetW(I);
+        int height = GetH(I);
+        // The scan is seeded from the first element, so the grid must have at least one row and
+        // one column.
+        int max = *cxa(cyb(I, 0ul), 0ul);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                if (*cxa(cyb(I, (ulong)y), (ulong)x) > max)
+                {
+                    max = *cxa(cyb(I, (ulong)y), (ulong)x);
+                }
+            }
+        }
+        return max;
+    }
+
+    internal static int ValMax(std.ec* I)
+    {
+        int width = GetW(I);
+        int height = GetH(I);
+        int max = *cwp(cxu(I, 0ul), 0ul);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                if (*cwp(cxu(I, (ulong)y), (ulong)x) > max)
+                {
+                    max = *cwp(cxu(I, (ulong)y), (ulong)x);
+                }
+            }
+        }
+        return max;
+    }
+
+    internal static double ValMax(std.eb* I)
+    {
+        int width = GetW(I);
+        int height = GetH(I);
+        double max = *cwf(cxm(I, 0ul), 0ul);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                if (*cwf(cxm(I, (ulong)y), (ulong)x) > max)
+                {
+                    max = *cwf(cxm(I, (ulong)y), (ulong)x);
+                }
+            }
+        }
+        return max;
+    }
+
+    internal static int ValMin(std.ed* I)
+    {
+        int width = GetW(I);
+        int height = GetH(I);
+        int min = *cxa(cyb(I, 0ul), 0ul);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                if (*cxa(cyb(I, (ulong)y), (ulong)x) < min)
+                {
+                    min = *cxa(cyb(I, (ulong)y), (ulong)x);
+                }
+            }
+        }
+        return min;
+    }
+
+    internal static int ValMin(std.ec* I)
+    {
+        int width = GetW(I);
+        int height = GetH(I);
+        int min = *cwp(cxu(I, 0ul), 0ul);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                if (*cwp(cxu(I, (ulong)y), (ulong)x) < min)
+                {
+                    min = *cwp(cxu(I, (ulong)y), (ulong)x);
+                }
+            }
+        }
+        return min;
+    }
+
+    internal static double ValMin(std.eb* I)
+    {
+        int width = GetW(I);
+        int height = GetH(I);
+        double min = *cwf(cxm(I, 0ul), 0ul);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                if (*cwf(cxm(I, (ulong)y), (ulong)x) < min)
+                {
+                    min = *cwf(cxm(I, (ulong)y), (ulong)x);
+                }
+            }
+        }
+        return min;
+    }
+
+    /// <summary>
+    /// Working right to left, each pixel is compared with its left neighbour before that neighbour
+    /// changes, so every value moves at most one step per call.
+    /// </summary>
+    internal static void MinWithLeftNeighbour(std.ed* I)
+    {
+        int height = GetH(I);
+        int width = GetW(I);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = width - 1; x > 0; x--)
+            {
+                if (*cxa(cyb(I, (ulong)y), (ulong)x) > *cxa(cyb(I, (ulong)y), (ulong)(x - 1)))
+                {
+                    *cxa(cyb(I, (ulong)y), (ulong)x) = *cxa(cyb(I, (ulong)y), (ulong)(x - 1));
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Working left to right, each pixel is compared with its right neighbour before that neighbour
+    /// changes, so every value moves at most one step per call.
+    /// </summary>
+    internal static void MinWithRightNeighbour(std.ed* I)
+    {
+        int height = GetH(I);
+        int width = GetW(I);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width - 1; x++)
+            {
+                if (*cxa(cyb(I, (ulong)y), (ulong)x) > *cxa(cyb(I, (ulong)y), (ulong)(x + 1)))
+                {
+                    *cxa(cyb(I, (ulong)y), (ulong)x) = *cxa(cyb(I, (ulong)y), (ulong)(x + 1));
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Right-to-left order gives the same one-step limit as the min variant, using the maximum
+    /// instead.
+    /// </summary>
+    internal static void MaxWithLeftNeighbour(std.ed* I)
+    {
+        int height = GetH(I);
+        int width = GetW(I);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = width - 1; x > 0; x--)
+            {
+                if (*cxa(cyb(I, (ulong)y), (ulong)x) < *cxa(cyb(I, (ulong)y), (ulong)(x - 1)))
+                {
+                    *cxa(cyb(I, (ulong)y), (ulong)x) = *cxa(cyb(I, (ulong)y), (ulong)(x - 1));
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Left-to-right order gives the same one-step limit as the min variant, using the maximum
+    /// instead.
+    /// </summary>
+    internal static void MaxWithRightNeighbour(std.ed* I)
+    {
+        int height = GetH(I);
+        int width = GetW(I);
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width - 1; x++)
+            {
+                if (*cxa(cyb(I, (ulong)y), (ulong)x) < *cxa(cyb(I, (ulong)y), (ulong)(x + 1)))
+                {
+                    *cxa(cyb(I, (ulong)y), (ulong)x) = *cxa(cyb(I, (ulong)y), (ulong)(x + 1));
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Counts voxels whose value is non-zero across every slice; the result is an int, so it can
+    /// wrap past int.MaxValue filled voxels.
+    /// </summary>
+    internal static int Volume(std.ef* I)
+    {
+        int depth = GetZ(I);
+        int height = GetH(I);
+        int width = GetW(I);
+        int count = 0;
+        for (int z = 0; z < depth; z++)
+        {
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    if (*cxa(cyb(cyn(I, (ulong)z), (ulong)y), (ulong)x) != 0)
+                    {
+                        count++;
+                    }
+                }
+            }
+        }
+        return count;
+    }
+
+    internal static double Vv(std.ef* I)
+    {
+        int depth = GetZ(I);
+        int height = GetH(I);
+        int width = GetW(I);
+        double count = 0d;
+        for (int z = 0; z < depth; z++)
+        {
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    if (*cxa(cyb(cyn(I, (ulong)z), (ulong)y), (ulong)x) != 0)
+                    {
+                        count += 1d;
+                    }
+                }
+            }
+        }
+        // Fraction of non-zero voxels in [0,1]; width*height*depth is int arithmetic, so an empty
+        // volume gives 0/0 and yields NaN rather than throwing.
+        return count / (width * height * depth);
+    }
+}
