@@ -616,46 +616,46 @@ internal partial class Module1
 
 	internal unsafe static void Resize(ds* T, int W)
 	{
-		*(int*)&((byte*)T)[4] = W;
+		T->nx = W;
 		// The old buffer is freed before the new one is allocated, so earlier contents are never
 		// kept.
-		cdr(*(int*)T);
+		cdr(T->pix);
 		byte* ptr = (byte*)cea((uint)W);
-		*(int*)T = (int)ptr;
+		T->pix = ptr;
 	}
 
 	internal unsafe static void Resize(dt* T, int W)
 	{
-		*(int*)&((byte*)T)[4] = W;
-		cdr(*(int*)T);
+		T->nx = W;
+		cdr(T->pix);
 		int count = W;
 		// The guard keeps count * 4 within 32 bits. A larger count asks for 0xFFFFFFFF bytes
 		// instead of wrapping; for example, 1073741824 * 4 would wrap to 0.
 		int size = (((uint)count <= 1073741823u) ? (count * 4) : (-1));
 		int* ptr = (int*)cea((uint)size);
-		*(int*)T = (int)ptr;
+		T->pix = ptr;
 	}
 
 	internal unsafe static void Resize(du* T, int W)
 	{
-		*(int*)&((byte*)T)[4] = W;
-		cdr(*(int*)T);
+		T->nx = W;
+		cdr(T->pix);
 		int count = W;
 		int size = (((uint)count <= 1073741823u) ? (count * 4) : (-1));
 		float* ptr = (float*)cea((uint)size);
-		*(int*)T = (int)ptr;
+		T->pix = ptr;
 	}
 
 	internal unsafe static void Resize(dw* T, int W)
 	{
-		*(int*)&((byte*)T)[4] = W;
-		cdr(*(int*)T);
+		T->nx = W;
+		cdr(T->pix);
 		int count = W;
 		// The limit is lower here because each element is 8 bytes: 536870911 * 8 still fits in 32
 		// bits.
 		int size = (((uint)count <= 536870911u) ? (count * 8) : (-1));
 		double* ptr = (double*)cea((uint)size);
-		*(int*)T = (int)ptr;
+		T->pix = ptr;
 	}
 
 	/// <summary>
@@ -710,7 +710,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool FDtoFUC(dw* I, ds* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
+		int iDimX = I->nx;
 		Resize(R, iDimX);
 		double max = -double.MaxValue;
 		double min = double.MaxValue;
@@ -738,63 +738,62 @@ internal partial class Module1
 
 	internal unsafe static void Resize(ea* T, int W, int H)
 	{
-		*(int*)&((byte*)T)[4] = W;
-		*(int*)&((byte*)T)[8] = H;
+		T->nx = W;
+		T->ny = H;
 		yx(T, W);
-		// Offset 0 holds the data pointer, 4 the width and 8 the height. The old buffer is freed
-		// only when one exists.
-		if (*(int*)T != 0)
+		// The old buffer is freed only when one exists.
+		if (T->pix != null)
 		{
-			cdr(*(int*)T);
+			cdr(T->pix);
 		}
 		byte* ptr = (byte*)cea((uint)(W * H));
-		*(int*)T = (int)ptr;
+		T->pix = ptr;
 	}
 
 	internal unsafe static void Resize(eb* T, int W, int H)
 	{
-		*(int*)&((byte*)T)[4] = W;
-		*(int*)&((byte*)T)[8] = H;
+		T->nx = W;
+		T->ny = H;
 		zb(T, W);
-		if (*(int*)T != 0)
+		if (T->pix != null)
 		{
-			cdr(*(int*)T);
+			cdr(T->pix);
 		}
 		uint count = (uint)(W * H);
 		// Example: 640 x 480 gives 307200 elements, which is 1228800 bytes.
 		uint size = ((count <= 1073741823u) ? (count * 4u) : uint.MaxValue);
 		int* ptr = (int*)cea(size);
-		*(int*)T = (int)ptr;
+		T->pix = ptr;
 	}
 
 	internal unsafe static void Resize(ec* T, int W, int H)
 	{
-		*(int*)&((byte*)T)[4] = W;
-		*(int*)&((byte*)T)[8] = H;
+		T->nx = W;
+		T->ny = H;
 		zd(T, W);
-		if (*(int*)T != 0)
+		if (T->pix != null)
 		{
-			cdr(*(int*)T);
+			cdr(T->pix);
 		}
 		uint count = (uint)(W * H);
 		uint size = ((count <= 1073741823u) ? (count * 4u) : uint.MaxValue);
 		float* ptr = (float*)cea(size);
-		*(int*)T = (int)ptr;
+		T->pix = ptr;
 	}
 
 	internal unsafe static void Resize(ed* T, int W, int H)
 	{
-		*(int*)&((byte*)T)[4] = W;
-		*(int*)&((byte*)T)[8] = H;
+		T->nx = W;
+		T->ny = H;
 		zh(T, W);
-		if (*(int*)T != 0)
+		if (T->pix != null)
 		{
-			cdr(*(int*)T);
+			cdr(T->pix);
 		}
 		uint count = (uint)(W * H);
 		uint size = ((count <= 536870911u) ? (count * 8u) : uint.MaxValue);
 		double* ptr = (double*)cea(size);
-		*(int*)T = (int)ptr;
+		T->pix = ptr;
 	}
 
 	internal unsafe static int GetFormat(ea* A)
@@ -831,9 +830,8 @@ internal partial class Module1
 	internal unsafe static bool F2UCToF2I(ea* I, eb* R)
 	{
 		bool result = true;
-		int count = *(int*)&((byte*)I)[4] * *(int*)&((byte*)I)[8];
-		// Indices [1] and [2] are the width and height at byte offsets 4 and 8.
-		bcd(R, ((int*)I)[1], ((int*)I)[2]);
+		int count = I->nx * I->ny;
+		bcd(R, I->nx, I->ny);
 		for (int i = 0; i < count; i++)
 		{
 			*za(R, i) = *yt(I, i);
@@ -845,8 +843,8 @@ internal partial class Module1
 	internal unsafe static bool F2UCToF2D(ea* I, ed* R)
 	{
 		bool result = true;
-		int count = *(int*)&((byte*)I)[4] * *(int*)&((byte*)I)[8];
-		bce(R, ((int*)I)[1], ((int*)I)[2]);
+		int count = I->nx * I->ny;
+		bce(R, I->nx, I->ny);
 		for (int i = 0; i < count; i++)
 		{
 			*zg(R, i) = *yt(I, i);
@@ -858,8 +856,8 @@ internal partial class Module1
 	internal unsafe static bool F2UCToF2CX(ea* I, ee* R)
 	{
 		bool result = true;
-		int count = *(int*)&((byte*)I)[4] * *(int*)&((byte*)I)[8];
-		bcf(R, ((int*)I)[1], ((int*)I)[2]);
+		int count = I->nx * I->ny;
+		bcf(R, I->nx, I->ny);
 		for (int i = 0; i < count; i++)
 		{
 			// Pixels become complex values with a zero imaginary part.
@@ -871,8 +869,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2DtoF2UC(ed* I, ea* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bcg(R, iDimX, iDimY);
 		double max = -double.MaxValue;
@@ -899,8 +897,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2DtoF2I(ed* I, eb* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bcd(R, iDimX, iDimY);
 		double value;
@@ -925,8 +923,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2FtoF2I(ec* I, eb* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bcd(R, iDimX, iDimY);
 		float value;
@@ -949,8 +947,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2FtoF2UC(ec* I, ea* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bcg(R, iDimX, iDimY);
 		float max = -float.MaxValue;
@@ -978,8 +976,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2FtoF2D(ec* I, ed* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bce(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
@@ -992,8 +990,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2DToF2CX(ed* I, ee* R)
 	{
-		int count = *(int*)&((byte*)I)[4] * *(int*)&((byte*)I)[8];
-		bcf(R, *(int*)&((byte*)I)[4], *(int*)&((byte*)I)[8]);
+		int count = I->nx * I->ny;
+		bcf(R, I->nx, I->ny);
 		for (int i = 0; i < count; i++)
 		{
 			wq(zi(R, i), *zg(I, i), 0.0);
@@ -1004,8 +1002,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2DtoF2F(ed* I, ec* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bch(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
@@ -1018,8 +1016,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2ItoF2UC(eb* I, ea* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bcg(R, iDimX, iDimY);
 		// The starting bounds are the int limits, so any int element replaces them.
@@ -1052,8 +1050,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2ItoF2D(eb* I, ed* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bce(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
@@ -1066,8 +1064,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2ItoF2F(eb* I, ec* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bch(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
@@ -1080,8 +1078,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool F2UCtoF2F(ea* I, ec* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		bch(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
@@ -1094,8 +1092,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool GetRe(ee* I, ed* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		Resize(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
@@ -1108,8 +1106,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool GetIm(ee* I, ed* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		Resize(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
@@ -1122,8 +1120,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool GetMod(ee* I, ed* R)
 	{
-		int iDimX = *(int*)&((byte*)I)[4];
-		int iDimY = *(int*)&((byte*)I)[8];
+		int iDimX = I->nx;
+		int iDimY = I->ny;
 		int count = iDimX * iDimY;
 		Resize(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)

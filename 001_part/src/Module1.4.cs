@@ -9,21 +9,21 @@ using System.Windows.Media.Imaging;
 partial class Module1
 {
     /// <summary>
-    /// Splits a System.Drawing bitmap into per-pixel R, G, B and grey float arrays, row by row with
+    /// Splits a System.Drawing bitmap into per-pixel R, G, B and grey byte planes, row by row with
     /// no row padding in the output, so index = row * Width + column. Returns true for 8bpp
     /// indexed, otherwise whether any pixel had unequal channels.
     /// </summary>
-    static internal unsafe bool BmpToF2UC(Bitmap bmp, float* IM, float* IR, float* IG, float* IB)
+    static internal unsafe bool BmpToF2UC(Bitmap bmp, ref F2UC IM, ref F2UC IR, ref F2UC IG, ref F2UC IB)
     {
         BitmapData bmpData = null;
 
         int Width = bmp.Width;
         int Height = bmp.Height;
         Rectangle rect = new Rectangle(0, 0, Width, Height);
-        Resize(IR, Width, Height);
-        Resize(IG, Width, Height);
-        Resize(IB, Width, Height);
-        Resize(IM, Width, Height);
+        IR.Resize(Width, Height);
+        IG.Resize(Width, Height);
+        IB.Resize(Width, Height);
+        IM.Resize(Width, Height);
         // The copy below spans Stride * Height bytes, which can be larger than Width * bytes per
         // pixel because each row is padded; offsets therefore step by Stride per row.
         bmpData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
@@ -115,7 +115,7 @@ partial class Module1
             {
                 // Integer division truncates, e.g. 10 + 20 + 31 = 61 gives 20.
                 int tot = (int)IR[i] + (int)IG[i] + (int)IB[i];
-                IM[i] = (float)(tot/3);
+                IM[i] = (byte)(tot/3);
             }
         }
         else
@@ -132,7 +132,7 @@ partial class Module1
     /// <summary>
     /// Loads the file into a bitmap and converts it; returns false when the file does not exist.
     /// </summary>
-    static internal unsafe bool BmpToF2UC(string fnIN, float* IM, float* IR, float* IG, float* IB)
+    static internal unsafe bool BmpToF2UC(string fnIN, ref F2UC IM, ref F2UC IR, ref F2UC IG, ref F2UC IB)
     {
         FileStream fs=null;
 
@@ -142,11 +142,11 @@ partial class Module1
         // The stream is closed right after the bitmap is built from it.
         fs.Close();
 
-        return BmpToF2UC(bmp, IM, IR, IG, IB);
+        return BmpToF2UC(bmp, ref IM, ref IR, ref IG, ref IB);
     }
 
     //isrgb is set when the source pixel format is true color.
-    static internal unsafe bool BitmapToF2UC(string fn, float* IM, float* IR, float* IG, float* IB, bool* isrgb)
+    static internal unsafe bool BitmapToF2UC(string fn, ref F2UC IM, ref F2UC IR, ref F2UC IG, ref F2UC IB, bool* isrgb)
     {
         int x, i;
         Bitmap bmp=null;
@@ -187,10 +187,10 @@ partial class Module1
         Width = bmp.Width;
         Height = bmp.Height;
         Rectangle rect = new Rectangle(0, 0, Width, Height);
-        Resize(IR, Width, Height);
-        Resize(IG, Width, Height);
-        Resize(IB, Width, Height);
-        Resize(IM, Width, Height);
+        IR.Resize(Width, Height);
+        IG.Resize(Width, Height);
+        IB.Resize(Width, Height);
+        IM.Resize(Width, Height);
         bmpData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
         IntPtr ptrFirstPixel = bmpData.Scan0;
         FileBytes = new byte[bmpData.Stride * bmpData.Height];
@@ -292,7 +292,7 @@ partial class Module1
         for (i = 0; i < len; i++)
         {
             int tot = (int)IR[i] + (int)IG[i] + (int)IB[i];
-            IM[i] = (float)(tot / 3);
+            IM[i] = (byte)(tot / 3);
         }
 
         return true;
@@ -303,7 +303,7 @@ partial class Module1
     /// indexed, 210 for 24/32 bit colour, 201 for Gray16, 202 for Gray32Float. Returns false and
     /// leaves Type unset for any other format.
     /// </summary>
-    static internal unsafe bool BitmapSourceToFDA(BitmapSource bitmapSource, float* IM, float* IR, float* IG, float* IB, ushort* II, int* IF, int* Type)
+    static internal unsafe bool BitmapSourceToFDA(BitmapSource bitmapSource, ref F2UC IM, ref F2UC IR, ref F2UC IG, ref F2UC IB, ref F2I II, ref F2F IF, int* Type)
     {
         int i, Width, Height, len;
         byte[] pixels8 = null;
@@ -321,10 +321,10 @@ partial class Module1
             // Stride is passed as Width, so the buffer has exactly Width * Height bytes with no
             // row padding.
             bitmapSource.CopyPixels(pixels8, Width, 0);
-            Resize(IM, Width, Height);
-            Resize(IR, Width, Height);
-            Resize(IG, Width, Height);
-            Resize(IB, Width, Height);
+            IM.Resize(Width, Height);
+            IR.Resize(Width, Height);
+            IG.Resize(Width, Height);
+            IB.Resize(Width, Height);
             for (i = 0; i < len; i++)
             {
                 IM[i] = pixels8[i];
@@ -338,10 +338,10 @@ partial class Module1
         {
             pixels24 = new byte[len * 3];
             bitmapSource.CopyPixels(pixels24, Width * 3, 0);
-            Resize(IM, Width, Height);
-            Resize(IR, Width, Height);
-            Resize(IG, Width, Height);
-            Resize(IB, Width, Height);
+            IM.Resize(Width, Height);
+            IR.Resize(Width, Height);
+            IG.Resize(Width, Height);
+            IB.Resize(Width, Height);
             int o = 0;
             // The loop body advances i twice more per pixel, so each iteration consumes three
             // bytes and o counts pixels.
@@ -352,7 +352,7 @@ partial class Module1
                 IB[o] = pixels24[i];
                 // Truncated mean, e.g. 100, 101, 102 gives 101.
                 int off = ((int)IB[o] + (int)IG[o] + (int)IR[o]) / 3;
-                IM[o] = (float)off;
+                IM[o] = (byte)off;
                 o++;
             }
             *Type = 210;
@@ -363,10 +363,10 @@ partial class Module1
             // of each pixel in either format.
             pixels24 = new byte[len * 3];
             bitmapSource.CopyPixels(pixels24, Width * 3, 0);
-            Resize(IM, Width, Height);
-            Resize(IR, Width, Height);
-            Resize(IG, Width, Height);
-            Resize(IB, Width, Height);
+            IM.Resize(Width, Height);
+            IR.Resize(Width, Height);
+            IG.Resize(Width, Height);
+            IB.Resize(Width, Height);
             int o = 0;
             for (i = 0; i < len*3; i++)
             {
@@ -374,7 +374,7 @@ partial class Module1
                 IG[o] = pixels24[i]; i++;
                 IB[o] = pixels24[i];
                 int off = ((int)IB[o] + (int)IG[o] + (int)IR[o]) / 3;
-                IM[o] = (float)off;
+                IM[o] = (byte)off;
                 o++;
             }
             *Type = 210;
@@ -383,10 +383,10 @@ partial class Module1
         {
             pixels32 = new byte[len * 4];
             bitmapSource.CopyPixels(pixels32, Width * 4, 0);
-            Resize(IM, Width, Height);
-            Resize(IR, Width, Height);
-            Resize(IG, Width, Height);
-            Resize(IB, Width, Height);
+            IM.Resize(Width, Height);
+            IR.Resize(Width, Height);
+            IG.Resize(Width, Height);
+            IB.Resize(Width, Height);
             int o = 0;
             // Each iteration reads three bytes and the loop increment skips the fourth, so i
             // advances four per pixel.
@@ -396,7 +396,7 @@ partial class Module1
                 IG[o] = pixels32[i]; i++;
                 IB[o] = pixels32[i]; i++;  //skip the fourth byte
                 int off = ((int)IB[o] + (int)IG[o] + (int)IR[o]) / 3;
-                IM[o] = (float)off;
+                IM[o] = (byte)off;
                 o++;
             }
             *Type = 210;
@@ -406,17 +406,17 @@ partial class Module1
             pixels16 = new ushort[len];
             bitmapSource.CopyPixels(pixels16, Width * 2, 0);
             // The raw 16-bit values are kept in II as well as reduced into the float arrays.
-            Resize(II, Width, Height);
-            Resize(IM, Width, Height);
-            Resize(IR, Width, Height);
-            Resize(IG, Width, Height);
-            Resize(IB, Width, Height);
+            II.Resize(Width, Height);
+            IM.Resize(Width, Height);
+            IR.Resize(Width, Height);
+            IG.Resize(Width, Height);
+            IB.Resize(Width, Height);
             for (i = 0; i < len; i++)
             {
                 II[i] = pixels16[i];
             }
             // The reduced values land in IR and are then copied to the other three arrays.
-            F2ItoF2UC(II, IR);  //we will consider this greyscale.
+            F2ItoF2UC(ref II, ref IR);  //we will consider this greyscale.
             for (i = 0; i < len; i++)
             {
                 IG[i] = IR[i];
@@ -429,18 +429,18 @@ partial class Module1
         {
             pixels32f = new float[len];
             bitmapSource.CopyPixels(pixels32f, Width * 4, 0);
-            Resize(IF, Width, Height);
-            Resize(IM, Width, Height);
-            Resize(IR, Width, Height);
-            Resize(IG, Width, Height);
-            Resize(IB, Width, Height);
+            IF.Resize(Width, Height);
+            IM.Resize(Width, Height);
+            IR.Resize(Width, Height);
+            IG.Resize(Width, Height);
+            IB.Resize(Width, Height);
             for (i = 0; i < len; i++)
             {
                 // Each float sample is truncated to an int before the reduction into IR, so
                 // fractional parts are lost.
                 IF[i] = (int)(double)pixels32f[i];
             }
-            F2FtoF2UC(IF, IR);  //we will consider this greyscale.
+            F2FtoF2UC(ref IF, ref IR);  //we will consider this greyscale.
             for (i = 0; i < len; i++)
             {
                 IG[i] = IR[i];

@@ -202,11 +202,11 @@ internal partial class Module1
 
         int horIN, verIN;
 
-        // Reads the second and third int stored at the start of IM0R, scaled by s; the result is
+        // Reads the width and height of IM0R, scaled by s; the result is
         // then divided by fact like the offsets, so fact 2 halves both the target size and the
         // shift.
-        horIN = (int)((*((int*)IM0R + 1)) * (s));
-        verIN = (int)((*((int*)IM0R + 2)) * (s));
+        horIN = (int)(IM0R->nx * (s));
+        verIN = (int)(IM0R->ny * (s));
 
         MiseAEchelle(IM0R, IMR, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1, (byte)64);
         MiseAEchelle(IM0G, IMG, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1, (byte)64);
@@ -248,8 +248,8 @@ internal partial class Module1
     {
         int horIN, verIN;
 
-        horIN = (int)((*((int*)IM0R + 1)) * (s));
-        verIN = (int)((*((int*)IM0R + 2)) * (s));
+        horIN = (int)(IM0R->nx * (s));
+        verIN = (int)(IM0R->ny * (s));
 
         // Unlike F2UCPourAffichage, this neither resizes the destination buffers nor applies a
         // colour table, so IMR, IMG and IMB must already be sized by the caller.

@@ -98,9 +98,9 @@ unsafe partial class Module1
         if (PI0.h + PI2.h != R.h) return false;
 
         MiseAEchelle(ref PI0, ref R, 0, 0, -1, -1, 0, PI0.w, 0, PI0.h, 64);
-        MiseAEchelle(ref PI1, ref R, PI1.w, 0, -1, -1, PI1.w, -1, 0, PI1.h, 64);
-        MiseAEchelle(ref PI2, ref R, 0, PI2.h, -1, -1, 0, PI2.w, PI2.h, -1, 64);
-        MiseAEchelle(ref PI3, ref R, PI3.w, PI3.h, -1, -1, PI3.w, -1, PI3.h, -1, 64);
+        MiseAEchelle(ref PI1, ref R, PI0.w, 0, -1, -1, PI0.w, -1, 0, PI1.h, 64);
+        MiseAEchelle(ref PI2, ref R, 0, PI0.h, -1, -1, 0, PI2.w, PI0.h, -1, 64);
+        MiseAEchelle(ref PI3, ref R, PI2.w, PI1.h, -1, -1, PI2.w, -1, PI1.h, -1, 64);
 
         return true;
     }

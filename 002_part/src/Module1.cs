@@ -293,144 +293,6 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static XmlNodeList GetTag(XmlDocument doc, string TagName)
-    {
-        XmlNodeList list = null;
-        try
-        {
-            list = doc.GetElementsByTagName(TagName);
-        }
-        catch (XmlException)
-        {
-        }
-        return list;
-    }
-
-    internal static string GetAttribute(XmlNode elem, string AttributeName)
-    {
-        string value = "";
-        try
-        {
-            // A missing attribute makes the indexer return null, so the NullReferenceException is
-            // caught and the result is "".
-            value = elem.Attributes[AttributeName].Value.ToString();
-        }
-        catch (NullReferenceException)
-        {
-        }
-        return value;
-    }
-
-    internal static int GetIntFromStr(string str)
-    {
-        int value = 0;
-        // Uses French number formatting (comma decimal separator), matching the files written
-        // below; a parse failure gives 0.
-        int.TryParse(str, NumberStyles.Any, CultureInfo.CreateSpecificCulture("fr-FR"), out value);
-        return value;
-    }
-
-    internal static double GetDoubleFromStr(string str)
-    {
-        double value = 0d;
-        double.TryParse(str, NumberStyles.Any, CultureInfo.CreateSpecificCulture("fr-FR"), out value);
-        return value;
-    }
-
-    internal static string GetStrFromTagAttribute(XmlDocument doc, string TagName, string AttributeName)
-    {
-        // Reads only the first matching element; with no match the [0] index on the list gives
-        // null.
-        return GetAttribute(GetTag(doc, TagName)[0], AttributeName);
-    }
-
-    internal static int GetIntFromTagAttribute(XmlDocument doc, string TagName, string AttributeName)
-    {
-        return GetIntFromStr(GetStrFromTagAttribute(doc, TagName, AttributeName));
-    }
-
-    internal static double GetDoubleFromTagAttribute(XmlDocument doc, string TagName, string AttributeName)
-    {
-        return GetDoubleFromStr(GetStrFromTagAttribute(doc, TagName, AttributeName));
-    }
-
-    internal static int RawType(string fnIN, int W, int H, int Z)
-    {
-        if (!File.Exists(fnIN))
-        {
-            return 0;
-        }
-        // W must be positive, but H and Z may be zero here.
-        if (W <= 0 || H < 0 || Z < 0)
-        {
-            return 0;
-        }
-        int type = 0;
-        BinaryReader reader = null;
-        try
-        {
-            FileStream stream = File.Open(fnIN, FileMode.Open);
-            reader = new BinaryReader(stream);
-            // Bytes per voxel, derived from file length; e.g. a 2,000,000 byte file with
-            // 100x100x100 gives 2. The product W*H*Z is int and a zero H or Z passes the guard
-            // above and divides by zero.
-            type = (int)reader.BaseStream.Length / (W * H * Z);
-        }
-        catch (EndOfStreamException)
-        {
-            if (reader != null)
-            {
-                reader.Close();
-            }
-        }
-        if (reader != null)
-        {
-            reader.Close();
-        }
-        return type;
-    }
-
-    /// <summary>
-    /// Reads the dimensions from a name shaped like "base-W-H-D": each Substring keeps the leading
-    /// '-', which parses as a minus sign, hence the sign flips below.
-    /// </summary>
-    internal static int RawType(string fnIN)
-    {
-        string name = Path.GetFileNameWithoutExtension(fnIN);
-        int width;
-        int height;
-        int depth;
-        try
-        {
-            // With fewer than three '-' separators LastIndexOf returns -1 and Substring throws,
-            // which is reported as type 0.
-            depth = GetIntFromStr(name.Substring(name.LastIndexOf('-')));
-            name = name.Substring(0, name.LastIndexOf('-'));
-            height = GetIntFromStr(name.Substring(name.LastIndexOf('-')));
-            name = name.Substring(0, name.LastIndexOf('-'));
-            width = GetIntFromStr(name.Substring(name.LastIndexOf('-')));
-        }
-        catch (ArgumentOutOfRangeException)
-        {
-            return 0;
-        }
-        // The '-' prefix makes every parsed size negative; negating restores the real value, e.g.
-        // "-128" becomes 128.
-        if (width < 0)
-        {
-            width = -width;
-        }
-        if (height < 0)
-        {
-            height = -height;
-        }
-        if (depth < 0)
-        {
-            depth = -depth;
-        }
-        return RawType(fnIN, width, height, depth);
-    }
-
     private static string RawFileName(string fnOUT, int width, int height, int depth)
     {
         string directory = Path.GetDirectoryName(fnOUT);
@@ -642,35 +504,6 @@ internal unsafe partial class Module1
         return true;
     }
 
-    internal static int TiffMPGetZ(string fn)
-    {
-        if (!File.Exists(fn))
-        {
-            return 0;
-        }
-        FileStream stream = File.Open(fn, FileMode.Open, FileAccess.Read);
-        TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-        int count = decoder.Frames.Count;
-        stream.Close();
-        return count;
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool TiffMPGetWHZ(string fn, int* W, int* H, int* Z)
-    {
-        if (!File.Exists(fn))
-        {
-            return false;
-        }
-        FileStream stream = File.Open(fn, FileMode.Open, FileAccess.Read);
-        TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-        *W = (int)decoder.Frames[0].Width;
-        *H = (int)decoder.Frames[0].Height;
-        *Z = decoder.Frames.Count;
-        stream.Close();
-        return true;
-    }
-
     /// <summary>
     /// Decodes one frame of a multi-page TIFF into the four grids; returns the frame count, 0 for a
     /// missing or empty file, or -10 for a Gray16 frame.
@@ -810,62 +643,6 @@ internal unsafe partial class Module1
             return false;
         }
         return BmpToV2UC(bitmap, IM, IR, IG, IB);
-    }
-
-    internal static int* BmpToI(string fnIN, int* W, int* H)
-    {
-        if (!File.Exists(fnIN))
-        {
-            return null;
-        }
-        FileStream stream = null;
-        Bitmap bitmap = null;
-        try
-        {
-            stream = File.Open(fnIN, FileMode.Open, FileAccess.Read, FileShare.Read);
-            try
-            {
-                // Same TIFF-then-System.Drawing loading as the BmpToV2UC file overload.
-                TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-                if (decoder.Frames.Count < 1)
-                {
-                    stream.Close();
-                    return null;
-                }
-                BitmapSource frame = decoder.Frames[0];
-                MemoryStream memory = new MemoryStream();
-                BitmapEncoder encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(frame));
-                encoder.Save(memory);
-                memory.Seek(0L, SeekOrigin.Begin);
-                bitmap = new Bitmap(memory);
-                stream.Close();
-            }
-            catch (FileFormatException)
-            {
-                bitmap = new Bitmap(stream);
-                stream.Close();
-            }
-        }
-        catch (ArgumentException)
-        {
-            return null;
-        }
-        catch (IOException)
-        {
-            return null;
-        }
-        catch (OutOfMemoryException)
-        {
-            stream.Close();
-            return null;
-        }
-        catch (FileFormatException)
-        {
-            stream.Close();
-            return null;
-        }
-        return BmpToI(bitmap, W, H);
     }
 
     /// <summary>
@@ -1017,31 +794,6 @@ internal unsafe partial class Module1
             }
         }
         writer.Close();
-    }
-
-    /// <summary>
-    /// Returns the line following the first "NEWTITRE" marker, or "" if there is no marker or no
-    /// file.
-    /// </summary>
-    internal static string LectureTITRECUR(string fn)
-    {
-        if (File.Exists(fn))
-        {
-            StreamReader reader = new StreamReader(fn);
-            string line = reader.ReadLine();
-            while (line != null)
-            {
-                if (line == "NEWTITRE")
-                {
-                    string title = reader.ReadLine();
-                    reader.Close();
-                    return title;
-                }
-                line = reader.ReadLine();
-            }
-            reader.Close();
-        }
-        return "";
     }
 
     /// <summary>

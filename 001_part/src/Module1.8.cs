@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+
+/// <summary>
+/// The normalisation, volume display and image file functions that Module1_1.cs and Module1.6.cs
+/// call.
+/// </summary>
+internal unsafe partial class Module1
+{
+    /// <summary>
+    /// Stretches I into R so that the grey level below which tvLow / 10^power of the pixels lie
+    /// maps to 0 and the level above which tvHigh / 10^power of them lie maps to 255, clamped; with
+    /// power 6 the thresholds are parts per million, and 0 keeps the minimum and maximum. Equal
+    /// bounds give a scale of 0, as in F2ItoF2UC.
+    /// </summary>
+    internal static bool MinMaxNormalisation(ref ea I, ref ea R, int power, int tvLow, int tvHigh)
+    {
+        int x;
+        int n = I.w * I.h;
+        int[] histo = new int[256];
+
+        bcg(ref R, I.w, I.h);
+        for (x = 0; x < n; x++) histo[I.v[x]]++;
+
+        double part = n / Math.Pow(10.0, power);
+        int low = 0, high = 255, count = 0;
+        while (low < 255 && count + histo[low] <= tvLow * part) count += histo[low++];
+        count = 0;
+        while (high > 0 && count + histo[high] <= tvHigh * part) count += histo[high--];
+
+        double scale = 0.0;
+        if (high > low) scale = 255.0 / (high - low);
+        for (x = 0; x < n; x++)
+        {
+            double value = scale * (I.v[x] - low);
+            R.v[x] = (byte)(value < 0.0 ? 0.0 : value > 255.0 ? 255.0 : value);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Shows slice Plan3D (clamped) of the volume across axis Axe3D (0: the z slice, nx by ny; 1:
+    /// the y slice, nx by nz; 2: the x slice, ny by nz) as F2UCPourAffichage shows a plane: IM is
+    /// WB / fAcc by HB / fAcc, the slice is scaled and shifted into it on a background of 64.
+    /// </summary>
+    internal static bool F3UCPourAffichage(ef* VOL, ea* IM, int WB, int HB, int Plan3D, int Axe3D,
+                                           int decalX, int decalY, double scale, int fAcc)
+    {
+        int x, y;
+        int depth = Axe3D == 1 ? VOL->ny : Axe3D == 2 ? VOL->nx : VOL->nz;
+        if (Plan3D > depth - 1) Plan3D = depth - 1;
+        if (Plan3D < 0) Plan3D = 0;
+
+        ea slice = default(ea);
+        if (Axe3D == 1) Resize(&slice, VOL->nx, VOL->nz);
+        else if (Axe3D == 2) Resize(&slice, VOL->ny, VOL->nz);
+        else Resize(&slice, VOL->nx, VOL->ny);
+        for (y = 0; y < slice.ny; y++)
+        {
+            for (x = 0; x < slice.nx; x++)
+            {
+                if (Axe3D == 1) slice[y, x] = *zk(VOL, y, Plan3D, x);
+                else if (Axe3D == 2) slice[y, x] = *zk(VOL, y, x, Plan3D);
+                else slice[y, x] = *zk(VOL, Plan3D, y, x);
+            }
+        }
+
+        bcg(IM, WB / fAcc, HB / fAcc);
+        int horIN = (int)(slice.nx * scale);
+        int verIN = (int)(slice.ny * scale);
+        MiseAEchelle(&slice, IM, decalX / fAcc, decalY / fAcc, horIN / fAcc, verIN / fAcc, 0, -1, 0, -1, (byte)64);
+        cdr(slice.pix);
+        return true;
+    }
+
+    internal static bool F3UCPourAffichage(ef* VOL, ea* IMR, ea* IMG, ea* IMB, int WB, int HB, int Plan3D, int Axe3D,
+                                           int decalX, int decalY, double scale, int fAcc)
+    {
+        F3UCPourAffichage(VOL, IMR, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);
+        F3UCPourAffichage(VOL, IMG, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);
+        F3UCPourAffichage(VOL, IMB, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);
+        return true;
+    }
+
+    /// <summary>
+    /// Reads the image file into the three colour planes and the grey plane; false when the file
+    /// is missing or its format is not read.
+    /// </summary>
+    internal static bool LoadRGBF2UC_2(string fn, ref ea IR, ref ea IG, ref ea IB, ref ea I)
+    {
+        bool isrgb;
+        return BitmapToF2UC(fn, ref I, ref IR, ref IG, ref IB, &isrgb);
+    }
+
+    /// <summary>
+    /// Writes the three planes as PNG or TIFF when the file name ends so, as BMP otherwise.
+    /// </summary>
+    internal static bool SaveRGBF2UC_2(ref ea IR, ref ea IG, ref ea IB, string fn)
+    {
+        string ext = Path.GetExtension(fn).ToLowerInvariant();
+        fixed (ea* pr = &IR) fixed (ea* pg = &IG) fixed (ea* pb = &IB)
+        {
+            if (ext == ".png") return F2UCToPng(pr, pg, pb, fn);
+            if (ext == ".tif" || ext == ".tiff") return F2UCToTif(pr, pg, pb, fn);
+        }
+        return F2UCToBmp(ref IR, ref IG, ref IB, fn);
+    }
+
+    /// <summary>
+    /// The grey plane of the image file as a complex plane with a zero imaginary part.
+    /// </summary>
+    internal static bool LoadF2CX_2(string fn, ref ee I)
+    {
+        ea R = default(ea), G = default(ea), B = default(ea), M = default(ea);
+        bool result = LoadRGBF2UC_2(fn, ref R, ref G, ref B, ref M);
+        if (result)
+        {
+            fixed (ee* c = &I) F2UCToF2CX(&M, c);
+        }
+        cdr(R.pix);
+        cdr(G.pix);
+        cdr(B.pix);
+        cdr(M.pix);
+        return result;
+    }
+}
