@@ -939,7 +939,7 @@ internal partial class Module1
 			{
 				value = -2.1474836E+09f;
 			}
-			*za(R, i) = (int)value;
+			*za(R, i) = (int)Math.Min(value, 2147483647.0);
 		}
 		return true;
 	}

@@ -1128,9 +1128,9 @@ internal partial class Module1
             kh = ((double)HEIGHTIN) / *Hn;
             kz = ((double)DEPTHIN) / *Zn;
             *Wn = ((int)(WIDTHIN / kz));
-            *X = -(Out->nx - *Wn) / 2;
+            *X = (Out->nx - *Wn) / 2;
             *Hn = ((int)(HEIGHTIN / kz));
-            *Y = -(Out->ny - *Hn) / 2;
+            *Y = (Out->ny - *Hn) / 2;
             if (WIDTHIN >= HEIGHTIN && WIDTHIN >= DEPTHIN)
             {
                 *Wn = Out->nx;
