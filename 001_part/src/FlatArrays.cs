@@ -94,7 +94,6 @@ internal unsafe struct ed
     internal int h => ny;
     internal ed v => this;
     internal ref double this[int i] => ref pix[i];
-    internal ref double this[int y, int x] => ref pix[y * nx + x];
 }
 
 internal unsafe struct ee
