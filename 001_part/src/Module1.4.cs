@@ -405,7 +405,7 @@ partial class Module1
         {
             pixels16 = new ushort[len];
             bitmapSource.CopyPixels(pixels16, Width * 2, 0);
-            // The raw 16-bit values are kept in II as well as reduced into the float arrays.
+            // The raw 16-bit values are kept in II as well as reduced into the byte planes.
             II.Resize(Width, Height);
             IM.Resize(Width, Height);
             IR.Resize(Width, Height);
