@@ -133,7 +133,7 @@ public unsafe class ConversionTests
     }
 
     [Fact]
-    public void ThreeDToIntClampsNegativesToZero()
+    public void ThreeDToIntKeepsNegatives()
     {
         eh f = default;
         ei d = default;
@@ -141,11 +141,41 @@ public unsafe class ConversionTests
         f.Resize(2, 1, 1);
         f[0] = -5f; f[1] = 7.9f;
         Assert.True(F3FtoF3D(&f, &d));
-        d.pix[0] = -1e6;
+        d.pix[0] = -1.9;
         Assert.True(F3FtoF3I(&f, &fi));
         Assert.True(F3DtoF3I(&d, &di));
-        Assert.Equal(new[] { 0, 7 }, Read(fi.pix, 2));
-        Assert.Equal(new[] { 0, 7 }, Read(di.pix, 2));
+        Assert.Equal(new[] { -5, 7 }, Read(fi.pix, 2));
+        Assert.Equal(new[] { -1, 7 }, Read(di.pix, 2));
+    }
+
+    [Fact]
+    public void AllNegativeInputsKeepTheirOwnMaximum()
+    {
+        eh f = default;
+        ef u = default;
+        f.Resize(1, 1, 3);
+        f[0] = -8; f[1] = -4; f[2] = -6;
+        Assert.True(F3FtoF3UC(&f, &u));
+        Assert.Equal(new byte[] { 0, 255, 127 }, Read(u.pix, 3));
+
+        ed n = TestData.Doubles(3, 1, -4, -3, -2);
+        Assert.True(NormEntre0et1(&n));
+        Assert.Equal(new[] { 0, 0.5, 1 }, TestData.Values(n));
+        ed same = TestData.Doubles(2, 1, -3, -3);
+        Assert.False(NormEntre0et1(&same));
+
+        ed re = TestData.Doubles(2, 1, -5, -1);
+        ee c = default;
+        ej c3 = default;
+        ef a = default;
+        a.Resize(2, 1, 1);
+        Assert.True(F2DToF2CX(&re, &c));
+        Assert.True(F3UCToF3CX(&a, &c3));
+        c3.pix[0].re = -5; c3.pix[1].re = -1;
+        double min, max, min3, max3;
+        Assert.True(GetMinMaxCompX(&c, &min, &max));
+        Assert.True(GetMinMaxCompX(&c3, &min3, &max3));
+        Assert.Equal((-5.0, -1.0, -5.0, -1.0), (min, max, min3, max3));
     }
 
     [Fact]

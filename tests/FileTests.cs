@@ -292,7 +292,11 @@ public unsafe class FileTests
     public void RawTypeGivesZeroForMissingFilesBadSizesOrNamesWithoutWHZ()
     {
         string dir = TestData.TempFolder(), two = Path.Combine(dir, "vol-3-2.raw");
+        string noZ = Path.Combine(dir, "vol-3-2-final.raw");
         File.WriteAllBytes(two, new byte[12]);
+        File.WriteAllBytes(noZ, new byte[12]);
+        Assert.Equal(0, Module1.RawType(two, 3, 0, 2));
+        Assert.Equal(0, Module1.RawType(noZ));
         Assert.Equal(0, Module1.RawType(Path.Combine(dir, "no-3-2-2.raw")));
         Assert.Equal(0, Module1.RawType(Path.Combine(dir, "no.raw"), 3, 2, 2));
         Assert.Equal(0, Module1.RawType(two, 0, 2, 2));

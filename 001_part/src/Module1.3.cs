@@ -17,10 +17,7 @@ internal partial class Module1
         width = I->nx;
         height = I->ny;
         nbre = width * height;
-        // The running maximum starts at the smallest positive normal double, not at a negative
-        // value, so an image whose values are all zero or negative keeps this start value as its
-        // maximum.
-        VMAX = 2.2250738585072014E-308;
+        VMAX = -1.7976931348623157E+308;
         VMIN = double.MaxValue;
         i = 0;
         while (i < nbre)
@@ -402,9 +399,7 @@ internal partial class Module1
         depth = I->nz;
         nbre = width * height * depth;
         Module1.bcg(R, width, height, depth);
-        // The maximum starts at the smallest positive normal float, so volumes with no positive
-        // values keep this start value as their maximum.
-        maxvalue = 1.17549435E-38F;
+        maxvalue = -3.40282347E+38F;
         minvalue = 3.40282347E+38F;
         i = 0;
         while (i < nbre)
@@ -449,10 +444,8 @@ internal partial class Module1
         depth = I->nz;
         nbre = width * height * depth;
         Module1.bcd(R, width, height, depth);
-        // The clamp range runs from the smallest positive normal float up to float.MaxValue, so
-        // values at or below zero are raised to that tiny positive number and then truncate to 0.
         maxvalue = 3.40282347E+38F;
-        minvalue = 1.17549435E-38F;
+        minvalue = -3.40282347E+38F;
         i = 0;
         while (i < nbre)
         {
@@ -513,7 +506,7 @@ internal partial class Module1
         depth = I->nz;
         nbre = width * height * depth;
         Module1.bcg(R, width, height, depth);
-        maxvalue = 2.2250738585072014E-308;
+        maxvalue = -1.7976931348623157E+308;
         minvalue = 1.7976931348623157E+308;
         i = 0;
         while (i < nbre)
@@ -557,7 +550,7 @@ internal partial class Module1
         nbre = width * height * depth;
         Module1.bcd(R, width, height, depth);
         maxvalue = 1.7976931348623157E+308;
-        minvalue = 2.2250738585072014E-308;
+        minvalue = -1.7976931348623157E+308;
         i = 0;
         while (i < nbre)
         {
@@ -686,7 +679,7 @@ internal partial class Module1
         width = I->nx;
         height = I->ny;
         nbre = width * height;
-        *VMAX = 2.2250738585072014E-308;
+        *VMAX = -1.7976931348623157E+308;
         *VMIN = 1.7976931348623157E+308;
         i = 0;
         while (i < nbre)
@@ -718,7 +711,7 @@ internal partial class Module1
         height = I->ny;
         depth = I->nz;
         nbre = width * height * depth;
-        *VMAX = 2.2250738585072014E-308;
+        *VMAX = -1.7976931348623157E+308;
         *VMIN = 1.7976931348623157E+308;
         i = 0;
         while (i < nbre)

@@ -654,9 +654,8 @@ internal partial class Module1
         {
             return (0);
         }
-        // W must be positive and H and Z non-negative; a zero H or Z passes this check but then
-        // makes the divisor zero.
-        if((W <= 0) || (H < 0) || (Z < 0))
+        // W, H and Z must all be positive, so the divisor below is never zero.
+        if((W <= 0) || (H <= 0) || (Z <= 0))
         {
             return (0);
         }
