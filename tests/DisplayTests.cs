@@ -177,8 +177,8 @@ public unsafe class DisplayTests
         ea r = TestData.Bytes(2, 2, 200, 200, 200, 0), g = TestData.Bytes(2, 2, 100, 100, 100, 255), b = TestData.Bytes(2, 2, 0, 0, 0, 50);
         Bitmap output = F2UCToBmpWithCompose(bmp, &r, &g, &b, 128);
         Assert.Equal(new Size(2, 2), output.Size);
-        Assert.Equal(Color.FromArgb(49, 100, 150).ToArgb(), output.GetPixel(1, 0).ToArgb());
-        Assert.Equal(Color.FromArgb(74, 177, 49).ToArgb(), output.GetPixel(1, 1).ToArgb());
+        Assert.Equal(Color.FromArgb(150, 100, 49).ToArgb(), output.GetPixel(1, 0).ToArgb());
+        Assert.Equal(Color.FromArgb(49, 177, 74).ToArgb(), output.GetPixel(1, 1).ToArgb());
     }
 
     [Theory]

@@ -28,7 +28,7 @@ public unsafe class FileTests
     static Bitmap Colour(PixelFormat pf)
     {
         var bmp = new Bitmap(3, 2, pf);
-        for (int i = 0; i < 6; i++) bmp.SetPixel(i % 3, i / 3, Color.FromArgb(B[i], G[i], R[i]));
+        for (int i = 0; i < 6; i++) bmp.SetPixel(i % 3, i / 3, Color.FromArgb(R[i], G[i], B[i]));
         return bmp;
     }
 
@@ -285,7 +285,20 @@ public unsafe class FileTests
         }
         string plain = Path.Combine(dir, "plain.raw");
         Assert.True(Module1.V3UIToRaw(&g, plain, false));
-        Assert.Equal(4, Module1.RawType(plain, 3, 2, 2));
+        using (File.OpenRead(plain))
+            Assert.Equal(4, Module1.RawType(plain, 3, 2, 2));
+
+        // A bare file name stays in the current folder.
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = dir;
+        try
+        {
+            Assert.True(Module1.V3DToRaw(&b, "bare1.raw", true));
+            Assert.True(Module1.V3DToRaw(&f, "bare2.raw", true));
+        }
+        finally { Environment.CurrentDirectory = cwd; }
+        Assert.Equal(8, Module1.RawType(Path.Combine(dir, "bare1-3-2-2.raw")));
+        Assert.Equal(8, Module1.RawType(Path.Combine(dir, "bare2-3-2-2.raw")));
     }
 
     [Fact]

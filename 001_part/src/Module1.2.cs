@@ -727,8 +727,8 @@ internal partial class Module1
 			}
 		}
 		// Min–max stretch to 0–255. Example: inputs 10 to 60 give a scale of 5.1, so 35 maps to
-		// 127.5 and is stored as 127 after truncation.
-		double scale = 255.0 / (max - min);
+		// 127.5 and is stored as 127 after truncation. Equal elements keep a scale of 0 and give 0.
+		double scale = (max != min) ? 255.0 / (max - min) : 0.0;
 		for (int i = 0; i < iDimX; i++)
 		{
 			*(sbyte*)yk(R, i) = (sbyte)((int)(uint)(scale * (*yn(I, i) - min)) & 0xFF);
@@ -886,7 +886,7 @@ internal partial class Module1
 				min = *zg(I, i);
 			}
 		}
-		double scale = 255.0 / (max - min);
+		double scale = (max != min) ? 255.0 / (max - min) : 0.0;
 		for (int i = 0; i < count; i++)
 		{
 			*(sbyte*)yt(R, i) = (sbyte)((int)(uint)(scale * (*zg(I, i) - min)) & 0xFF);
@@ -965,7 +965,7 @@ internal partial class Module1
 				min = *zc(I, i);
 			}
 		}
-		float scale = (float)(255.0 / ((double)max - (double)min));
+		float scale = (max != min) ? (float)(255.0 / ((double)max - (double)min)) : 0.0f;
 		for (int i = 0; i < count; i++)
 		{
 			*(sbyte*)yt(R, i) = (sbyte)((int)(uint)(scale * ((double)(*zc(I, i)) - (double)min)) & 0xFF);

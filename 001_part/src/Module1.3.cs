@@ -321,9 +321,9 @@ internal partial class Module1
             }
             i += 1;
         }
-        // A constant volume makes the range zero, so this factor becomes infinity. Example: min
-        // 100 and max 355 give a factor of 1, so 355 maps to 255.
-        dynvalue = 255.000000 / (maxvalue - minvalue);
+        // A constant volume makes the range zero and keeps a factor of 0. Example: min 100 and
+        // max 355 give a factor of 1, so 355 maps to 255.
+        dynvalue = (maxvalue != minvalue) ? 255.000000 / (maxvalue - minvalue) : 0.0;
         i = 0;
         while (i < nbre)
         {
@@ -416,7 +416,7 @@ internal partial class Module1
         }
         // The range is computed in double to avoid float overflow when the bounds are far apart.
         // The factor itself is then stored as float.
-        dynvalue = ((float)((255.000000 / ((double)maxvalue - (double)minvalue))));
+        dynvalue = (maxvalue != minvalue) ? ((float)((255.000000 / ((double)maxvalue - (double)minvalue)))) : 0.0f;
         i = 0;
         while (i < nbre)
         {
@@ -521,7 +521,7 @@ internal partial class Module1
             }
             i += 1;
         }
-        dynvalue = 255.000000 / (maxvalue - minvalue);
+        dynvalue = (maxvalue != minvalue) ? 255.000000 / (maxvalue - minvalue) : 0.0;
         i = 0;
         while (i < nbre)
         {

@@ -43,12 +43,11 @@ partial class Module1
                 int off = x * bmpData.Stride;
                 for(f=0; f<Width; f++)
                 {
-                    // Three bytes per pixel; byte order within the pixel is stored straight into
-                    // IR, IG, IB in that order.
+                    // Three bytes per pixel, stored by GDI+ in blue, green, red order.
                     int xx = off + f * 3;
-                    IR[indx] = FileBytes[xx];
+                    IB[indx] = FileBytes[xx];
                     IG[indx] = FileBytes[xx + 1];
-                    IB[indx] = FileBytes[xx + 2];
+                    IR[indx] = FileBytes[xx + 2];
                     indx++; 
                 }
             }
@@ -62,11 +61,12 @@ partial class Module1
                 int off = x * bmpData.Stride;
                 for (f = 0; f < Width; f++)
                 {
-                    // Four bytes per pixel; the fourth byte is not read.
+                    // Four bytes per pixel in blue, green, red, alpha order; the fourth byte is not
+                    // read.
                     int xx = off + f * 4;
-                    IR[indx] = FileBytes[xx];
+                    IB[indx] = FileBytes[xx];
                     IG[indx] = FileBytes[xx + 1];
-                    IB[indx] = FileBytes[xx + 2];
+                    IR[indx] = FileBytes[xx + 2];
                     indx++;
                 }
             }
@@ -134,15 +134,14 @@ partial class Module1
     /// </summary>
     static internal unsafe bool BmpToF2UC(string fnIN, ref F2UC IM, ref F2UC IR, ref F2UC IG, ref F2UC IB)
     {
-        FileStream fs=null;
-
         if (!File.Exists(fnIN)) return false;
-        fs = File.Open(fnIN, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-        Bitmap bmp=new Bitmap(fs);
-        // The stream is closed right after the bitmap is built from it.
-        fs.Close();
-
-        return BmpToF2UC(bmp, ref IM, ref IR, ref IG, ref IB);
+        // GDI+ may go on reading the stream while the bitmap lives, so the stream stays open until
+        // the planes are filled; both are then released.
+        using (FileStream fs = File.Open(fnIN, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        using (Bitmap bmp=new Bitmap(fs))
+        {
+            return BmpToF2UC(bmp, ref IM, ref IR, ref IG, ref IB);
+        }
     }
 
     //isrgb is set when the source pixel format is true color.
@@ -166,8 +165,12 @@ partial class Module1
         try
         {
             fs = File.Open(fn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            bmp=new Bitmap(fs);
+            // The bitmap is built on a copy of the file in memory, which it keeps for as long as
+            // GDI+ reads from it, so the file can be closed here.
+            MemoryStream ms = new MemoryStream();
+            fs.CopyTo(ms);
             fs.Close();
+            bmp=new Bitmap(ms);
         }
         catch (Exception)
         {
@@ -182,7 +185,7 @@ partial class Module1
         if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb) supported = true;
         if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppPArgb) supported = true;
 
-        if (!supported) return false;
+        if (!supported) { bmp.Dispose(); return false; }
 
         Width = bmp.Width;
         Height = bmp.Height;
@@ -206,9 +209,9 @@ partial class Module1
                 for (f = 0; f < Width; f++)
                 {
                     int xx = off + f * 3;
-                    IR[indx] = FileBytes[xx];
+                    IB[indx] = FileBytes[xx];
                     IG[indx] = FileBytes[xx + 1];
-                    IB[indx] = FileBytes[xx + 2];
+                    IR[indx] = FileBytes[xx + 2];
                     indx++;
                 }
             }
@@ -224,9 +227,9 @@ partial class Module1
                 for (f = 0; f < Width; f++)
                 {
                     int xx = off + f * 4;
-                    IR[indx] = FileBytes[xx];
+                    IB[indx] = FileBytes[xx];
                     IG[indx] = FileBytes[xx + 1];
-                    IB[indx] = FileBytes[xx + 2];
+                    IR[indx] = FileBytes[xx + 2];
                     indx++;
                 }
             }
@@ -249,6 +252,7 @@ partial class Module1
                 }
             }
             bmp.UnlockBits(bmpData);
+            bmp.Dispose();
             return true;
         }
         if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format1bppIndexed)
@@ -280,10 +284,13 @@ partial class Module1
             // the original bitmap.
             bmp2.UnlockBits(bmp2Data);
             bmp.UnlockBits(bmpData);
+            bmp2.Dispose();
+            bmp.Dispose();
             return true;
         }
 
         bmp.UnlockBits(bmpData);
+        bmp.Dispose();
 
         int len;
         len = Width * Height;
@@ -347,9 +354,9 @@ partial class Module1
             // bytes and o counts pixels.
             for (i = 0; i < len*3; i++)
             {
-                IR[o] = pixels24[i]; i++;
+                IB[o] = pixels24[i]; i++;
                 IG[o] = pixels24[i]; i++;
-                IB[o] = pixels24[i];
+                IR[o] = pixels24[i];
                 // Truncated mean, e.g. 100, 101, 102 gives 101.
                 int off = ((int)IB[o] + (int)IG[o] + (int)IR[o]) / 3;
                 IM[o] = (byte)off;
@@ -359,8 +366,7 @@ partial class Module1
         }
         else if (bitmapSource.Format == PixelFormats.Rgb24)
         {
-            // Same loop as Bgr24; bytes are stored in source order, so IR receives the first byte
-            // of each pixel in either format.
+            // Red comes first in this format, so IR receives the first byte of each pixel.
             pixels24 = new byte[len * 3];
             bitmapSource.CopyPixels(pixels24, Width * 3, 0);
             IM.Resize(Width, Height);
@@ -392,9 +398,9 @@ partial class Module1
             // advances four per pixel.
             for (i = 0; i < len*4; i++)
             {
-                IR[o] = pixels32[i]; i++;
+                IB[o] = pixels32[i]; i++;
                 IG[o] = pixels32[i]; i++;
-                IB[o] = pixels32[i]; i++;  //skip the fourth byte
+                IR[o] = pixels32[i]; i++;  //skip the fourth byte
                 int off = ((int)IB[o] + (int)IG[o] + (int)IR[o]) / 3;
                 IM[o] = (byte)off;
                 o++;
@@ -436,9 +442,7 @@ partial class Module1
             IB.Resize(Width, Height);
             for (i = 0; i < len; i++)
             {
-                // Each float sample is truncated to an int before the reduction into IR, so
-                // fractional parts are lost.
-                IF[i] = (int)(double)pixels32f[i];
+                IF[i] = pixels32f[i];
             }
             F2FtoF2UC(ref IF, ref IR);  //we will consider this greyscale.
             for (i = 0; i < len; i++)

@@ -28,8 +28,7 @@ internal partial class Module1
 		float[] buffF = null;
 		int w, h, h3, frameCount;
 		int i, j, k, l;
-		// Any exception thrown while decoding or copying ends in false, and the stream is not
-		// closed on that path.
+		// Any exception thrown while decoding or copying ends in false, and the stream is closed.
 		try
 		{
 			
@@ -70,7 +69,7 @@ internal partial class Module1
 					IM.Resize(w, h); IR.Resize(w, h); IG.Resize(w, h); IB.Resize(w, h);k = 0;
 					for (i = 0; i< 3 * h3; i +=3)
 					{
-						IR[k] = buff3[i]; IG[k] = buff3[i+1]; IB[k] = buff3[i+2];
+						IB[k] = buff3[i]; IG[k] = buff3[i+1]; IR[k] = buff3[i+2];
 						// The mean uses integer division and truncates; for channel values 10, 20
 						// and 31 the sum is 61 and IM gets 20.
 						j = (IB[k]+IG[k]+IR[k])/3; IM[k] = (byte)j; k ++;
@@ -97,7 +96,7 @@ internal partial class Module1
 					// Each pixel takes four bytes, and the fourth byte is never read.
 					for (i = 0; i < 4 * h3; i += 4)
 					{
-						IR[k] = buff5[i]; IG[k] = buff5[i + 1]; IB[k] = buff5[i + 2];
+						IB[k] = buff5[i]; IG[k] = buff5[i + 1]; IR[k] = buff5[i + 2];
 						j = (IB[k] + IG[k]  + IR[k]) / 3; IM[k] = (byte)j;k ++;
 					} Type = 210; return true;
 				}
@@ -122,7 +121,7 @@ internal partial class Module1
 					fs.Close();
 					IF.Resize(w, h); IM.Resize(w, h); IR.Resize(w, h); IG.Resize(w, h); IB.Resize(w, h);
 					for (i = 0; i < h3; i++)
-					{ IF[i] = (int)(double)buffF[i]; }
+					{ IF[i] = buffF[i]; }
 					F2FtoF2UC(ref IF, ref IR);
 					for (i = 0; i < h3; i++)
 					{ IG[i] = IR[i]; IB[i] = IR[i]; IM[i] = IR[i]; } Type = 202; return true;
@@ -167,7 +166,7 @@ internal partial class Module1
 						frame.CopyPixels(buff3, 1 * w * 3, 0);
 						for (i = 0; i < 3*h3; i += 3)
 						{
-							VUCR[k] = buff3[i]; VUCG[k] = buff3[i + 1]; VUCB[k] = buff3[i + 2];
+							VUCB[k] = buff3[i]; VUCG[k] = buff3[i + 1]; VUCR[k] = buff3[i + 2];
 							j = (VUCB[k] + VUCG[k] + VUCR[k]) / 3; VUC[k] = (byte)j; k++;
 						}
 
@@ -207,7 +206,7 @@ internal partial class Module1
 						frame.CopyPixels(buff5, 1 * w * 4, 0);
 						for (i = 0; i < 4 * h3; i += 4)
 						{
-							VUCR[k] = buff5[i]; VUCG[k] = buff5[i + 1]; VUCB[k] = buff5[i + 2];
+							VUCB[k] = buff5[i]; VUCG[k] = buff5[i + 1]; VUCR[k] = buff5[i + 2];
 							j = (VUCB[k] + VUCG[k] + VUCR[k]) / 3; VUC[k] = (byte)j; k++;
 						}
 
@@ -254,7 +253,7 @@ internal partial class Module1
 				fs.Close(); return false;
 			}
 		}
-		catch (Exception ex) { return false; }
+		catch (Exception ex) { if (fs != null) fs.Close(); return false; }
 	}
 
     internal static bool TiffMPToF3F(string fn, ref F3F I)
@@ -332,9 +331,7 @@ internal partial class Module1
 			pixelFormat = PixelFormats.Gray8;
 			fc = BitmapSource.Create(w, h, 96, 96,pixelFormat, BitmapPalettes.Gray256, buff,  1 * w);
 			egc.Frames.Add(BitmapFrame.Create(fc));
-			FileStream fs = File.Create(fn);
-			egc.Save(fs);
-			fs.Close();
+			using (FileStream fs = File.Create(fn)) egc.Save(fs);
 		}
 		catch (System.ArgumentException) { return false; }
 		return true;
@@ -526,9 +523,10 @@ internal partial class Module1
 		{
 			for (i = j; i < j + w * 3; i += 3)
 			{
-				mas[i] = TR[k];
+				// GDI+ keeps 24-bit pixels in blue, green, red order.
+				mas[i] = TB[k];
 				mas[i+1] = TG[k];
-				mas[i+2] = TB[k];
+				mas[i+2] = TR[k];
 				k++;
 			}
 		}
@@ -540,8 +538,9 @@ internal partial class Module1
 
 		bmpFile.UnlockBits(dataFile);
 
-		// The clone is a separate 32-bit bitmap. bmpFile itself is returned to no one.
+		// The clone is a separate 32-bit bitmap, so bmpFile itself is released.
 		bmp1 = bmpFile.Clone(rct, PixelFormat.Format32bppPArgb);
+		bmpFile.Dispose();
 		return bmp1;
 	}
 
@@ -592,6 +591,7 @@ internal partial class Module1
 		// gray levels to apply. The default 8-bit palette is not a gray ramp.
 		bmpFile.Palette = GetBmpGrayScalePalette(bmpFile.Palette);
 		bmp1 = bmpFile.Clone(rct, PixelFormat.Format8bppIndexed);
+		bmpFile.Dispose();
 		return bmp1;
 
 	}
@@ -604,10 +604,9 @@ internal partial class Module1
     {
 		try
 		{
-			Bitmap bmp = F2UCToBmp(ref TR, ref TG, ref TB);
-			System.IO.FileStream fs = new FileStream(fn, FileMode.Create);
-			bmp.Save(fs, ImageFormat.Bmp);
-			fs.Close();
+			using (Bitmap bmp = F2UCToBmp(ref TR, ref TG, ref TB))
+			using (System.IO.FileStream fs = new FileStream(fn, FileMode.Create))
+				bmp.Save(fs, ImageFormat.Bmp);
 		}
 		catch (System.Exception) { return false; }
 		return true;

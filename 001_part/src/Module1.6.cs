@@ -27,7 +27,7 @@ internal partial class Module1
             bmp = F2UCToBmp(TR, TG, TB);
             fs = new FileStream(fn, FileMode.Create);
             // The file is created before encoding; a failure during Save returns false and may
-            // leave a partial file, with the stream left unclosed.
+            // leave a partial file.
             bmp.Save(fs, ImageFormat.Png);
             fs.Close();
             return true;
@@ -35,6 +35,11 @@ internal partial class Module1
         catch (System.Exception)
         {
             return false;
+        }
+        finally
+        {
+            if (fs != null) fs.Close();
+            if (bmp != null) bmp.Dispose();
         }
     }
 
@@ -59,6 +64,11 @@ internal partial class Module1
         {
             return false;
         }
+        finally
+        {
+            if (fs != null) fs.Close();
+            if (bmp != null) bmp.Dispose();
+        }
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -79,6 +89,11 @@ internal partial class Module1
         catch (System.Exception)
         {
             return false;
+        }
+        finally
+        {
+            if (fs != null) fs.Close();
+            if (bmp != null) bmp.Dispose();
         }
     }
 
@@ -150,7 +165,9 @@ internal partial class Module1
                                 // Each 24bpp pixel is three bytes wide and each row starts at j *
                                 // Stride, so padding bytes at the row end are never touched.
                                 int indPix = rowStart + (i * 3);
-                                value = *yt(TR, k);
+                                // The pixel's bytes are blue, green, red, so TB meets the first
+                                // and TR the third.
+                                value = *yt(TB, k);
                                 // Linear blend of channel and bitmap byte weighted by compose out
                                 // of 255: compose 255 gives the channel value, 0 keeps the bitmap,
                                 // and 128 with channel 200 over bitmap 100 gives (25600 + 12700) /
@@ -163,7 +180,7 @@ internal partial class Module1
                                 valuesInt[indPix + 1] = (byte)x;
 
 
-                                value = *yt(TB, k);
+                                value = *yt(TR, k);
                                 x = (int)((compose * value + (255 - compose) * valuesInt[indPix + 2]) / 255);
                                 valuesInt[indPix + 2] = (byte)x;
                                 // k walks the channel buffers in row-major order, one step per
@@ -663,7 +680,7 @@ internal partial class Module1
         int siz = 0;
         try
         {
-            FileStream fs = File.Open(fnIN, FileMode.Open);
+            FileStream fs = File.Open(fnIN, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             binReader = new BinaryReader(fs);
             // The result is the number of bytes per voxel: a 100x100x10 volume in a 400000-byte
             // file gives 4. Integer division drops any extra trailing bytes.
@@ -730,7 +747,7 @@ internal partial class Module1
             fn = Path.GetFileNameWithoutExtension(fnOUT);
             // With indicWHZ the output name gets a -W-H-Z suffix, e.g. "vol.raw" for 64x32x8
             // becomes "vol-64-32-8.raw", the pattern RawType(string) parses back.
-            fnOUT = dir + "\\" + fn + "-" + W + "-" + H + "-"+ Z + ".raw";
+            fnOUT = Path.Combine(dir, fn + "-" + W + "-" + H + "-"+ Z + ".raw");
         }
 
         try
@@ -779,7 +796,7 @@ internal partial class Module1
         {
             dir = Path.GetDirectoryName(fnOUT);
             fn = Path.GetFileNameWithoutExtension(fnOUT);
-            fnOUT = dir + "\\" + fn + "-" + W + "-" + H + "-" + Z + ".raw";
+            fnOUT = Path.Combine(dir, fn + "-" + W + "-" + H + "-" + Z + ".raw");
         }
 
         try
@@ -824,7 +841,7 @@ internal partial class Module1
         {
             dir = Path.GetDirectoryName(fnOUT);
             fn = Path.GetFileNameWithoutExtension(fnOUT);
-            fnOUT = dir + "\\" + fn + "-" + W + "-" + H + "-" + Z + ".raw";
+            fnOUT = Path.Combine(dir, fn + "-" + W + "-" + H + "-" + Z + ".raw");
         }
 
         try
@@ -893,13 +910,13 @@ internal partial class Module1
                  int rowStart = j * bitmapData.Stride;
                 for (i = 0; i < width; i++)
                 {        
-                    // 24bpp rows are stored by GDI+ in B,G,R byte order, so IR receives the first
-                    // (blue) byte and IB the third; the loop keeps that order as is, and the
-                    // per-row Stride offset skips the padding that aligns each row to four bytes.
+                    // 24bpp rows are stored by GDI+ in B,G,R byte order, so IB receives the first
+                    // (blue) byte and IR the third, and the per-row Stride offset skips the
+                    // padding that aligns each row to four bytes.
                     ind = (rowStart + (i * 3));
-                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind];
+                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind];
                     *yg(abm(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
-                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind + 2];
+                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind + 2];
 
                 }
             }
@@ -913,12 +930,11 @@ internal partial class Module1
                 for (i = 0; i < width; i++)
                 {
                     // 32bpp pixels are four bytes apart; the fourth (alpha or unused) byte is
-                    // skipped, and the first three bytes go to IR, IG and IB in the same stored
-                    // order as the 24bpp case.
+                    // skipped, and the first three bytes go to IB, IG and IR as in the 24bpp case.
                     ind = (rowStart + (i * 4));
-                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind];
+                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind];
                     *yg(abm(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
-                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind + 2];
+                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind + 2];
 
                 }
             }

@@ -247,10 +247,11 @@ unsafe partial class Module1
         TiffBitmapDecoder td = null;
         if (!File.Exists(fn)) return 0;
         // Create TIFF decoder
-        f = File.Open(fn, FileMode.Open,FileAccess.Read);
-        td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-        nz = td.Frames.Count;
-        f.Close();
+        using (f = File.Open(fn, FileMode.Open,FileAccess.Read))
+        {
+            td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            nz = td.Frames.Count;
+        }
         return nz;
     }
 
@@ -267,13 +268,14 @@ unsafe partial class Module1
         FileStream f = null;
         td = null;
         if (!File.Exists(fn)) return false;
-        f = File.Open(fn, FileMode.Open,FileAccess.Read);
-        // Create TIFF decoder
-        td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-        *W = (int)td.Frames[0].Width;
-        *H = (int)td.Frames[0].Height;
-        *Z = td.Frames.Count;
-        f.Close();
+        using (f = File.Open(fn, FileMode.Open,FileAccess.Read))
+        {
+            // Create TIFF decoder
+            td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            *W = (int)td.Frames[0].Width;
+            *H = (int)td.Frames[0].Height;
+            *Z = td.Frames.Count;
+        }
         return true;
     }
 
@@ -318,6 +320,7 @@ unsafe partial class Module1
         Bitmap bmpUI = new Bitmap(ms);
         f.Close();
         BmpToV2UC(bmpUI, IM, IMR, IMG, IMB);
+        bmpUI.Dispose();
         // The Gray16 test uses the source frame's format, because the Bitmap built from the PNG
         // may hold a different format. A 16-bit grey frame reports -10 instead of the frame count.
         if (bss.Format == System.Windows.Media.PixelFormats.Gray16) return -10;
@@ -386,7 +389,7 @@ unsafe partial class Module1
             try
             {
                 // The file is tried as a TIFF first. A FileFormatException falls back to letting
-                // GDI+ decode the same stream, which covers BMP, PNG, JPEG and similar files.
+                // GDI+ decode the same file, which covers BMP, PNG, JPEG and similar files.
                 td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
                 // TIFF images may contain multiple images
                 if (td.Frames.Count < 1)
@@ -406,7 +409,12 @@ unsafe partial class Module1
             }
             catch (FileFormatException)
             {
-                bmpUI = new Bitmap(f);
+                // The failed TIFF attempt has moved the stream, so GDI+ reads a copy of the whole
+                // file, which the bitmap keeps after the file is closed.
+                f.Seek(0, SeekOrigin.Begin);
+                ms = new MemoryStream();
+                f.CopyTo(ms);
+                bmpUI = new Bitmap(ms);
                 f.Close();
             }
         }
@@ -422,12 +430,12 @@ unsafe partial class Module1
         }
         catch (IOException)
         {
-            // The IOException and ArgumentException paths can occur before the stream exists, so
-            // nothing is closed there.
+            // The IOException path can occur before the stream exists, so nothing is closed there.
             return false;
         }
         catch (ArgumentException)
         {
+            if (f != null) f.Close();
             return false;
         }
         return BmpToV2UC(bmpUI, IM, IR, IG, IB);
@@ -477,7 +485,10 @@ unsafe partial class Module1
             }
             catch (FileFormatException)
             {
-                bmpUI = new Bitmap(f);
+                f.Seek(0, SeekOrigin.Begin);
+                ms = new MemoryStream();
+                f.CopyTo(ms);
+                bmpUI = new Bitmap(ms);
                 f.Close();
             }
         }
@@ -497,6 +508,7 @@ unsafe partial class Module1
         }
         catch (ArgumentException)
         {
+            if (f != null) f.Close();
             return null;
         }
         l = BmpToI(bmpUI, W, H);
@@ -555,11 +567,10 @@ unsafe partial class Module1
             rgb24 = j * bmpData.Stride;
             for (i = 0; i < width; i++)
             {
-                // The planes are written in the order TR, TG, TB, which the 24-bit layout stores
-                // as blue, green, red bytes.
-                s[rgb24 + i * 3] = *yg(abm(TR, (uint)j), (uint)i);
+                // The 24-bit layout stores each pixel as blue, green, red bytes.
+                s[rgb24 + i * 3] = *yg(abm(TB, (uint)j), (uint)i);
                 s[rgb24 + i * 3 + 1] = *yg(abm(TG, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 2] = *yg(abm(TB, (uint)j), (uint)i);
+                s[rgb24 + i * 3 + 2] = *yg(abm(TR, (uint)j), (uint)i);
             }
         }
         IntPtr ptr2 = bmpData.Scan0;
@@ -616,9 +627,9 @@ unsafe partial class Module1
         for (j = 0;j < height; j++) {
             rgb24 = j * bmpData.Stride;
             for (i = 0;i < width; i++) {
-                s[rgb24 + i * 3] = *yg(abm(TR, (uint)j), (uint)i);
+                s[rgb24 + i * 3] = *yg(abm(TB, (uint)j), (uint)i);
                 s[rgb24 + i * 3 + 1] = *yg(abm(TG, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 2] = *yg(abm(TB, (uint)j), (uint)i);
+                s[rgb24 + i * 3 + 2] = *yg(abm(TR, (uint)j), (uint)i);
             }
         }
         IntPtr  ptr2 = bmpData.Scan0;
@@ -630,6 +641,9 @@ unsafe partial class Module1
         }
         catch (System.Runtime.InteropServices.ExternalException) {
             return false;
+        }
+        finally {
+            ret.Dispose();
         }
         return true;
     }

@@ -1035,9 +1035,13 @@ unsafe partial class Module1
             }
             catch (System.IO.FileFormatException ex1)
             {
-                // Files that are not TIFF fall back to the System.Drawing decoder on the same
-                // stream.
-                bmp = new Bitmap(fs);
+                // Files that are not TIFF fall back to the System.Drawing decoder, on a copy of the
+                // whole file read from its start, since the failed TIFF attempt has moved the
+                // stream and the returned bitmap outlives it.
+                fs.Seek(0, System.IO.SeekOrigin.Begin);
+                jpgStream = new MemoryStream();
+                fs.CopyTo(jpgStream);
+                bmp = new Bitmap(jpgStream);
                 fs.Close();
             }
         }
@@ -1052,6 +1056,7 @@ unsafe partial class Module1
         }
         catch (ArgumentException ex3)
         {
+            if (fs != null) fs.Close();
             return bmp;
         }
         catch (OutOfMemoryException ex4)

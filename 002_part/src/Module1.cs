@@ -297,9 +297,9 @@ internal unsafe partial class Module1
     {
         string directory = Path.GetDirectoryName(fnOUT);
         string name = Path.GetFileNameWithoutExtension(fnOUT);
-        // Produces "dir\name-W-H-D.raw", the exact form the file-name overload of RawType parses
-        // back.
-        return directory + "\\" + name + "-" + width.ToString() + "-" + height.ToString() + "-" + depth.ToString() + ".raw";
+        // Produces "name-W-H-D.raw" in the same folder, the exact form the file-name overload of
+        // RawType parses back.
+        return Path.Combine(directory, name + "-" + width.ToString() + "-" + height.ToString() + "-" + depth.ToString() + ".raw");
     }
 
     /// <summary>
@@ -447,12 +447,12 @@ internal unsafe partial class Module1
                 int rowStart = y * data.Stride;
                 for (int x = 0; x < width; x++)
                 {
-                    // Bytes are copied in memory order (blue, green, red for GDI+ 24-bit data)
-                    // into IR, IG, IB as they stand, so IR receives the first byte of each pixel.
+                    // GDI+ 24-bit data is in blue, green, red order, so IB receives the first byte
+                    // of each pixel and IR the third.
                     int index = rowStart + x * 3;
-                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index];
+                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index];
                     *cxa(cyb(IG, (ulong)y), (ulong)x) = pixels[index + 1];
-                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index + 2];
+                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index + 2];
                 }
             }
         }
@@ -466,9 +466,9 @@ internal unsafe partial class Module1
                     // Same byte order as the 24-bit case with a stride of 4; the fourth byte of
                     // each pixel is ignored.
                     int index = rowStart + x * 4;
-                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index];
+                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index];
                     *cxa(cyb(IG, (ulong)y), (ulong)x) = pixels[index + 1];
-                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index + 2];
+                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index + 2];
                 }
             }
         }
@@ -542,6 +542,7 @@ internal unsafe partial class Module1
         Bitmap bitmap = new Bitmap(memory);
         stream.Close();
         BmpToV2UC(bitmap, IM, IMR, IMG, IMB);
+        bitmap.Dispose();
         // The marker is returned after the grids are filled, so a caller receiving -10 still has
         // the data but loses the frame count.
         if (frame.Format == System.Windows.Media.PixelFormats.Gray16)
@@ -600,7 +601,7 @@ internal unsafe partial class Module1
             try
             {
                 // Tries TIFF first; other formats raise FileFormatException and fall back to
-                // loading the same stream with System.Drawing.
+                // loading the same file with System.Drawing.
                 TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
                 if (decoder.Frames.Count < 1)
                 {
@@ -618,14 +619,21 @@ internal unsafe partial class Module1
             }
             catch (FileFormatException)
             {
-                // The fallback decodes from the stream's current position, which the failed TIFF
-                // attempt may already have moved.
-                bitmap = new Bitmap(stream);
+                // The failed TIFF attempt may have moved the stream, so the fallback decodes a
+                // copy of the whole file, which the bitmap keeps after the file is closed.
+                stream.Seek(0L, SeekOrigin.Begin);
+                MemoryStream copy = new MemoryStream();
+                stream.CopyTo(copy);
+                bitmap = new Bitmap(copy);
                 stream.Close();
             }
         }
         catch (ArgumentException)
         {
+            if (stream != null)
+            {
+                stream.Close();
+            }
             return false;
         }
         catch (IOException)
@@ -674,11 +682,11 @@ internal unsafe partial class Module1
             int rowStart = y * data.Stride;
             for (int x = 0; x < width; x++)
             {
-                // Channel bytes are written in the order TR, TG, TB, the same order BmpToV2UC
+                // Channel bytes are written in blue, green, red order, the same order BmpToV2UC
                 // reads them, so a round trip keeps each grid in place.
-                pixels[rowStart + x * 3] = *cxa(cyb(TR, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3] = *cxa(cyb(TB, (ulong)y), (ulong)x);
                 pixels[rowStart + x * 3 + 1] = *cxa(cyb(TG, (ulong)y), (ulong)x);
-                pixels[rowStart + x * 3 + 2] = *cxa(cyb(TB, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 2] = *cxa(cyb(TR, (ulong)y), (ulong)x);
             }
         }
         Marshal.Copy(pixels, 0, data.Scan0, data.Stride * data.Height);
@@ -723,9 +731,9 @@ internal unsafe partial class Module1
             int rowStart = y * data.Stride;
             for (int x = 0; x < width; x++)
             {
-                pixels[rowStart + x * 3] = *cxa(cyb(TR, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3] = *cxa(cyb(TB, (ulong)y), (ulong)x);
                 pixels[rowStart + x * 3 + 1] = *cxa(cyb(TG, (ulong)y), (ulong)x);
-                pixels[rowStart + x * 3 + 2] = *cxa(cyb(TB, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 2] = *cxa(cyb(TR, (ulong)y), (ulong)x);
             }
         }
         Marshal.Copy(pixels, 0, data.Scan0, data.Stride * data.Height);
@@ -737,6 +745,10 @@ internal unsafe partial class Module1
         catch (ExternalException)
         {
             return false;
+        }
+        finally
+        {
+            bitmap.Dispose();
         }
         return true;
     }
@@ -905,8 +917,10 @@ internal unsafe partial class Module1
         g.DrawString(str, Ft, brush, (float)(cx + 1), (float)cy);
         g.DrawString(str, Ft, brush, (float)cx, (float)(cy - 1));
         g.DrawString(str, Ft, brush, (float)cx, (float)(cy + 1));
+        brush.Dispose();
         brush = new SolidBrush(col);
         g.DrawString(str, Ft, brush, (float)cx, (float)cy);
+        brush.Dispose();
         return true;
     }
 
@@ -918,8 +932,10 @@ internal unsafe partial class Module1
         g.DrawString(str, Ft, brush, (float)(cx + 1), (float)cy);
         g.DrawString(str, Ft, brush, (float)cx, (float)(cy - 1));
         g.DrawString(str, Ft, brush, (float)cx, (float)(cy + 1));
+        brush.Dispose();
         brush = new SolidBrush(Color.White);
         g.DrawString(str, Ft, brush, (float)cx, (float)cy);
+        brush.Dispose();
         return true;
     }
 
