@@ -1,8 +1,8 @@
 // Stand-in for the C++/CLI runtime plumbing that the compiler puts in every mixed module
 // (start-up, unload, atexit lists, facet registry, container debug helpers). It is not this
 // library's logic, nothing in the library's jobs calls into it, and it does no real work: it
-// holds only the types, fields and functions that Module1.cs and Module1.2.cs name, so that they
-// compile.
+// holds only the types, fields and functions that Module1.NativeImports.cs and
+// Module1.StartupAndConversions2D.cs name, so that they compile.
 global using Progress = d.Progress;
 
 using System;

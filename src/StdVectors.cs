@@ -1,6 +1,6 @@
-// The std::vector containers of 001_part: a data pointer and a count. A zero-initialised vector
-// is empty; resizing keeps the old elements and zeroes the new ones, so new rows and slices are
-// empty vectors. 001_part counts in uint, 002_part (its StdVectors.cs) in ulong.
+// The std::vector containers of the first part: a data pointer and a count. A zero-initialised
+// vector is empty; resizing keeps the old elements and zeroes the new ones, so new rows and slices
+// are empty vectors. The first part counts in uint, the x64 part (StdVectorsX64.cs) in ulong.
 using std;
 
 namespace std

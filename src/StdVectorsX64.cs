@@ -1,4 +1,5 @@
-// The std::vector containers of 002_part, counted in ulong; see 001_part/src/StdVectors.cs.
+// The std::vector containers of the x64 part (Module1.VectorsX64.cs), counted in ulong; see
+// StdVectors.cs.
 namespace std
 {
     internal unsafe struct dw

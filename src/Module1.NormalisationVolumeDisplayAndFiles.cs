@@ -2,8 +2,8 @@ using System;
 using System.IO;
 
 /// <summary>
-/// The normalisation, volume display and image file functions that Module1_1.cs and Module1.6.cs
-/// call.
+/// The normalisation, volume display and image file functions that
+/// Module1.CompositionColourAndSettings.cs and Module1.DisplayVectorsAndRaw.cs call.
 /// </summary>
 internal unsafe partial class Module1
 {

@@ -1,4 +1,4 @@
-// The flat pixel arrays of 001_part, unmanaged with the data pointer first. Element (y, x) is
+// The flat pixel arrays, unmanaged with the data pointer first. Element (y, x) is
 // pix[y * nx + x] and voxel (z, y, x) is pix[(z * ny + y) * nx + x]. The memory comes from
 // Module1.cea and goes back through Module1.cdr, so a zero-initialised array is empty.
 global using F2UC = ea;
