@@ -11,7 +11,7 @@ internal static unsafe class Program
             Console.WriteLine("usage: mono Example.exe INPUT-IMAGE OUTPUT.png");
             return 2;
         }
-        ea R = default, G = default, B = default, grey = default;
+        F2UC R = default, G = default, B = default, grey = default;
         if (!Module1.LoadRGBF2UC(args[0], ref R, ref G, ref B, ref grey))
         {
             Console.WriteLine("cannot read " + args[0]);
@@ -25,7 +25,7 @@ internal static unsafe class Program
         lut.High = 255;
         Module1.BuildLUT(ref lut, 3);
         // The grey plane is prepared for display at its own size, through the table, into R, G, B.
-        ea* pr = &R, pg = &G, pb = &B;
+        F2UC* pr = &R, pg = &G, pb = &B;
         Module1.F2UCPourAffichage(&grey, pr, pg, pb, grey.Width(), grey.Height(), &lut, 0, 0, 1.0, 1);
         if (!Module1.SaveRGBF2UC(ref R, ref G, ref B, args[1]))
         {

@@ -1,14 +1,8 @@
 // The flat pixel arrays, unmanaged with the data pointer first. Element (y, x) is
 // pix[y * nx + x] and voxel (z, y, x) is pix[(z * ny + y) * nx + x]. The memory comes from
 // Module1.cea and goes back through Module1.cdr, so a zero-initialised array is empty.
-global using F2UC = ea;
-global using F2I = eb;
-global using F2F = ec;
-global using F3UC = ef;
-global using F3I = eg;
-global using F3F = eh;
 
-internal unsafe struct ds
+internal unsafe struct FUC
 {
     internal byte* pix;
     internal int nx;
@@ -16,25 +10,25 @@ internal unsafe struct ds
     internal ref byte this[int i] => ref pix[i];
 }
 
-internal unsafe struct dt
+internal unsafe struct FI
 {
     internal int* pix;
     internal int nx;
 }
 
-internal unsafe struct du
+internal unsafe struct FF
 {
     internal float* pix;
     internal int nx;
 }
 
-internal unsafe struct dw
+internal unsafe struct FD
 {
     internal double* pix;
     internal int nx;
 }
 
-internal unsafe struct ea
+internal unsafe struct F2UC
 {
     internal byte* pix;
     internal int nx;
@@ -42,7 +36,7 @@ internal unsafe struct ea
 
     internal int w => nx;
     internal int h => ny;
-    internal ea v => this;
+    internal F2UC v => this;
     internal ref byte this[int i] => ref pix[i];
     internal ref byte this[int y, int x] => ref pix[y * nx + x];
     internal int Width() => nx;
@@ -50,11 +44,11 @@ internal unsafe struct ea
 
     internal void Resize(int W, int H)
     {
-        fixed (ea* T = &this) Module1.Resize(T, W, H);
+        fixed (F2UC* T = &this) Module1.Resize(T, W, H);
     }
 }
 
-internal unsafe struct eb
+internal unsafe struct F2I
 {
     internal int* pix;
     internal int nx;
@@ -66,11 +60,11 @@ internal unsafe struct eb
 
     internal void Resize(int W, int H)
     {
-        fixed (eb* T = &this) Module1.Resize(T, W, H);
+        fixed (F2I* T = &this) Module1.Resize(T, W, H);
     }
 }
 
-internal unsafe struct ec
+internal unsafe struct F2F
 {
     internal float* pix;
     internal int nx;
@@ -80,11 +74,11 @@ internal unsafe struct ec
 
     internal void Resize(int W, int H)
     {
-        fixed (ec* T = &this) Module1.Resize(T, W, H);
+        fixed (F2F* T = &this) Module1.Resize(T, W, H);
     }
 }
 
-internal unsafe struct ed
+internal unsafe struct F2D
 {
     internal double* pix;
     internal int nx;
@@ -92,18 +86,18 @@ internal unsafe struct ed
 
     internal int w => nx;
     internal int h => ny;
-    internal ed v => this;
+    internal F2D v => this;
     internal ref double this[int i] => ref pix[i];
 }
 
-internal unsafe struct ee
+internal unsafe struct F2CX
 {
     internal CompX* pix;
     internal int nx;
     internal int ny;
 }
 
-internal unsafe struct ef
+internal unsafe struct F3UC
 {
     internal byte* pix;
     internal int nx;
@@ -117,11 +111,11 @@ internal unsafe struct ef
 
     internal void Resize(int W, int H, int Z)
     {
-        fixed (ef* T = &this) Module1.Resize(T, W, H, Z);
+        fixed (F3UC* T = &this) Module1.Resize(T, W, H, Z);
     }
 }
 
-internal unsafe struct eg
+internal unsafe struct F3I
 {
     internal int* pix;
     internal int nx;
@@ -135,11 +129,11 @@ internal unsafe struct eg
 
     internal void Resize(int W, int H, int Z)
     {
-        fixed (eg* T = &this) Module1.Resize(T, W, H, Z);
+        fixed (F3I* T = &this) Module1.Resize(T, W, H, Z);
     }
 }
 
-internal unsafe struct eh
+internal unsafe struct F3F
 {
     internal float* pix;
     internal int nx;
@@ -150,11 +144,11 @@ internal unsafe struct eh
 
     internal void Resize(int W, int H, int Z)
     {
-        fixed (eh* T = &this) Module1.Resize(T, W, H, Z);
+        fixed (F3F* T = &this) Module1.Resize(T, W, H, Z);
     }
 }
 
-internal unsafe struct ei
+internal unsafe struct F3D
 {
     internal double* pix;
     internal int nx;
@@ -162,7 +156,7 @@ internal unsafe struct ei
     internal int nz;
 }
 
-internal unsafe struct ej
+internal unsafe struct F3CX
 {
     internal CompX* pix;
     internal int nx;
@@ -185,9 +179,9 @@ internal struct CompX
 /// </summary>
 internal struct cLUT
 {
-    internal ds R;
-    internal ds G;
-    internal ds B;
+    internal FUC R;
+    internal FUC G;
+    internal FUC B;
     internal int N;
     internal int Low;
     internal int High;

@@ -15,7 +15,7 @@ unsafe partial class Module1
     /// from 0 to 100 and is the weight of IM1; anything outside that range returns false before IMR
     /// is touched.
     /// </summary>
-    internal static bool Mix(ref ea IM0, ref ea IM1, ref ea IMR, int opa)
+    internal static bool Mix(ref F2UC IM0, ref F2UC IM1, ref F2UC IMR, int opa)
     {
         if (opa < 0) return false;
         if (opa > 100) return false;
@@ -29,7 +29,7 @@ unsafe partial class Module1
         if (h1 > hm) hm = h1;
         if (w1 > wm) wm = w1;
 
-        bcg(ref IMR, wm, hm);
+        Resize(ref IMR, wm, hm);
 
         for(y=0;y<hm;y++)
         {
@@ -90,7 +90,7 @@ unsafe partial class Module1
     /// bottom-right. Both column sums must match each other and R's width, and both row sums must
     /// match R's height, or nothing is drawn.
     /// </summary>
-    internal static bool Quatro(ref ea PI0, ref ea PI1, ref ea PI2, ref ea PI3, ref ea R)
+    internal static bool Quatro(ref F2UC PI0, ref F2UC PI1, ref F2UC PI2, ref F2UC PI3, ref F2UC R)
     {
         if (PI0.w + PI1.w != PI2.w + PI3.w) return false;
         if (PI0.h + PI2.h != PI1.h + PI3.h) return false;
@@ -110,14 +110,14 @@ unsafe partial class Module1
     /// interpolated from (x0, x1) at the top to (x2, x3) at the bottom. The span l..r is then
     /// stretched over the full width.
     /// </summary>
-    internal static bool ParalaxeX(ref ea I, ref ea Out, int x0, int x1, int x2, int x3)
+    internal static bool ParalaxeX(ref F2UC I, ref F2UC Out, int x0, int x1, int x2, int x3)
     {
         int x, y, h, l, a;
 
         int w = I.w;
         a = I.h;
 
-        bcg(ref Out, w, a);
+        Resize(ref Out, w, a);
         for (x = 0; x < a; x++)
         {
             l = x0 + (x2 - x0) * x / a;
@@ -148,14 +148,14 @@ unsafe partial class Module1
     /// Vertical counterpart of ParalaxeX. The top and bottom edges are interpolated across the
     /// columns, and each column is stretched over the full height.
     /// </summary>
-    internal static bool ParalaxeY(ref ea I, ref ea Out, int y0, int y1, int y2, int y3)
+    internal static bool ParalaxeY(ref F2UC I, ref F2UC Out, int y0, int y1, int y2, int y3)
     {
         int x, y, h, l, a;
 
         int w = I.w;
         a = I.h;
 
-        bcg(ref Out, w, a);
+        Resize(ref Out, w, a);
         for (y = 0; y < w; y++)
         {
             l = y0 + (y2 - y0) * y / w;
@@ -183,14 +183,14 @@ unsafe partial class Module1
     /// Applies the horizontal and vertical keystone mappings together, so one source pixel is
     /// sampled per output pixel.
     /// </summary>
-    internal static bool ParalaxeXY(ref ea I, ref ea Out, int x0, int x1, int x2, int x3, int y0, int y1, int y2, int y3)
+    internal static bool ParalaxeXY(ref F2UC I, ref F2UC Out, int x0, int x1, int x2, int x3, int y0, int y1, int y2, int y3)
     {
         int x, y, hx, hy, l, a;
 
         int w1 = I.w;
         a = I.h;
 
-        bcg(ref Out, w1, a);
+        Resize(ref Out, w1, a);
         for (x = 0; x < a; x++)
         {
             hx = x0 + (x2 - x0) * x / a;
@@ -281,7 +281,7 @@ unsafe partial class Module1
     /// Resamples the quadrilateral (x0,y0) top-left, (x1,y1) top-right, (x2,y2) bottom-left,
     /// (x3,y3) bottom-right of In into the existing size of Out. Out must already be allocated.
     /// </summary>
-    internal static bool Extract(ref ea In, ref ea Out, int x0, int y0, int x1, int y1, int x2, int y2, int x3, int y3)
+    internal static bool Extract(ref F2UC In, ref F2UC Out, int x0, int y0, int x1, int y1, int x2, int y2, int x3, int y3)
     {
         int x, y;
         double xf, xu1, yu, xk;
@@ -372,7 +372,7 @@ unsafe partial class Module1
     /// Per-pixel version of the conversion. The three planes must share one size. L and the three
     /// factor planes are reallocated to that size.
     /// </summary>
-    internal static bool RGBNVGConvert(ref ea IR, ref ea IG, ref ea IB, ref ea L, ref ed FR, ref ed FG, ref ed FB)
+    internal static bool RGBNVGConvert(ref F2UC IR, ref F2UC IG, ref F2UC IB, ref F2UC L, ref F2D FR, ref F2D FG, ref F2D FB)
     {
         int u;
         int u1 = IR.w;
@@ -385,10 +385,10 @@ unsafe partial class Module1
 
         int L0 = u1 * v;
 
-        bcg(ref L, u1, v);
-        bce(ref FR, u1, v);
-        bce(ref FG, u1, v);
-        bce(ref FB, u1, v);
+        Resize(ref L, u1, v);
+        Resize(ref FR, u1, v);
+        Resize(ref FG, u1, v);
+        Resize(ref FB, u1, v);
 
         for (u = 0; u < L0; u++)
         {
@@ -427,7 +427,7 @@ unsafe partial class Module1
     /// Rebuilds three colour planes from a luminance plane and three factor planes. All four input
     /// planes must share one size.
     /// </summary>
-    internal static bool NVGRGBConvert(ref ea L, ref ed FR, ref ed FG, ref ed FB, ref ea IR, ref ea IG, ref ea IB)
+    internal static bool NVGRGBConvert(ref F2UC L, ref F2D FR, ref F2D FG, ref F2D FB, ref F2UC IR, ref F2UC IG, ref F2UC IB)
     {
         int u;
         int u1 = L.w;
@@ -442,9 +442,9 @@ unsafe partial class Module1
 
         int L0 = u1 * v;
 
-        bcg(ref IR, u1, v);
-        bcg(ref IG, u1, v);
-        bcg(ref IB, u1, v);
+        Resize(ref IR, u1, v);
+        Resize(ref IG, u1, v);
+        Resize(ref IB, u1, v);
 
         for (u = 0; u < L0; u++)
         {
@@ -504,7 +504,7 @@ unsafe partial class Module1
     /// <summary>
     /// Uses the same threshold tv for both bounds of the full overload.
     /// </summary>
-    internal static bool MinMaxNormalisation(ref ea I, ref ea R, int power, int tv)
+    internal static bool MinMaxNormalisation(ref F2UC I, ref F2UC R, int power, int tv)
     {
         return MinMaxNormalisation(ref I, ref R, power, tv, tv);
     }
@@ -512,12 +512,12 @@ unsafe partial class Module1
     /// <summary>
     /// Shorthand that uses power 6 and the same threshold for both bounds.
     /// </summary>
-    internal static bool MinMaxNormalisation(ref ea I, ref ea R, int tv)
+    internal static bool MinMaxNormalisation(ref F2UC I, ref F2UC R, int tv)
     {
         return MinMaxNormalisation(ref I, ref R, 6, tv, tv);
     }
 
-    internal static bool ApplyLUT(ref cLUT lut, ref ea IR, ref ea IG, ref ea IB)
+    internal static bool ApplyLUT(ref cLUT lut, ref F2UC IR, ref F2UC IG, ref F2UC IB)
     {
         int x;
         int b = IR.w;
@@ -933,7 +933,7 @@ unsafe partial class Module1
     /// <summary>
     /// Collapses any exception from the loader into a false return.
     /// </summary>
-    internal static bool LoadF2CX(string fn, ref ee I)
+    internal static bool LoadF2CX(string fn, ref F2CX I)
     {
         bool tst;
 
@@ -949,7 +949,7 @@ unsafe partial class Module1
     }
 
 
-    internal static bool LoadRGBF2UC(string fn, ref ea IR, ref ea IG, ref ea IB, ref ea I)
+    internal static bool LoadRGBF2UC(string fn, ref F2UC IR, ref F2UC IG, ref F2UC IB, ref F2UC I)
     {
         bool tst;
 
@@ -965,7 +965,7 @@ unsafe partial class Module1
     }
 
 
-    internal static bool SaveRGBF2UC(ref ea IR, ref ea IG, ref ea IB, string fn)
+    internal static bool SaveRGBF2UC(ref F2UC IR, ref F2UC IG, ref F2UC IB, string fn)
     {
         bool tst;
 

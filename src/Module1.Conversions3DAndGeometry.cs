@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 internal partial class Module1
 {
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool NormEntre0et1(ed* I)
+    internal static unsafe bool NormEntre0et1(F2D* I)
     {
         int i;
         double VMIN;
@@ -22,13 +22,13 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            if (*zg(I, i) > VMAX)
+            if (*At(I, i) > VMAX)
             {
-                VMAX = *zg(I, i);
+                VMAX = *At(I, i);
             }
-            if (*zg(I, i) < VMIN)
+            if (*At(I, i) < VMIN)
             {
-                VMIN = *zg(I, i);
+                VMIN = *At(I, i);
             }
             i += 1;
         }
@@ -43,7 +43,7 @@ internal partial class Module1
             i = 0;
             while (i < nbre)
             {
-                *zg(I, i) = (*zg(I, i) - VMIN) / dynvalue;
+                *At(I, i) = (*At(I, i) - VMIN) / dynvalue;
                 i += 1;
             }
             bResult = true;
@@ -52,7 +52,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool CorrMoy(ed* I)
+    internal static unsafe bool CorrMoy(F2D* I)
     {
         int i;
         double moy;
@@ -60,8 +60,8 @@ internal partial class Module1
         bool bResult;
         int width;
         int height;
-        width = bci(I);
-        height = bcj(I);
+        width = WidthOf(I);
+        height = HeightOf(I);
         h = width * height;
         if (h <= 0)
         {
@@ -73,7 +73,7 @@ internal partial class Module1
             i = 0;
             while (i < h)
             {
-                moy = moy + *zg(I, i);
+                moy = moy + *At(I, i);
                 i += 1;
             }
             // h is known to be positive here, so the division is defined.
@@ -81,7 +81,7 @@ internal partial class Module1
             i = 0;
             while (i < h)
             {
-                *zg(I, i) = *zg(I, i) - moy;
+                *At(I, i) = *At(I, i) - moy;
                 i += 1;
             }
             bResult = true;
@@ -93,23 +93,23 @@ internal partial class Module1
     /// Sets the new dimensions before the old buffer is released and a byte buffer of W*H*Z is
     /// allocated. The old pixel contents are not kept, and the new buffer is not cleared here.
     /// </summary>
-    internal static unsafe void Resize(ef* T, int W, int H, int Z)
+    internal static unsafe void Resize(F3UC* T, int W, int H, int Z)
     {
         T->nx = W;
         T->ny = H;
         T->nz = Z;
-        zo(T, W);
+        SetWidth(T, W);
         Module1.cdr(T->pix);
         Byte* array = ((Byte*)(Module1.cea(((uint)((W * H) * Z)))));
         T->pix = array;
     }
 
-    internal static unsafe void Resize(eg* T, int W, int H, int Z)
+    internal static unsafe void Resize(F3I* T, int W, int H, int Z)
     {
         T->nx = W;
         T->ny = H;
         T->nz = Z;
-        zs(T, W);
+        SetWidth(T, W);
         Module1.cdr(T->pix);
         uint a;
         uint b;
@@ -130,12 +130,12 @@ internal partial class Module1
         T->pix = array;
     }
 
-    internal static unsafe void Resize(eh* T, int W, int H, int Z)
+    internal static unsafe void Resize(F3F* T, int W, int H, int Z)
     {
         T->nx = W;
         T->ny = H;
         T->nz = Z;
-        zu(T, W);
+        SetWidth(T, W);
         Module1.cdr(T->pix);
         uint a;
         uint b;
@@ -152,12 +152,12 @@ internal partial class Module1
         T->pix = array;
     }
 
-    internal static unsafe void Resize(ei* T, int W, int H, int Z)
+    internal static unsafe void Resize(F3D* T, int W, int H, int Z)
     {
         T->nx = W;
         T->ny = H;
         T->nz = Z;
-        zy(T, W);
+        SetWidth(T, W);
         Module1.cdr(T->pix);
         uint a;
         uint b;
@@ -179,35 +179,35 @@ internal partial class Module1
     /// Each pixel type reports a fixed format code, 300 to 304. The argument is never read, so only
     /// its static type matters.
     /// </summary>
-    internal static unsafe int GetFormat(ef* A)
+    internal static unsafe int GetFormat(F3UC* A)
     {
         int result;
         result = 300;
         return result;
     }
 
-    internal static unsafe int GetFormat(eg* A)
+    internal static unsafe int GetFormat(F3I* A)
     {
         int result;
         result = 301;
         return result;
     }
 
-    internal static unsafe int GetFormat(eh* A)
+    internal static unsafe int GetFormat(F3F* A)
     {
         int result;
         result = 302;
         return result;
     }
 
-    internal static unsafe int GetFormat(ei* A)
+    internal static unsafe int GetFormat(F3D* A)
     {
         int result;
         result = 303;
         return result;
     }
 
-    internal static unsafe int GetFormat(ej* A)
+    internal static unsafe int GetFormat(F3CX* A)
     {
         int result;
         result = 304;
@@ -215,17 +215,17 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3UCToF3I(ef* I, eg* R)
+    internal static unsafe bool F3UCToF3I(F3UC* I, F3I* R)
     {
         bool result;
         int i;
         int nbre;
         nbre = I->nx * I->ny * I->nz;
-        Module1.bcd(R, I->nx, I->ny, I->nz);
+        Module1.Resize(R, I->nx, I->ny, I->nz);
         i = 0;
         while (i < nbre)
         {
-            *zr(R, i) = *zk(I, i);
+            *At(R, i) = *At(I, i);
             i += 1;
         }
         result = true;
@@ -233,17 +233,17 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3UCtoF3F(ef* I, eh* R)
+    internal static unsafe bool F3UCtoF3F(F3UC* I, F3F* R)
     {
         bool result;
         int i;
         int nbre;
         nbre = I->nx * I->ny * I->nz;
-        Module1.bch(R, I->nx, I->ny, I->nz);
+        Module1.Resize(R, I->nx, I->ny, I->nz);
         i = 0;
         while (i < nbre)
         {
-            *zt(R, i) = *zk(I, i);
+            *At(R, i) = *At(I, i);
             i += 1;
         }
         result = true;
@@ -251,17 +251,17 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3UCToF3D(ef* I, ei* R)
+    internal static unsafe bool F3UCToF3D(F3UC* I, F3D* R)
     {
         bool result;
         int i;
         int nbre;
         nbre = I->nx * I->ny * I->nz;
-        Module1.bce(R, I->nx, I->ny, I->nz);
+        Module1.Resize(R, I->nx, I->ny, I->nz);
         i = 0;
         while (i < nbre)
         {
-            *zx(R, i) = *zk(I, i);
+            *At(R, i) = *At(I, i);
             i += 1;
         }
         result = true;
@@ -269,19 +269,19 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3UCToF3CX(ef* I, ej* R)
+    internal static unsafe bool F3UCToF3CX(F3UC* I, F3CX* R)
     {
         bool result;
         int i;
         int nbre;
         nbre = I->nx * I->ny * I->nz;
-        Module1.bcf(R, I->nx, I->ny, I->nz);
+        Module1.Resize(R, I->nx, I->ny, I->nz);
         i = 0;
         while (i < nbre)
         {
             // The byte value becomes the first part of the complex pair and the second part is set
             // to 0.
-            wq(zz(R, i), *zk(I, i), 0.000000);
+            SetCompX(At(R, i), *At(I, i), 0.000000);
             i += 1;
         }
         result = true;
@@ -289,7 +289,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3ItoF3UC(eg* I, ef* R)
+    internal static unsafe bool F3ItoF3UC(F3I* I, F3UC* R)
     {
         bool result;
         int i;
@@ -311,13 +311,13 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            if (*zr(I, i) > maxvalue)
+            if (*At(I, i) > maxvalue)
             {
-                maxvalue = *zr(I, i);
+                maxvalue = *At(I, i);
             }
-            if (*zr(I, i) < minvalue)
+            if (*At(I, i) < minvalue)
             {
-                minvalue = *zr(I, i);
+                minvalue = *At(I, i);
             }
             i += 1;
         }
@@ -327,7 +327,7 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            *(sbyte*)zk(R, i) = (sbyte)(((int)((uint)(dynvalue * (*zr(I, i) - minvalue)))) & 255);
+            *(sbyte*)At(R, i) = (sbyte)(((int)((uint)(dynvalue * (*At(I, i) - minvalue)))) & 255);
             i += 1;
         }
         result = true;
@@ -335,7 +335,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3ItoF3F(eg* I, eh* R)
+    internal static unsafe bool F3ItoF3F(F3I* I, F3F* R)
     {
         bool result;
         int i;
@@ -351,7 +351,7 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            *zt(R, i) = *zr(I, i);
+            *At(R, i) = *At(I, i);
             i += 1;
         }
         result = true;
@@ -359,7 +359,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3ItoF3D(eg* I, ei* R)
+    internal static unsafe bool F3ItoF3D(F3I* I, F3D* R)
     {
         bool result;
         int i;
@@ -375,7 +375,7 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            *zx(R, i) = *zr(I, i);
+            *At(R, i) = *At(I, i);
             i += 1;
         }
         result = true;
@@ -383,7 +383,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3FtoF3UC(eh* I, ef* R)
+    internal static unsafe bool F3FtoF3UC(F3F* I, F3UC* R)
     {
         bool result;
         int i;
@@ -398,19 +398,19 @@ internal partial class Module1
         height = I->ny;
         depth = I->nz;
         nbre = width * height * depth;
-        Module1.bcg(R, width, height, depth);
+        Module1.Resize(R, width, height, depth);
         maxvalue = -3.40282347E+38F;
         minvalue = 3.40282347E+38F;
         i = 0;
         while (i < nbre)
         {
-            if (*zt(I, i) > maxvalue)
+            if (*At(I, i) > maxvalue)
             {
-                maxvalue = *zt(I, i);
+                maxvalue = *At(I, i);
             }
-            if (*zt(I, i) < minvalue)
+            if (*At(I, i) < minvalue)
             {
-                minvalue = *zt(I, i);
+                minvalue = *At(I, i);
             }
             i += 1;
         }
@@ -420,7 +420,7 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            *(sbyte*)zk(R, i) = (sbyte)(((int)((uint)(dynvalue * ((double)*zt(I, i) - (double)minvalue)))) & 255);
+            *(sbyte*)At(R, i) = (sbyte)(((int)((uint)(dynvalue * ((double)*At(I, i) - (double)minvalue)))) & 255);
             i += 1;
         }
         result = true;
@@ -428,7 +428,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3FtoF3I(eh* I, eg* R)
+    internal static unsafe bool F3FtoF3I(F3F* I, F3I* R)
     {
         bool result;
         float x;
@@ -443,13 +443,13 @@ internal partial class Module1
         height = I->ny;
         depth = I->nz;
         nbre = width * height * depth;
-        Module1.bcd(R, width, height, depth);
+        Module1.Resize(R, width, height, depth);
         maxvalue = 3.40282347E+38F;
         minvalue = -3.40282347E+38F;
         i = 0;
         while (i < nbre)
         {
-            x = *zt(I, i);
+            x = *At(I, i);
             if (x > maxvalue)
             {
                 x = maxvalue;
@@ -458,7 +458,7 @@ internal partial class Module1
             {
                 x = minvalue;
             }
-            *zr(R, i) = (Int32)(double)x;
+            *At(R, i) = (Int32)(double)x;
             i += 1;
         }
         result = true;
@@ -466,7 +466,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3FtoF3D(eh* I, ei* R)
+    internal static unsafe bool F3FtoF3D(F3F* I, F3D* R)
     {
         bool result;
         int i;
@@ -478,11 +478,11 @@ internal partial class Module1
         height = I->ny;
         depth = I->nz;
         nbre = width * height * depth;
-        Module1.bce(R, width, height, depth);
+        Module1.Resize(R, width, height, depth);
         i = 0;
         while (i < nbre)
         {
-            *zx(R, i) = *zt(I, i);
+            *At(R, i) = *At(I, i);
             i += 1;
         }
         result = true;
@@ -490,7 +490,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3DtoF3UC(ei* I, ef* R)
+    internal static unsafe bool F3DtoF3UC(F3D* I, F3UC* R)
     {
         bool result;
         int i;
@@ -505,19 +505,19 @@ internal partial class Module1
         height = I->ny;
         depth = I->nz;
         nbre = width * height * depth;
-        Module1.bcg(R, width, height, depth);
+        Module1.Resize(R, width, height, depth);
         maxvalue = -1.7976931348623157E+308;
         minvalue = 1.7976931348623157E+308;
         i = 0;
         while (i < nbre)
         {
-            if (*zx(I, i) > maxvalue)
+            if (*At(I, i) > maxvalue)
             {
-                maxvalue = *zx(I, i);
+                maxvalue = *At(I, i);
             }
-            if (*zx(I, i) < minvalue)
+            if (*At(I, i) < minvalue)
             {
-                minvalue = *zx(I, i);
+                minvalue = *At(I, i);
             }
             i += 1;
         }
@@ -525,7 +525,7 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            *(sbyte*)zk(R, i) = (sbyte)(((int)((uint)(dynvalue * (*zx(I, i) - minvalue)))) & 255);
+            *(sbyte*)At(R, i) = (sbyte)(((int)((uint)(dynvalue * (*At(I, i) - minvalue)))) & 255);
             i += 1;
         }
         result = true;
@@ -533,7 +533,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3DtoF3I(ei* I, eg* R)
+    internal static unsafe bool F3DtoF3I(F3D* I, F3I* R)
     {
         bool result;
         float x;
@@ -548,7 +548,7 @@ internal partial class Module1
         height = I->ny;
         depth = I->nz;
         nbre = width * height * depth;
-        Module1.bcd(R, width, height, depth);
+        Module1.Resize(R, width, height, depth);
         maxvalue = 1.7976931348623157E+308;
         minvalue = -1.7976931348623157E+308;
         i = 0;
@@ -556,7 +556,7 @@ internal partial class Module1
         {
             // The comparisons below promote x back to double, so the bounds apply to the
             // float-rounded value.
-            x = (float)(*zx(I, i));
+            x = (float)(*At(I, i));
             if (x > maxvalue)
             {
                 x = (float)maxvalue;
@@ -565,7 +565,7 @@ internal partial class Module1
             {
                 x = (float)minvalue;
             }
-            *zr(R, i) = (Int32)(double)x;
+            *At(R, i) = (Int32)(double)x;
             i += 1;
         }
         result = true;
@@ -573,31 +573,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool F3DtoF3F(ei* I, eh* R)
-    {
-        bool result;
-        int i;
-        int nbre;
-        int width;
-        int height;
-        int depth;
-        width = I->nx;
-        height = I->ny;
-        depth = I->nz;
-        nbre = width * height * depth;
-        Module1.bch(R, width, height, depth);
-        i = 0;
-        while (i < nbre)
-        {
-            *zt(R, i) = DoubletoFloat(*zx(I, i));
-            i += 1;
-        }
-        result = true;
-        return result;
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool GetRe(ej* I, ei* R)
+    internal static unsafe bool F3DtoF3F(F3D* I, F3F* R)
     {
         bool result;
         int i;
@@ -613,7 +589,7 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            *zx(R, i) = *(Double*)zz(I, i);
+            *At(R, i) = DoubletoFloat(*At(I, i));
             i += 1;
         }
         result = true;
@@ -621,7 +597,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool GetIm(ej* I, ei* R)
+    internal static unsafe bool GetRe(F3CX* I, F3D* R)
     {
         bool result;
         int i;
@@ -637,7 +613,7 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            *zx(R, i) = *(Double*)(((Byte*)zz(I, i)) + 8);
+            *At(R, i) = *(Double*)At(I, i);
             i += 1;
         }
         result = true;
@@ -645,7 +621,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool GetMod(ej* I, ei* R)
+    internal static unsafe bool GetIm(F3CX* I, F3D* R)
     {
         bool result;
         int i;
@@ -661,7 +637,7 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            *zx(R, i) = wr(zz(I, i));
+            *At(R, i) = *(Double*)(((Byte*)At(I, i)) + 8);
             i += 1;
         }
         result = true;
@@ -669,7 +645,31 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool GetMinMaxCompX(ee* I, double* VMIN, double* VMAX)
+    internal static unsafe bool GetMod(F3CX* I, F3D* R)
+    {
+        bool result;
+        int i;
+        int nbre;
+        int width;
+        int height;
+        int depth;
+        width = I->nx;
+        height = I->ny;
+        depth = I->nz;
+        nbre = width * height * depth;
+        Module1.Resize(R, width, height, depth);
+        i = 0;
+        while (i < nbre)
+        {
+            *At(R, i) = ModulusOf(At(I, i));
+            i += 1;
+        }
+        result = true;
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetMinMaxCompX(F2CX* I, double* VMIN, double* VMAX)
     {
         int i;
         bool result;
@@ -684,13 +684,13 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            if (*(Double*)zi(I, i) > *VMAX)
+            if (*(Double*)At(I, i) > *VMAX)
             {
-                *VMAX = *(Double*)zi(I, i);
+                *VMAX = *(Double*)At(I, i);
             }
-            if (*(Double*)zi(I, i) < *VMIN)
+            if (*(Double*)At(I, i) < *VMIN)
             {
-                *VMIN = *(Double*)zi(I, i);
+                *VMIN = *(Double*)At(I, i);
             }
             i += 1;
         }
@@ -699,7 +699,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool GetMinMaxCompX(ej* I, double* VMIN, double* VMAX)
+    internal static unsafe bool GetMinMaxCompX(F3CX* I, double* VMIN, double* VMAX)
     {
         int i;
         bool result;
@@ -716,13 +716,13 @@ internal partial class Module1
         i = 0;
         while (i < nbre)
         {
-            if (*(Double*)zz(I, i) > *VMAX)
+            if (*(Double*)At(I, i) > *VMAX)
             {
-                *VMAX = *(Double*)zz(I, i);
+                *VMAX = *(Double*)At(I, i);
             }
-            if (*(Double*)zz(I, i) < *VMIN)
+            if (*(Double*)At(I, i) < *VMIN)
             {
-                *VMIN = *(Double*)zz(I, i);
+                *VMIN = *(Double*)At(I, i);
             }
             i += 1;
         }
@@ -731,7 +731,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool Crop(ea* In, ea* Out, int posX, int posY)
+    internal static unsafe bool Crop(F2UC* In, F2UC* Out, int posX, int posY)
     {
         int x;
         int y;
@@ -746,15 +746,15 @@ internal partial class Module1
         int offsetX;
         int WIDTH;
         int HEIGHT;
-        WIDTH = yv(In);
-        HEIGHT = yw(In);
-        WIDTHOUT = yv(Out);
-        HEIGHTOUT = yw(Out);
+        WIDTH = WidthOf(In);
+        HEIGHT = HeightOf(In);
+        WIDTHOUT = WidthOf(Out);
+        HEIGHTOUT = HeightOf(Out);
         offsetX = WIDTHOUT * HEIGHTOUT;
         x = 0;
         while (x < offsetX)
         {
-            *(sbyte*)yt(Out, x) = 0;
+            *(sbyte*)At(Out, x) = 0;
             x += 1;
         }
         // Each bound is clamped to 0..Out size so that both y in Out and y+posY in In stay in
@@ -803,7 +803,7 @@ internal partial class Module1
             {
                 offsetX = x + posX;
                 offsetY = y + posY;
-                *((Byte*)ys(Out, y) + x) = *((Byte*)ys(In, offsetY) + offsetX);
+                *((Byte*)RowStart(Out, y) + x) = *((Byte*)RowStart(In, offsetY) + offsetX);
                 x += 1;
             }
             y += 1;
@@ -813,7 +813,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool MiseAEchelle(ea* In, ea* Out, int X, int Y, int Wn, int Hn, int w0, int w1, int h0, int h1, Byte val0)
+    internal static unsafe bool MiseAEchelle(F2UC* In, F2UC* Out, int X, int Y, int Wn, int Hn, int w0, int w1, int h0, int h1, Byte val0)
     {
         double _y;
         double x;
@@ -822,8 +822,8 @@ internal partial class Module1
         bool result;
         int HEIGHT;
         int WIDTH;
-        WIDTH = yv(In);
-        HEIGHT = yw(In);
+        WIDTH = WidthOf(In);
+        HEIGHT = HeightOf(In);
         // Wn or Hn of 0 means use Out's size. A negative value -k means In's size divided by k, so
         // -1 keeps the original size.
         if (Wn == 0)
@@ -867,13 +867,13 @@ internal partial class Module1
             x = w0;
             while (x < w1)
             {
-                *yt(Out, ((int)_y), ((int)x)) = val0;
+                *At(Out, ((int)_y), ((int)x)) = val0;
                 if (srcY >= 0 && srcY < HEIGHT)
                 {
                     srcX = (x - X) * WIDTH / Wn;
                     if (srcX >= 0 && srcX < WIDTH)
                     {
-                        *yt(Out, ((int)_y), ((int)x)) = *yt(In, ((int)srcY), ((int)srcX));
+                        *At(Out, ((int)_y), ((int)x)) = *At(In, ((int)srcY), ((int)srcX));
                     }
                 }
                 x = x + 1;
@@ -885,7 +885,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool MiseAEchelleWithoutInit(ea* In, ea* Out, int X, int Y, int Wn, int Hn, int w0, int w1, int h0, int h1)
+    internal static unsafe bool MiseAEchelleWithoutInit(F2UC* In, F2UC* Out, int X, int Y, int Wn, int Hn, int w0, int w1, int h0, int h1)
     {
         double _y;
         double x;
@@ -894,8 +894,8 @@ internal partial class Module1
         bool result;
         int HEIGHT;
         int WIDTH;
-        WIDTH = yv(In);
-        HEIGHT = yw(In);
+        WIDTH = WidthOf(In);
+        HEIGHT = HeightOf(In);
         if (Wn == 0)
         {
             Wn = Out->nx;
@@ -940,7 +940,7 @@ internal partial class Module1
                     srcX = (x - X) * WIDTH / Wn;
                     if (srcX >= 0 && srcX < WIDTH)
                     {
-                        *((Byte*)ys(Out, ((int)_y)) + ((int)x)) = *((Byte*)ys(In, ((int)srcY)) + ((int)srcX));
+                        *((Byte*)RowStart(Out, ((int)_y)) + ((int)x)) = *((Byte*)RowStart(In, ((int)srcY)) + ((int)srcX));
                     }
                 }
                 x = x + 1;
@@ -952,7 +952,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool MiseAEchelleAspectRatio(ea* In, ea* Out)
+    internal static unsafe bool MiseAEchelleAspectRatio(F2UC* In, F2UC* Out)
     {
         double _y;
         double x;
@@ -963,10 +963,10 @@ internal partial class Module1
         int WIDTHOUT;
         int HEIGHTIN;
         int WIDTHIN;
-        WIDTHIN = yv(In);
-        HEIGHTIN = yw(In);
-        WIDTHOUT = yv(Out);
-        HEIGHTOUT = yw(Out);
+        WIDTHIN = WidthOf(In);
+        HEIGHTIN = HeightOf(In);
+        WIDTHOUT = WidthOf(Out);
+        HEIGHTOUT = HeightOf(Out);
         int YInit;
         int XInit;
         double kh;
@@ -1011,13 +1011,13 @@ internal partial class Module1
             x = debx;
             while (x < finx)
             {
-                *(sbyte*)yt(Out, ((int)_y), ((int)x)) = 0;
+                *(sbyte*)At(Out, ((int)_y), ((int)x)) = 0;
                 if (srcY >= 0 && srcY < HEIGHTIN)
                 {
                     srcX = (x - XInit) * WIDTHIN / WIDTHOUT;
                     if (srcX >= 0 && srcX < WIDTHIN)
                     {
-                        *yt(Out, ((int)_y), ((int)x)) = *yt(In, ((int)srcY), ((int)srcX));
+                        *At(Out, ((int)_y), ((int)x)) = *At(In, ((int)srcY), ((int)srcX));
                     }
                 }
                 x = x + 1;
@@ -1029,7 +1029,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool MiseAEchelle(ef* In, ef* Out)
+    internal static unsafe bool MiseAEchelle(F3UC* In, F3UC* Out)
     {
         double _z;
         double _x;
@@ -1044,12 +1044,12 @@ internal partial class Module1
         int DEPTHIN;
         int HEIGHTIN;
         int WIDTHIN;
-        WIDTHIN = zl(In);
-        HEIGHTIN = zm(In);
-        DEPTHIN = zn(In);
-        WIDTHOUT = zl(Out);
-        HEIGHTOUT = zm(Out);
-        DEPTHOUT = zn(Out);
+        WIDTHIN = WidthOf(In);
+        HEIGHTIN = HeightOf(In);
+        DEPTHIN = DepthOf(In);
+        WIDTHOUT = WidthOf(Out);
+        HEIGHTOUT = HeightOf(Out);
+        DEPTHOUT = DepthOf(Out);
         int yfin;
         int ydeb;
         int xfin;
@@ -1079,13 +1079,13 @@ internal partial class Module1
                 _x = xdeb;
                 while (_x < xfin)
                 {
-                    *(sbyte*)zk(Out, ((int)_z), ((int)_y), ((int)_x)) = 0;
+                    *(sbyte*)At(Out, ((int)_z), ((int)_y), ((int)_x)) = 0;
                     if (srcZ >= 0 && srcZ < DEPTHIN && srcY >= 0 && srcY < HEIGHTIN)
                     {
                         srcX = (_x - xoffset) * WIDTHIN / WIDTHOUT;
                         if (srcX >= 0 && srcX < WIDTHIN)
                         {
-                            *zk(Out, ((int)_z), ((int)_y), ((int)_x)) = *zk(In, ((int)srcZ), ((int)srcY), ((int)srcX));
+                            *At(Out, ((int)_z), ((int)_y), ((int)_x)) = *At(In, ((int)srcZ), ((int)srcY), ((int)srcX));
                         }
                     }
                     _x = _x + 1;
@@ -1098,7 +1098,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void FacteurAspectRatio(ef* In, ef* Out, int* Wn, int* Hn, int* Zn, int* X, int* Y, int* ZZ)
+    internal static unsafe void FacteurAspectRatio(F3UC* In, F3UC* Out, int* Wn, int* Hn, int* Zn, int* X, int* Y, int* ZZ)
     {
         double kz;
         int DEPTHIN;
@@ -1106,12 +1106,12 @@ internal partial class Module1
         int WIDTHIN;
         double kh;
         double kw;
-        WIDTHIN = zl(In);
-        HEIGHTIN = zm(In);
-        DEPTHIN = zn(In);
-        *Wn = zl(Out);
-        *Hn = zm(Out);
-        *Zn = zn(Out);
+        WIDTHIN = WidthOf(In);
+        HEIGHTIN = HeightOf(In);
+        DEPTHIN = DepthOf(In);
+        *Wn = WidthOf(Out);
+        *Hn = HeightOf(Out);
+        *Zn = DepthOf(Out);
         *X = 0;
         *Y = 0;
         *ZZ = 0;
@@ -1148,35 +1148,35 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool Duo(ea* PI0, ea* PI1, ea* R)
+    internal static unsafe bool Duo(F2UC* PI0, F2UC* PI1, F2UC* R)
     {
         bool result;
-        if (yw(PI0) != yw(PI1))
+        if (HeightOf(PI0) != HeightOf(PI1))
         {
             result = false;
         }
-        else if (yw(PI0) != yw(R))
+        else if (HeightOf(PI0) != HeightOf(R))
         {
             result = false;
         }
-        else if (yv(PI0) + yv(PI1) != yv(R))
+        else if (WidthOf(PI0) + WidthOf(PI1) != WidthOf(R))
         {
             result = false;
         }
         else
         {
-            MiseAEchelle(PI0, R, 0, 0, -1, -1, 0, yv(PI0), 0, -1, 64);
+            MiseAEchelle(PI0, R, 0, 0, -1, -1, 0, WidthOf(PI0), 0, -1, 64);
             // The second image goes to the right of the first by starting both its placement and
             // its write window at the first image's width. A w1 of -1 extends the window to R's
             // right edge.
-            MiseAEchelle(PI1, R, yv(PI0), 0, -1, -1, yv(PI0), -1, 0, -1, 64);
+            MiseAEchelle(PI1, R, WidthOf(PI0), 0, -1, -1, WidthOf(PI0), -1, 0, -1, 64);
             result = true;
         }
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool CoteACote(ea* PI0, ea* PI1, ea* R)
+    internal static unsafe bool CoteACote(F2UC* PI0, F2UC* PI1, F2UC* R)
     {
         bool result;
         int x;
@@ -1184,15 +1184,15 @@ internal partial class Module1
         int heightIN;
         int widthIN;
         int widthIN1;
-        if (yw(PI0) != yw(PI1))
+        if (HeightOf(PI0) != HeightOf(PI1))
         {
             result = false;
         }
-        else if (yw(PI0) != yw(R))
+        else if (HeightOf(PI0) != HeightOf(R))
         {
             result = false;
         }
-        else if (yv(PI0) + yv(PI1) != yv(R))
+        else if (WidthOf(PI0) + WidthOf(PI1) != WidthOf(R))
         {
             result = false;
         }
@@ -1206,7 +1206,7 @@ internal partial class Module1
                 x = 0;
                 while (x < widthIN)
                 {
-                    *yt(R, y, x) = *yt(PI0, y, x);
+                    *At(R, y, x) = *At(PI0, y, x);
                     x = x + 1;
                 }
                 y = y + 1;
@@ -1218,7 +1218,7 @@ internal partial class Module1
                 x = 0;
                 while (x < widthIN1)
                 {
-                    *yt(R, y, x + widthIN) = *yt(PI1, y, x);
+                    *At(R, y, x + widthIN) = *At(PI1, y, x);
                     x = x + 1;
                 }
                 y = y + 1;

@@ -16,7 +16,7 @@ using PixelFormat = System.Drawing.Imaging.PixelFormat;
 internal partial class Module1
 {
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool F2UCToPng(ea* TR, ea* TG, ea* TB, string fn)
+    unsafe internal static bool F2UCToPng(F2UC* TR, F2UC* TG, F2UC* TB, string fn)
     {
         FileStream fs = null;
 
@@ -46,7 +46,7 @@ internal partial class Module1
 
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool F2UCToTif(ea* TR, ea* TG, ea* TB, string fn)
+    unsafe internal static bool F2UCToTif(F2UC* TR, F2UC* TG, F2UC* TB, string fn)
     {
         FileStream fs = null;
 
@@ -72,7 +72,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool F2UCToBmp(ea* TR, string fn)
+    unsafe internal static bool F2UCToBmp(F2UC* TR, string fn)
     {
         FileStream fs = null;
 
@@ -97,7 +97,7 @@ internal partial class Module1
         }
     }
 
-    unsafe internal static Bitmap F2UCToBmpWithCompose(Bitmap bmp, ea* TR, ea* TG, ea* TB, byte compose)
+    unsafe internal static Bitmap F2UCToBmpWithCompose(Bitmap bmp, F2UC* TR, F2UC* TG, F2UC* TB, byte compose)
 
     {
         Bitmap output = null;
@@ -113,21 +113,21 @@ internal partial class Module1
 
         // Any size mismatch between the three channels, against bmp, or a bmp that is not 24bpp
         // gives a 1x1 placeholder instead of an exception, and bmp is left untouched.
-        if ((bcu(TR) != bcu(TG)) || (bcu(TG) != bcu(TB)))
+        if ((WidthOf(TR) != WidthOf(TG)) || (WidthOf(TG) != WidthOf(TB)))
         {
             output = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
         }
         else
         {
 
-            if ((bcv(TR) != bcv(TG)) || (bcv(TG) != bcv(TB)))
+            if ((HeightOf(TR) != HeightOf(TG)) || (HeightOf(TG) != HeightOf(TB)))
             {
                 output = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
             }
             else
             {
-                movingX = bcu(TR);
-                movingY = bcv(TR);
+                movingX = WidthOf(TR);
+                movingY = HeightOf(TR);
 
                 if ((movingX != bmp.Width) || (movingY != bmp.Height))
 
@@ -167,7 +167,7 @@ internal partial class Module1
                                 int indPix = rowStart + (i * 3);
                                 // The pixel's bytes are blue, green, red, so TB meets the first
                                 // and TR the third.
-                                value = *yt(TB, k);
+                                value = *At(TB, k);
                                 // Linear blend of channel and bitmap byte weighted by compose out
                                 // of 255: compose 255 gives the channel value, 0 keeps the bitmap,
                                 // and 128 with channel 200 over bitmap 100 gives (25600 + 12700) /
@@ -175,12 +175,12 @@ internal partial class Module1
                                 x = (int)((compose * value + (255 - compose) * valuesInt[indPix]) / 255);
                                 valuesInt[indPix] = (byte)x;
 
-                                value = *yt(TG, k);
+                                value = *At(TG, k);
                                 x = (int)((compose * value + (255 - compose) * valuesInt[indPix + 1]) / 255);
                                 valuesInt[indPix + 1] = (byte)x;
 
 
-                                value = *yt(TR, k);
+                                value = *At(TR, k);
                                 x = (int)((compose * value + (255 - compose) * valuesInt[indPix + 2]) / 255);
                                 valuesInt[indPix + 2] = (byte)x;
                                 // k walks the channel buffers in row-major order, one step per
@@ -207,15 +207,15 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool F2UCPourAffichage(ea* IM0R, ea* IM0G, ea* IM0B, ea* IMR, ea* IMG, ea* IMB, int WB, int HB, cLUT* CLUT,
+    unsafe internal static bool F2UCPourAffichage(F2UC* IM0R, F2UC* IM0G, F2UC* IM0B, F2UC* IMR, F2UC* IMG, F2UC* IMB, int WB, int HB, cLUT* CLUT,
                                                   System.Int32 decalX, System.Int32 decalY, System.Double s, System.Int32 fact)
     {
 
         // The destination buffers are sized to the display area divided by fact, with integer
         // division: WB 1001 and fact 2 give 500.
-        bcg(IMR, WB / fact, HB / fact);
-        bcg(IMG, WB / fact, HB / fact);
-        bcg(IMB, WB / fact, HB / fact);
+        Resize(IMR, WB / fact, HB / fact);
+        Resize(IMG, WB / fact, HB / fact);
+        Resize(IMB, WB / fact, HB / fact);
 
         int horIN, verIN;
 
@@ -229,14 +229,14 @@ internal partial class Module1
         MiseAEchelle(IM0G, IMG, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1, (byte)64);
         MiseAEchelle(IM0B, IMB, (decalX / fact), (decalY / fact), (horIN / fact), (verIN / fact), 0, -1, 0, -1, (byte)64);
 
-        wt(CLUT, IMR, IMG, IMB);
+        ApplyLUT(CLUT, IMR, IMG, IMB);
 
         return (true);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool F3UCPourAffichage(int Type, cLUT *CLUT, ef* VOL, ef* VOLR, ef* VOLG, ef* VOLB,
-                                                  ea* IMR, ea* IMG, ea* IMB, int WB, int HB, int Plan3D, int Axe3D,
+    unsafe internal static bool F3UCPourAffichage(int Type, cLUT *CLUT, F3UC* VOL, F3UC* VOLR, F3UC* VOLG, F3UC* VOLB,
+                                                  F2UC* IMR, F2UC* IMG, F2UC* IMB, int WB, int HB, int Plan3D, int Axe3D,
                                                   int decalX, int decalY, double scale, int fAcc)
     {
         // Type 310 takes three separate colour volumes, one per channel; every other Type builds
@@ -247,20 +247,20 @@ internal partial class Module1
             F3UCPourAffichage(VOLG, IMG, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);
             F3UCPourAffichage(VOLB, IMB, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);
             
-            wt(CLUT, IMR, IMG, IMB);
+            ApplyLUT(CLUT, IMR, IMG, IMB);
             return(true);
         }
         else
             {
             F3UCPourAffichage(VOL, IMR, IMG, IMB, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);    
-            wt(CLUT, IMR, IMG, IMB);
+            ApplyLUT(CLUT, IMR, IMG, IMB);
             return (true);
         }
     }
 
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool F2UCAddPourAffichage(ea* IM0R, ea* IM0G, ea* IM0B, ea* IMR, ea* IMG, ea* IMB, int WB, int HB,
+    unsafe internal static bool F2UCAddPourAffichage(F2UC* IM0R, F2UC* IM0G, F2UC* IM0B, F2UC* IMR, F2UC* IMG, F2UC* IMB, int WB, int HB,
                                                   System.Int32 decalX, System.Int32 decalY, System.Double s, System.Int32 fact)
     {
         int horIN, verIN;
@@ -279,7 +279,7 @@ internal partial class Module1
 
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool F2UCPourAffichage(ea* IM, ea* IMR, ea* IMG, ea* IMB, int WB, int HB, cLUT* CLUT,
+    unsafe internal static bool F2UCPourAffichage(F2UC* IM, F2UC* IMR, F2UC* IMG, F2UC* IMB, int WB, int HB, cLUT* CLUT,
                                                   System.Int32 decalX, System.Int32 decalY, System.Double s, System.Int32 fact)
     {
 
@@ -292,13 +292,13 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool SendToClipboard(ea* I)
+    unsafe internal static bool SendToClipboard(F2UC* I)
     {
         int i, w, h, rawSize;
         byte[] rawImage = null;
 
-        w = bcu(I);
-        h = bcv(I);
+        w = WidthOf(I);
+        h = HeightOf(I);
         // The clipboard image is 8-bit grey, one byte per pixel, with stride equal to w, so the
         // source buffer is read as w * h consecutive bytes.
         rawSize = w * h;
@@ -309,7 +309,7 @@ internal partial class Module1
 
         for(i = 0; i < rawSize; i++)
         {
-            rawImage[i] = *yt(I, i);
+            rawImage[i] = *At(I, i);
         }
 
         BitmapSource bitMapSrc = null;

@@ -13,13 +13,13 @@ internal unsafe partial class Module1
     /// power 6 the thresholds are parts per million, and 0 keeps the minimum and maximum. Equal
     /// bounds give a scale of 0, as in F2ItoF2UC.
     /// </summary>
-    internal static bool MinMaxNormalisation(ref ea I, ref ea R, int power, int tvLow, int tvHigh)
+    internal static bool MinMaxNormalisation(ref F2UC I, ref F2UC R, int power, int tvLow, int tvHigh)
     {
         int x;
         int n = I.w * I.h;
         int[] histo = new int[256];
 
-        bcg(ref R, I.w, I.h);
+        Resize(ref R, I.w, I.h);
         for (x = 0; x < n; x++) histo[I.v[x]]++;
 
         double part = n / Math.Pow(10.0, power);
@@ -43,7 +43,7 @@ internal unsafe partial class Module1
     /// the y slice, nx by nz; 2: the x slice, ny by nz) as F2UCPourAffichage shows a plane: IM is
     /// WB / fAcc by HB / fAcc, the slice is scaled and shifted into it on a background of 64.
     /// </summary>
-    internal static bool F3UCPourAffichage(ef* VOL, ea* IM, int WB, int HB, int Plan3D, int Axe3D,
+    internal static bool F3UCPourAffichage(F3UC* VOL, F2UC* IM, int WB, int HB, int Plan3D, int Axe3D,
                                            int decalX, int decalY, double scale, int fAcc)
     {
         int x, y;
@@ -51,7 +51,7 @@ internal unsafe partial class Module1
         if (Plan3D > depth - 1) Plan3D = depth - 1;
         if (Plan3D < 0) Plan3D = 0;
 
-        ea slice = default(ea);
+        F2UC slice = default(F2UC);
         if (Axe3D == 1) Resize(&slice, VOL->nx, VOL->nz);
         else if (Axe3D == 2) Resize(&slice, VOL->ny, VOL->nz);
         else Resize(&slice, VOL->nx, VOL->ny);
@@ -59,13 +59,13 @@ internal unsafe partial class Module1
         {
             for (x = 0; x < slice.nx; x++)
             {
-                if (Axe3D == 1) slice[y, x] = *zk(VOL, y, Plan3D, x);
-                else if (Axe3D == 2) slice[y, x] = *zk(VOL, y, x, Plan3D);
-                else slice[y, x] = *zk(VOL, Plan3D, y, x);
+                if (Axe3D == 1) slice[y, x] = *At(VOL, y, Plan3D, x);
+                else if (Axe3D == 2) slice[y, x] = *At(VOL, y, x, Plan3D);
+                else slice[y, x] = *At(VOL, Plan3D, y, x);
             }
         }
 
-        bcg(IM, WB / fAcc, HB / fAcc);
+        Resize(IM, WB / fAcc, HB / fAcc);
         int horIN = (int)(slice.nx * scale);
         int verIN = (int)(slice.ny * scale);
         MiseAEchelle(&slice, IM, decalX / fAcc, decalY / fAcc, horIN / fAcc, verIN / fAcc, 0, -1, 0, -1, (byte)64);
@@ -73,7 +73,7 @@ internal unsafe partial class Module1
         return true;
     }
 
-    internal static bool F3UCPourAffichage(ef* VOL, ea* IMR, ea* IMG, ea* IMB, int WB, int HB, int Plan3D, int Axe3D,
+    internal static bool F3UCPourAffichage(F3UC* VOL, F2UC* IMR, F2UC* IMG, F2UC* IMB, int WB, int HB, int Plan3D, int Axe3D,
                                            int decalX, int decalY, double scale, int fAcc)
     {
         F3UCPourAffichage(VOL, IMR, WB, HB, Plan3D, Axe3D, decalX, decalY, scale, fAcc);
@@ -86,7 +86,7 @@ internal unsafe partial class Module1
     /// Reads the image file into the three colour planes and the grey plane; false when the file
     /// is missing or its format is not read.
     /// </summary>
-    internal static bool LoadRGBF2UC_2(string fn, ref ea IR, ref ea IG, ref ea IB, ref ea I)
+    internal static bool LoadRGBF2UC_2(string fn, ref F2UC IR, ref F2UC IG, ref F2UC IB, ref F2UC I)
     {
         bool isrgb;
         return BitmapToF2UC(fn, ref I, ref IR, ref IG, ref IB, &isrgb);
@@ -95,10 +95,10 @@ internal unsafe partial class Module1
     /// <summary>
     /// Writes the three planes as PNG or TIFF when the file name ends so, as BMP otherwise.
     /// </summary>
-    internal static bool SaveRGBF2UC_2(ref ea IR, ref ea IG, ref ea IB, string fn)
+    internal static bool SaveRGBF2UC_2(ref F2UC IR, ref F2UC IG, ref F2UC IB, string fn)
     {
         string ext = Path.GetExtension(fn).ToLowerInvariant();
-        fixed (ea* pr = &IR) fixed (ea* pg = &IG) fixed (ea* pb = &IB)
+        fixed (F2UC* pr = &IR) fixed (F2UC* pg = &IG) fixed (F2UC* pb = &IB)
         {
             if (ext == ".png") return F2UCToPng(pr, pg, pb, fn);
             if (ext == ".tif" || ext == ".tiff") return F2UCToTif(pr, pg, pb, fn);
@@ -109,13 +109,13 @@ internal unsafe partial class Module1
     /// <summary>
     /// The grey plane of the image file as a complex plane with a zero imaginary part.
     /// </summary>
-    internal static bool LoadF2CX_2(string fn, ref ee I)
+    internal static bool LoadF2CX_2(string fn, ref F2CX I)
     {
-        ea R = default(ea), G = default(ea), B = default(ea), M = default(ea);
+        F2UC R = default(F2UC), G = default(F2UC), B = default(F2UC), M = default(F2UC);
         bool result = LoadRGBF2UC_2(fn, ref R, ref G, ref B, ref M);
         if (result)
         {
-            fixed (ee* c = &I) F2UCToF2CX(&M, c);
+            fixed (F2CX* c = &I) F2UCToF2CX(&M, c);
         }
         cdr(R.pix);
         cdr(G.pix);

@@ -575,14 +575,14 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static CompX* wp(CompX* value)
+	internal unsafe static CompX* InitCompX(CompX* value)
 	{
 		*(double*)value = 0.0;
 		*(double*)&((byte*)value)[8] = 0.0;
 		return value;
 	}
 
-	internal unsafe static CompX* wp(CompX* value, double d)
+	internal unsafe static CompX* InitCompX(CompX* value, double d)
 	{
 		*(double*)value = d;
 		*(double*)&((byte*)value)[8] = 0.0;
@@ -592,14 +592,14 @@ internal partial class Module1
 	/// <summary>
 	/// CompX layout: the real part is at offset 0 and the imaginary part at offset 8.
 	/// </summary>
-	internal unsafe static CompX* wp(CompX* value, double _Re, double _Im)
+	internal unsafe static CompX* InitCompX(CompX* value, double _Re, double _Im)
 	{
 		*(double*)value = _Re;
 		*(double*)&((byte*)value)[8] = _Im;
 		return value;
 	}
 
-	internal unsafe static void wq(CompX* A, double B, double C)
+	internal unsafe static void SetCompX(CompX* A, double B, double C)
 	{
 		*(double*)A = B;
 		*(double*)&((byte*)A)[8] = C;
@@ -608,13 +608,13 @@ internal partial class Module1
 	/// <summary>
 	/// Modulus sqrt(re² + im²): for example, 3 + 4i gives 5.
 	/// </summary>
-	internal unsafe static double wr(CompX* A)
+	internal unsafe static double ModulusOf(CompX* A)
 	{
 		double result = sqrt(*(double*)A * *(double*)A + *(double*)&((byte*)A)[8] * *(double*)&((byte*)A)[8]);
 		return result;
 	}
 
-	internal unsafe static void Resize(ds* T, int W)
+	internal unsafe static void Resize(FUC* T, int W)
 	{
 		T->nx = W;
 		// The old buffer is freed before the new one is allocated, so earlier contents are never
@@ -624,7 +624,7 @@ internal partial class Module1
 		T->pix = ptr;
 	}
 
-	internal unsafe static void Resize(dt* T, int W)
+	internal unsafe static void Resize(FI* T, int W)
 	{
 		T->nx = W;
 		cdr(T->pix);
@@ -636,7 +636,7 @@ internal partial class Module1
 		T->pix = ptr;
 	}
 
-	internal unsafe static void Resize(du* T, int W)
+	internal unsafe static void Resize(FF* T, int W)
 	{
 		T->nx = W;
 		cdr(T->pix);
@@ -646,7 +646,7 @@ internal partial class Module1
 		T->pix = ptr;
 	}
 
-	internal unsafe static void Resize(dw* T, int W)
+	internal unsafe static void Resize(FD* T, int W)
 	{
 		T->nx = W;
 		cdr(T->pix);
@@ -663,19 +663,19 @@ internal partial class Module1
 	/// digit does not match across the series (double is 100 here but 203 in 2D), so compare
 	/// against the exact values.
 	/// </summary>
-	internal unsafe static int GetFormat(dw* A)
+	internal unsafe static int GetFormat(FD* A)
 	{
 		int result = 100;
 		return result;
 	}
 
-	internal unsafe static int GetFormat(ds* A)
+	internal unsafe static int GetFormat(FUC* A)
 	{
 		int result = 101;
 		return result;
 	}
 
-	internal unsafe static int GetFormat(dt* A)
+	internal unsafe static int GetFormat(FI* A)
 	{
 		int result = 102;
 		return result;
@@ -708,7 +708,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool FDtoFUC(dw* I, ds* R)
+	internal unsafe static bool FDtoFUC(FD* I, FUC* R)
 	{
 		int iDimX = I->nx;
 		Resize(R, iDimX);
@@ -717,13 +717,13 @@ internal partial class Module1
 		// With zero elements neither loop runs, nothing is written and the result is still true.
 		for (int i = 0; i < iDimX; i++)
 		{
-			if (*yn(I, i) > max)
+			if (*At(I, i) > max)
 			{
-				max = *yn(I, i);
+				max = *At(I, i);
 			}
-			if (*yn(I, i) < min)
+			if (*At(I, i) < min)
 			{
-				min = *yn(I, i);
+				min = *At(I, i);
 			}
 		}
 		// Min–max stretch to 0–255. Example: inputs 10 to 60 give a scale of 5.1, so 35 maps to
@@ -731,16 +731,16 @@ internal partial class Module1
 		double scale = (max != min) ? 255.0 / (max - min) : 0.0;
 		for (int i = 0; i < iDimX; i++)
 		{
-			*(sbyte*)yk(R, i) = (sbyte)((int)(uint)(scale * (*yn(I, i) - min)) & 0xFF);
+			*(sbyte*)At(R, i) = (sbyte)((int)(uint)(scale * (*At(I, i) - min)) & 0xFF);
 		}
 		return true;
 	}
 
-	internal unsafe static void Resize(ea* T, int W, int H)
+	internal unsafe static void Resize(F2UC* T, int W, int H)
 	{
 		T->nx = W;
 		T->ny = H;
-		yx(T, W);
+		SetWidth(T, W);
 		// The old buffer is freed only when one exists.
 		if (T->pix != null)
 		{
@@ -750,11 +750,11 @@ internal partial class Module1
 		T->pix = ptr;
 	}
 
-	internal unsafe static void Resize(eb* T, int W, int H)
+	internal unsafe static void Resize(F2I* T, int W, int H)
 	{
 		T->nx = W;
 		T->ny = H;
-		zb(T, W);
+		SetWidth(T, W);
 		if (T->pix != null)
 		{
 			cdr(T->pix);
@@ -766,11 +766,11 @@ internal partial class Module1
 		T->pix = ptr;
 	}
 
-	internal unsafe static void Resize(ec* T, int W, int H)
+	internal unsafe static void Resize(F2F* T, int W, int H)
 	{
 		T->nx = W;
 		T->ny = H;
-		zd(T, W);
+		SetWidth(T, W);
 		if (T->pix != null)
 		{
 			cdr(T->pix);
@@ -781,11 +781,11 @@ internal partial class Module1
 		T->pix = ptr;
 	}
 
-	internal unsafe static void Resize(ed* T, int W, int H)
+	internal unsafe static void Resize(F2D* T, int W, int H)
 	{
 		T->nx = W;
 		T->ny = H;
-		zh(T, W);
+		SetWidth(T, W);
 		if (T->pix != null)
 		{
 			cdr(T->pix);
@@ -796,115 +796,115 @@ internal partial class Module1
 		T->pix = ptr;
 	}
 
-	internal unsafe static int GetFormat(ea* A)
+	internal unsafe static int GetFormat(F2UC* A)
 	{
 		int result = 200;
 		return result;
 	}
 
-	internal unsafe static int GetFormat(eb* A)
+	internal unsafe static int GetFormat(F2I* A)
 	{
 		int result = 201;
 		return result;
 	}
 
-	internal unsafe static int GetFormat(ec* A)
+	internal unsafe static int GetFormat(F2F* A)
 	{
 		int result = 202;
 		return result;
 	}
 
-	internal unsafe static int GetFormat(ed* A)
+	internal unsafe static int GetFormat(F2D* A)
 	{
 		int result = 203;
 		return result;
 	}
 
-	internal unsafe static int GetFormat(ee* A)
+	internal unsafe static int GetFormat(F2CX* A)
 	{
 		int result = 204;
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2UCToF2I(ea* I, eb* R)
+	internal unsafe static bool F2UCToF2I(F2UC* I, F2I* R)
 	{
 		bool result = true;
 		int count = I->nx * I->ny;
-		bcd(R, I->nx, I->ny);
+		Resize(R, I->nx, I->ny);
 		for (int i = 0; i < count; i++)
 		{
-			*za(R, i) = *yt(I, i);
+			*At(R, i) = *At(I, i);
 		}
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2UCToF2D(ea* I, ed* R)
+	internal unsafe static bool F2UCToF2D(F2UC* I, F2D* R)
 	{
 		bool result = true;
 		int count = I->nx * I->ny;
-		bce(R, I->nx, I->ny);
+		Resize(R, I->nx, I->ny);
 		for (int i = 0; i < count; i++)
 		{
-			*zg(R, i) = *yt(I, i);
+			*At(R, i) = *At(I, i);
 		}
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2UCToF2CX(ea* I, ee* R)
+	internal unsafe static bool F2UCToF2CX(F2UC* I, F2CX* R)
 	{
 		bool result = true;
 		int count = I->nx * I->ny;
-		bcf(R, I->nx, I->ny);
+		Resize(R, I->nx, I->ny);
 		for (int i = 0; i < count; i++)
 		{
 			// Pixels become complex values with a zero imaginary part.
-			wq(zi(R, i), *yt(I, i), 0.0);
+			SetCompX(At(R, i), *At(I, i), 0.0);
 		}
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2DtoF2UC(ed* I, ea* R)
+	internal unsafe static bool F2DtoF2UC(F2D* I, F2UC* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
 		int count = iDimX * iDimY;
-		bcg(R, iDimX, iDimY);
+		Resize(R, iDimX, iDimY);
 		double max = -double.MaxValue;
 		double min = double.MaxValue;
 		for (int i = 0; i < count; i++)
 		{
-			if (*zg(I, i) > max)
+			if (*At(I, i) > max)
 			{
-				max = *zg(I, i);
+				max = *At(I, i);
 			}
-			if (*zg(I, i) < min)
+			if (*At(I, i) < min)
 			{
-				min = *zg(I, i);
+				min = *At(I, i);
 			}
 		}
 		double scale = (max != min) ? 255.0 / (max - min) : 0.0;
 		for (int i = 0; i < count; i++)
 		{
-			*(sbyte*)yt(R, i) = (sbyte)((int)(uint)(scale * (*zg(I, i) - min)) & 0xFF);
+			*(sbyte*)At(R, i) = (sbyte)((int)(uint)(scale * (*At(I, i) - min)) & 0xFF);
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2DtoF2I(ed* I, eb* R)
+	internal unsafe static bool F2DtoF2I(F2D* I, F2I* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
 		int count = iDimX * iDimY;
-		bcd(R, iDimX, iDimY);
+		Resize(R, iDimX, iDimY);
 		double value;
 		for (int i = 0; i < count; i++)
 		{
-			value = *zg(I, i);
+			value = *At(I, i);
 			// Values are clamped to the int range before the cast, and the cast truncates toward
 			// zero: 3e9 becomes 2147483647 and -2.7 becomes -2.
 			if (value > 2147483647.0)
@@ -915,22 +915,22 @@ internal partial class Module1
 			{
 				value = -2147483648.0;
 			}
-			*za(R, i) = (int)value;
+			*At(R, i) = (int)value;
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2FtoF2I(ec* I, eb* R)
+	internal unsafe static bool F2FtoF2I(F2F* I, F2I* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
 		int count = iDimX * iDimY;
-		bcd(R, iDimX, iDimY);
+		Resize(R, iDimX, iDimY);
 		float value;
 		for (int i = 0; i < count; i++)
 		{
-			value = *zc(I, i);
+			value = *At(I, i);
 			if (value > 2.1474836E+09f)
 			{
 				value = 2.1474836E+09f;
@@ -939,99 +939,99 @@ internal partial class Module1
 			{
 				value = -2.1474836E+09f;
 			}
-			*za(R, i) = (int)Math.Min(value, 2147483647.0);
+			*At(R, i) = (int)Math.Min(value, 2147483647.0);
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2FtoF2UC(ec* I, ea* R)
+	internal unsafe static bool F2FtoF2UC(F2F* I, F2UC* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
 		int count = iDimX * iDimY;
-		bcg(R, iDimX, iDimY);
+		Resize(R, iDimX, iDimY);
 		float max = -float.MaxValue;
 		float min = float.MaxValue;
 		for (int i = 0; i < count; i++)
 		{
 			// The comparisons are made in double, as in the double versions.
-			if ((double)(*zc(I, i)) > (double)max)
+			if ((double)(*At(I, i)) > (double)max)
 			{
-				max = *zc(I, i);
+				max = *At(I, i);
 			}
-			if ((double)(*zc(I, i)) < (double)min)
+			if ((double)(*At(I, i)) < (double)min)
 			{
-				min = *zc(I, i);
+				min = *At(I, i);
 			}
 		}
 		float scale = (max != min) ? (float)(255.0 / ((double)max - (double)min)) : 0.0f;
 		for (int i = 0; i < count; i++)
 		{
-			*(sbyte*)yt(R, i) = (sbyte)((int)(uint)(scale * ((double)(*zc(I, i)) - (double)min)) & 0xFF);
+			*(sbyte*)At(R, i) = (sbyte)((int)(uint)(scale * ((double)(*At(I, i)) - (double)min)) & 0xFF);
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2FtoF2D(ec* I, ed* R)
+	internal unsafe static bool F2FtoF2D(F2F* I, F2D* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
 		int count = iDimX * iDimY;
-		bce(R, iDimX, iDimY);
+		Resize(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
 		{
-			*zg(R, i) = *zc(I, i);
+			*At(R, i) = *At(I, i);
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2DToF2CX(ed* I, ee* R)
+	internal unsafe static bool F2DToF2CX(F2D* I, F2CX* R)
 	{
 		int count = I->nx * I->ny;
-		bcf(R, I->nx, I->ny);
+		Resize(R, I->nx, I->ny);
 		for (int i = 0; i < count; i++)
 		{
-			wq(zi(R, i), *zg(I, i), 0.0);
+			SetCompX(At(R, i), *At(I, i), 0.0);
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2DtoF2F(ed* I, ec* R)
+	internal unsafe static bool F2DtoF2F(F2D* I, F2F* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
 		int count = iDimX * iDimY;
-		bch(R, iDimX, iDimY);
+		Resize(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
 		{
-			*zc(R, i) = DoubletoFloat(*zg(I, i));
+			*At(R, i) = DoubletoFloat(*At(I, i));
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2ItoF2UC(eb* I, ea* R)
+	internal unsafe static bool F2ItoF2UC(F2I* I, F2UC* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
 		int count = iDimX * iDimY;
-		bcg(R, iDimX, iDimY);
+		Resize(R, iDimX, iDimY);
 		// The starting bounds are the int limits, so any int element replaces them.
 		double max = -2147483648.0;
 		double min = 2147483647.0;
 		for (int i = 0; i < count; i++)
 		{
-			if (*za(I, i) > max)
+			if (*At(I, i) > max)
 			{
-				max = *za(I, i);
+				max = *At(I, i);
 			}
-			if (*za(I, i) < min)
+			if (*At(I, i) < min)
 			{
-				min = *za(I, i);
+				min = *At(I, i);
 			}
 		}
 		double scale = 0.0;
@@ -1042,55 +1042,13 @@ internal partial class Module1
 		}
 		for (int i = 0; i < count; i++)
 		{
-			*(sbyte*)yt(R, i) = (sbyte)((int)(uint)(scale * (*za(I, i) - min)) & 0xFF);
+			*(sbyte*)At(R, i) = (sbyte)((int)(uint)(scale * (*At(I, i) - min)) & 0xFF);
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2ItoF2D(eb* I, ed* R)
-	{
-		int iDimX = I->nx;
-		int iDimY = I->ny;
-		int count = iDimX * iDimY;
-		bce(R, iDimX, iDimY);
-		for (int i = 0; i < count; i++)
-		{
-			*zg(R, i) = *za(I, i);
-		}
-		return true;
-	}
-
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2ItoF2F(eb* I, ec* R)
-	{
-		int iDimX = I->nx;
-		int iDimY = I->ny;
-		int count = iDimX * iDimY;
-		bch(R, iDimX, iDimY);
-		for (int i = 0; i < count; i++)
-		{
-			*zc(R, i) = *za(I, i);
-		}
-		return true;
-	}
-
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool F2UCtoF2F(ea* I, ec* R)
-	{
-		int iDimX = I->nx;
-		int iDimY = I->ny;
-		int count = iDimX * iDimY;
-		bch(R, iDimX, iDimY);
-		for (int i = 0; i < count; i++)
-		{
-			*zc(R, i) = *yt(I, i);
-		}
-		return true;
-	}
-
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool GetRe(ee* I, ed* R)
+	internal unsafe static bool F2ItoF2D(F2I* I, F2D* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
@@ -1098,13 +1056,13 @@ internal partial class Module1
 		Resize(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
 		{
-			*zg(R, i) = *(double*)zi(I, i);
+			*At(R, i) = *At(I, i);
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool GetIm(ee* I, ed* R)
+	internal unsafe static bool F2ItoF2F(F2I* I, F2F* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
@@ -1112,13 +1070,13 @@ internal partial class Module1
 		Resize(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
 		{
-			*zg(R, i) = *(double*)&((byte*)zi(I, i))[8];
+			*At(R, i) = *At(I, i);
 		}
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool GetMod(ee* I, ed* R)
+	internal unsafe static bool F2UCtoF2F(F2UC* I, F2F* R)
 	{
 		int iDimX = I->nx;
 		int iDimY = I->ny;
@@ -1126,7 +1084,49 @@ internal partial class Module1
 		Resize(R, iDimX, iDimY);
 		for (int i = 0; i < count; i++)
 		{
-			*zg(R, i) = wr(zi(I, i));
+			*At(R, i) = *At(I, i);
+		}
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool GetRe(F2CX* I, F2D* R)
+	{
+		int iDimX = I->nx;
+		int iDimY = I->ny;
+		int count = iDimX * iDimY;
+		Resize(R, iDimX, iDimY);
+		for (int i = 0; i < count; i++)
+		{
+			*At(R, i) = *(double*)At(I, i);
+		}
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool GetIm(F2CX* I, F2D* R)
+	{
+		int iDimX = I->nx;
+		int iDimY = I->ny;
+		int count = iDimX * iDimY;
+		Resize(R, iDimX, iDimY);
+		for (int i = 0; i < count; i++)
+		{
+			*At(R, i) = *(double*)&((byte*)At(I, i))[8];
+		}
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool GetMod(F2CX* I, F2D* R)
+	{
+		int iDimX = I->nx;
+		int iDimY = I->ny;
+		int count = iDimX * iDimY;
+		Resize(R, iDimX, iDimY);
+		for (int i = 0; i < count; i++)
+		{
+			*At(R, i) = ModulusOf(At(I, i));
 		}
 		return true;
 	}

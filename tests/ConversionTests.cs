@@ -24,12 +24,12 @@ public unsafe class ConversionTests
     [Fact]
     public void TwoDConversionsCopyOrStretchPixels()
     {
-        ea a = TestData.Bytes(2, 3, 10, 11, 112, 50, 60, 30);
-        eb i = default, i2 = default, i3 = default;
-        ec f = default, f2 = default, f3 = default;
-        ed d = default, d2 = default, d3 = default, re = default, im = default, mod = default;
-        ea u1 = default, u2 = default, u3 = default;
-        ee c = default, c2 = default;
+        F2UC a = TestData.Bytes(2, 3, 10, 11, 112, 50, 60, 30);
+        F2I i = default, i2 = default, i3 = default;
+        F2F f = default, f2 = default, f3 = default;
+        F2D d = default, d2 = default, d3 = default, re = default, im = default, mod = default;
+        F2UC u1 = default, u2 = default, u3 = default;
+        F2CX c = default, c2 = default;
 
         Assert.True(F2UCToF2I(&a, &i)); Eq(V, i.pix, i.nx, i.ny);
         Assert.True(F2ItoF2F(&i, &f)); Eq(V, f.pix, f.nx, f.ny);
@@ -44,8 +44,8 @@ public unsafe class ConversionTests
         Assert.True(F2DtoF2UC(&d, &u1)); Eq(S, u1.pix, u1.nx, u1.ny);
         Assert.True(F2FtoF2UC(&f, &u2)); Eq(S, u2.pix, u2.nx, u2.ny);
         Assert.True(F2ItoF2UC(&i, &u3)); Eq(S, u3.pix, u3.nx, u3.ny);
-        dw line = default;
-        ds bytes = default;
+        FD line = default;
+        FUC bytes = default;
         Module1.Resize(&line, 6);
         for (int k = 0; k < 6; k++) line.pix[k] = V[k];
         Assert.True(FDtoFUC(&line, &bytes));
@@ -65,16 +65,16 @@ public unsafe class ConversionTests
         Assert.True(GetIm(&c2, &im)); Eq(new double[6], im.pix, im.nx, im.ny);
 
         Assert.Equal(new[] { 100, 101, 102, 103, 200, 201, 202, 203, 204 }, new[] {
-            GetFormat((dw*)null), GetFormat((ds*)null), GetFormat((dt*)null), GetFormat((std.dx*)null),
-            GetFormat((ea*)null), GetFormat((eb*)null), GetFormat((ec*)null), GetFormat((ed*)null), GetFormat((ee*)null) });
+            GetFormat((FD*)null), GetFormat((FUC*)null), GetFormat((FI*)null), GetFormat((std.dx*)null),
+            GetFormat((F2UC*)null), GetFormat((F2I*)null), GetFormat((F2F*)null), GetFormat((F2D*)null), GetFormat((F2CX*)null) });
     }
 
     [Fact]
     public void OutOfRangeValuesAreClampedAndCastsTruncate()
     {
-        ed d = TestData.Doubles(2, 2, 1e300, -1e300, -2.7, 2.7);
-        eb i = default, i2 = default;
-        ec f = default;
+        F2D d = TestData.Doubles(2, 2, 1e300, -1e300, -2.7, 2.7);
+        F2I i = default, i2 = default;
+        F2F f = default;
 
         Assert.True(F2DtoF2I(&d, &i));
         Assert.Equal(new[] { int.MaxValue, int.MinValue, -2, 2 }, Read(i.pix, 4));
@@ -87,8 +87,8 @@ public unsafe class ConversionTests
     [Fact]
     public void MinMaxNormalisationWithEqualBoundsGivesZero()
     {
-        ea I = TestData.Bytes(2, 2, 0, 9, 9, 255);
-        ea R = default;
+        F2UC I = TestData.Bytes(2, 2, 0, 9, 9, 255);
+        F2UC R = default;
         Assert.True(MinMaxNormalisation(ref I, ref R, 1, 3));
         Assert.Equal(new byte[4], TestData.Values(R));
     }
@@ -96,14 +96,14 @@ public unsafe class ConversionTests
     [Fact]
     public void ThreeDConversionsCopyOrStretchVoxels()
     {
-        ef a = default;
+        F3UC a = default;
         a.Resize(2, 1, 3);
         for (int k = 0; k < 6; k++) a[k] = (byte)V[k];
-        eg i = default, i2 = default, i3 = default;
-        eh f = default, f2 = default, f3 = default;
-        ei d = default, d2 = default, d3 = default, re = default, im = default, mod = default;
-        ef u1 = default, u2 = default, u3 = default;
-        ej c = default;
+        F3I i = default, i2 = default, i3 = default;
+        F3F f = default, f2 = default, f3 = default;
+        F3D d = default, d2 = default, d3 = default, re = default, im = default, mod = default;
+        F3UC u1 = default, u2 = default, u3 = default;
+        F3CX c = default;
 
         Assert.True(F3UCToF3I(&a, &i)); Eq(V, i.pix, i.nx, i.ny, i.nz);
         Assert.True(F3UCtoF3F(&a, &f)); Eq(V, f.pix, f.nx, f.ny, f.nz);
@@ -129,15 +129,15 @@ public unsafe class ConversionTests
         Assert.Equal((10.0, 112.0), (min, max));
 
         Assert.Equal(new[] { 300, 301, 302, 303, 304 }, new[] {
-            GetFormat((ef*)null), GetFormat((eg*)null), GetFormat((eh*)null), GetFormat((ei*)null), GetFormat((ej*)null) });
+            GetFormat((F3UC*)null), GetFormat((F3I*)null), GetFormat((F3F*)null), GetFormat((F3D*)null), GetFormat((F3CX*)null) });
     }
 
     [Fact]
     public void ThreeDToIntKeepsNegatives()
     {
-        eh f = default;
-        ei d = default;
-        eg fi = default, di = default;
+        F3F f = default;
+        F3D d = default;
+        F3I fi = default, di = default;
         f.Resize(2, 1, 1);
         f[0] = -5f; f[1] = 7.9f;
         Assert.True(F3FtoF3D(&f, &d));
@@ -151,23 +151,23 @@ public unsafe class ConversionTests
     [Fact]
     public void AllNegativeInputsKeepTheirOwnMaximum()
     {
-        eh f = default;
-        ef u = default;
+        F3F f = default;
+        F3UC u = default;
         f.Resize(1, 1, 3);
         f[0] = -8; f[1] = -4; f[2] = -6;
         Assert.True(F3FtoF3UC(&f, &u));
         Assert.Equal(new byte[] { 0, 255, 127 }, Read(u.pix, 3));
 
-        ed n = TestData.Doubles(3, 1, -4, -3, -2);
+        F2D n = TestData.Doubles(3, 1, -4, -3, -2);
         Assert.True(NormEntre0et1(&n));
         Assert.Equal(new[] { 0, 0.5, 1 }, TestData.Values(n));
-        ed same = TestData.Doubles(2, 1, -3, -3);
+        F2D same = TestData.Doubles(2, 1, -3, -3);
         Assert.False(NormEntre0et1(&same));
 
-        ed re = TestData.Doubles(2, 1, -5, -1);
-        ee c = default;
-        ej c3 = default;
-        ef a = default;
+        F2D re = TestData.Doubles(2, 1, -5, -1);
+        F2CX c = default;
+        F3CX c3 = default;
+        F3UC a = default;
         a.Resize(2, 1, 1);
         Assert.True(F2DToF2CX(&re, &c));
         Assert.True(F3UCToF3CX(&a, &c3));
@@ -181,11 +181,11 @@ public unsafe class ConversionTests
     [Fact]
     public void NormalisationRescalesAndCentres()
     {
-        ed n = TestData.Doubles(2, 2, 2, 4, 6, 10);
+        F2D n = TestData.Doubles(2, 2, 2, 4, 6, 10);
         Assert.True(NormEntre0et1(&n));
         Assert.Equal(new[] { 0, 0.25, 0.5, 1 }, TestData.Values(n));
 
-        ed m = TestData.Doubles(2, 2, 1, 2, 3, 6);
+        F2D m = TestData.Doubles(2, 2, 1, 2, 3, 6);
         Assert.True(CorrMoy(&m));
         Assert.Equal(new double[] { -2, -1, 0, 3 }, TestData.Values(m));
     }
@@ -193,10 +193,10 @@ public unsafe class ConversionTests
     [Fact]
     public void NormalisationRefusesConstantOrEmptyImages()
     {
-        ed n = TestData.Doubles(2, 1, 5, 5);
+        F2D n = TestData.Doubles(2, 1, 5, 5);
         Assert.False(NormEntre0et1(&n));
         Assert.Equal(new double[] { 5, 5 }, TestData.Values(n));
-        ed empty = default;
+        F2D empty = default;
         Assert.False(CorrMoy(&empty));
     }
 
@@ -206,8 +206,8 @@ public unsafe class ConversionTests
     [InlineData(5, 1, 2, 0, new byte[] { 0, 0, 22, 52, 82, 97, 127, 255 })]
     public void MinMaxNormalisationClipsThresholdPixels(int args, int power, int low, int high, byte[] want)
     {
-        ea I = TestData.Bytes(4, 2, 0, 85, 100, 120, 140, 150, 170, 255);
-        ea R = default;
+        F2UC I = TestData.Bytes(4, 2, 0, 85, 100, 120, 140, 150, 170, 255);
+        F2UC R = default;
         bool ok = args == 3 ? MinMaxNormalisation(ref I, ref R, low)
                 : args == 4 ? MinMaxNormalisation(ref I, ref R, power, low)
                 : MinMaxNormalisation(ref I, ref R, power, low, high);
@@ -219,14 +219,14 @@ public unsafe class ConversionTests
     [Fact]
     public void FlatResizeSetsDimensions()
     {
-        ds b = default; dt t = default; du u = default;
+        FUC b = default; FI t = default; FF u = default;
         Module1.Resize(&b, 2); Module1.Resize(&t, 3); Module1.Resize(&u, 4);
         Assert.Equal((2, 3, 4), (b.nx, t.nx, u.nx));
-        ea a = default;
+        F2UC a = default;
         a.Resize(2, 3);
         a.Resize(5, 4);
         Assert.Equal((5, 4), (a.nx, a.ny));
-        ei v = default;
+        F3D v = default;
         Module1.Resize(&v, 2, 3, 4);
         Assert.Equal((2, 3, 4), (v.nx, v.ny, v.nz));
     }

@@ -50,9 +50,9 @@ public unsafe class DisplayTests
     [Fact]
     public void ApplyLUT_MapsEachPlaneThroughItsTable()
     {
-        ea r = TestData.Bytes(2, 1, 0, 100), g = TestData.Bytes(2, 1, 255, 50), b = TestData.Bytes(2, 1, 10, 150);
+        F2UC r = TestData.Bytes(2, 1, 0, 100), g = TestData.Bytes(2, 1, 255, 50), b = TestData.Bytes(2, 1, 10, 150);
         cLUT inverse = Lut(1);
-        Assert.True(wt(&inverse, &r, &g, &b));
+        Assert.True(ApplyLUT(&inverse, &r, &g, &b));
         Assert.Equal(new byte[] { 255, 155, 0, 205, 245, 105 }, TestData.Values(r).Concat(TestData.Values(g)).Concat(TestData.Values(b)));
 
         cLUT window = Lut(0, 100, 200);
@@ -63,7 +63,7 @@ public unsafe class DisplayTests
     [Fact]
     public void ApplyLUT_LeavesPlanesForIdentityTableOrMismatchedSizes()
     {
-        ea r = TestData.Bytes(2, 1, 0, 100), g = TestData.Bytes(2, 1, 255, 50), b = TestData.Bytes(1, 1, 10);
+        F2UC r = TestData.Bytes(2, 1, 0, 100), g = TestData.Bytes(2, 1, 255, 50), b = TestData.Bytes(1, 1, 10);
         cLUT identity = Lut(0), inverse = Lut(1);
         Assert.False(ApplyLUT(ref identity, ref r, ref g, ref g));
         Assert.False(ApplyLUT(ref inverse, ref r, ref g, ref b));
@@ -88,8 +88,8 @@ public unsafe class DisplayTests
     [Fact]
     public void F2UCPourAffichage_ScalesAndShiftsEachChannelByFactThenAppliesLut()
     {
-        ea r0 = TestData.Bytes(2, 2, 10, 20, 30, 40), g0 = TestData.Bytes(2, 2, 50, 60, 70, 80), b0 = TestData.Bytes(2, 2, 90, 100, 110, 120);
-        ea r = default, g = default, b = default;
+        F2UC r0 = TestData.Bytes(2, 2, 10, 20, 30, 40), g0 = TestData.Bytes(2, 2, 50, 60, 70, 80), b0 = TestData.Bytes(2, 2, 90, 100, 110, 120);
+        F2UC r = default, g = default, b = default;
         cLUT lut = Lut(1);
         Assert.True(F2UCPourAffichage(&r0, &g0, &b0, &r, &g, &b, 8, 6, &lut, 2, 2, 2.0, 2));
         Assert.Equal((4, 3), (r.w, r.h));
@@ -101,8 +101,8 @@ public unsafe class DisplayTests
     [Fact]
     public void F2UCPourAffichage_GreyFormColoursOnePlaneThroughTheTable()
     {
-        ea im = TestData.Bytes(1, 1, 100);
-        ea r = default, g = default, b = default;
+        F2UC im = TestData.Bytes(1, 1, 100);
+        F2UC r = default, g = default, b = default;
         cLUT heat = Lut(3);
         Assert.True(F2UCPourAffichage(&im, &r, &g, &b, 3, 1, &heat, 1, 0, 1.0, 1));
         Assert.Equal(new byte[] { 225, 225, 225 }, TestData.Values(r));
@@ -113,9 +113,9 @@ public unsafe class DisplayTests
     [Fact]
     public void F2UCAddPourAffichage_DrawsOverExistingPlanesWithoutLut()
     {
-        ea r0 = TestData.Bytes(2, 2, 10, 20, 30, 40), g0 = TestData.Bytes(2, 2, 50, 60, 70, 80), b0 = TestData.Bytes(2, 2, 90, 100, 110, 120);
+        F2UC r0 = TestData.Bytes(2, 2, 10, 20, 30, 40), g0 = TestData.Bytes(2, 2, 50, 60, 70, 80), b0 = TestData.Bytes(2, 2, 90, 100, 110, 120);
         byte[] seven = Enumerable.Repeat((byte)7, 12).ToArray();
-        ea r = TestData.Bytes(4, 3, seven), g = TestData.Bytes(4, 3, seven), b = TestData.Bytes(4, 3, seven);
+        F2UC r = TestData.Bytes(4, 3, seven), g = TestData.Bytes(4, 3, seven), b = TestData.Bytes(4, 3, seven);
         Assert.True(F2UCAddPourAffichage(&r0, &g0, &b0, &r, &g, &b, 8, 6, 2, 2, 2.0, 2));
         Assert.Equal(Framed(10, 20, 30, 40, 7), TestData.Values(r));
         Assert.Equal(Framed(50, 60, 70, 80, 7), TestData.Values(g));
@@ -129,10 +129,10 @@ public unsafe class DisplayTests
     [InlineData(2, -1, new byte[] { 1, 5, 9, 64, 13, 17, 21, 64, 64, 64, 64, 64 })]
     public void F3UCPourAffichage_ShowsTheClampedSliceAcrossTheAxis(int axe, int plan, byte[] shown)
     {
-        ef vol = default;
+        F3UC vol = default;
         vol.Resize(4, 3, 2);
         for (int i = 0; i < 24; i++) vol[i] = (byte)(i + 1);
-        ea r = default, g = default, b = default;
+        F2UC r = default, g = default, b = default;
         cLUT lut = Lut(1);
         Assert.True(F3UCPourAffichage(0, &lut, &vol, null, null, null, &r, &g, &b, 4, 3, plan, axe, 0, 0, 1.0, 1));
         Assert.Equal(Inverted(shown), TestData.Values(r));
@@ -143,10 +143,10 @@ public unsafe class DisplayTests
     [Fact]
     public void F3UCPourAffichage_Type310ShowsOneVolumePerChannel()
     {
-        ef vr = default, vg = default, vb = default;
+        F3UC vr = default, vg = default, vb = default;
         vr.Resize(2, 1, 1); vg.Resize(2, 1, 1); vb.Resize(2, 1, 1);
         vr[0] = 10; vr[1] = 20; vg[0] = 30; vg[1] = 40; vb[0] = 50; vb[1] = 60;
-        ea r = default, g = default, b = default;
+        F2UC r = default, g = default, b = default;
         cLUT lut = Lut(1);
         Assert.True(F3UCPourAffichage(310, &lut, null, &vr, &vg, &vb, &r, &g, &b, 6, 2, 0, 0, 2, 0, 2.0, 2));
         Assert.Equal(Inverted(64, 10, 20), TestData.Values(r));
@@ -157,7 +157,7 @@ public unsafe class DisplayTests
     [Fact]
     public void F2UCToBmpWithCompose_GivesPlaceholderOnMismatch()
     {
-        ea a = TestData.Bytes(2, 2, 1, 2, 3, 4), narrow = TestData.Bytes(1, 2, 1, 2), flat = TestData.Bytes(2, 1, 1, 2);
+        F2UC a = TestData.Bytes(2, 2, 1, 2, 3, 4), narrow = TestData.Bytes(1, 2, 1, 2), flat = TestData.Bytes(2, 1, 1, 2);
         var rgb = new Bitmap(2, 2, PixelFormat.Format24bppRgb);
         var argb = new Bitmap(2, 2, PixelFormat.Format32bppArgb);
         argb.SetPixel(0, 0, Color.Green);
@@ -174,7 +174,7 @@ public unsafe class DisplayTests
     {
         var bmp = new Bitmap(2, 2, PixelFormat.Format24bppRgb);
         using (var gr = Graphics.FromImage(bmp)) gr.Clear(Color.FromArgb(100, 100, 100));
-        ea r = TestData.Bytes(2, 2, 200, 200, 200, 0), g = TestData.Bytes(2, 2, 100, 100, 100, 255), b = TestData.Bytes(2, 2, 0, 0, 0, 50);
+        F2UC r = TestData.Bytes(2, 2, 200, 200, 200, 0), g = TestData.Bytes(2, 2, 100, 100, 100, 255), b = TestData.Bytes(2, 2, 0, 0, 0, 50);
         Bitmap output = F2UCToBmpWithCompose(bmp, &r, &g, &b, 128);
         Assert.Equal(new Size(2, 2), output.Size);
         Assert.Equal(Color.FromArgb(150, 100, 49).ToArgb(), output.GetPixel(1, 0).ToArgb());

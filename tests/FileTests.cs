@@ -23,7 +23,7 @@ public unsafe class FileTests
         public void Dispose() => Thread.CurrentThread.CurrentCulture = old;
     }
 
-    static ea P(byte[] v) => TestData.Bytes(3, 2, v);
+    static F2UC P(byte[] v) => TestData.Bytes(3, 2, v);
 
     static Bitmap Colour(PixelFormat pf)
     {
@@ -32,11 +32,11 @@ public unsafe class FileTests
         return bmp;
     }
 
-    static byte[][] V(params ea[] planes) => Array.ConvertAll(planes, TestData.Values);
+    static byte[][] V(params F2UC[] planes) => Array.ConvertAll(planes, TestData.Values);
 
     static byte[][] Load(string fn)
     {
-        ea r = default, g = default, b = default, m = default;
+        F2UC r = default, g = default, b = default, m = default;
         Assert.True(Module1.LoadRGBF2UC(fn, ref r, ref g, ref b, ref m));
         return V(r, g, b, m);
     }
@@ -92,7 +92,7 @@ public unsafe class FileTests
     [Fact]
     public void BmpToF2UCSplitsPixelBytesIntoPlanesFromABitmapOrAFile()
     {
-        ea m = default, r = default, g = default, b = default;
+        F2UC m = default, r = default, g = default, b = default;
         Assert.True(Module1.BmpToF2UC(Colour(PixelFormat.Format24bppRgb), ref m, ref r, ref g, ref b));
         Assert.Equal(RGBM, V(r, g, b, m));
 
@@ -119,12 +119,12 @@ public unsafe class FileTests
     public void SaveRGBF2UCPicksTheFormatByExtensionAndLoadsBack(string ext, string magic)
     {
         string dir = TestData.TempFolder(), fn = Path.Combine(dir, "img" + ext);
-        ea r = P(R), g = P(G), b = P(B);
+        F2UC r = P(R), g = P(G), b = P(B);
         Assert.True(Module1.SaveRGBF2UC(ref r, ref g, ref b, fn));
         Assert.Equal(magic, BitConverter.ToString(File.ReadAllBytes(fn), 0, 2));
         Assert.Equal(RGBM, Load(fn));
 
-        ee c = default;
+        F2CX c = default;
         Assert.True(Module1.LoadF2CX(fn, ref c));
         for (int i = 0; i < 6; i++) Assert.Equal((M[i], 0.0), (c.pix[i].re, c.pix[i].im));
 
@@ -134,7 +134,7 @@ public unsafe class FileTests
     [Fact]
     public void GreyPlaneBecomesAGreyPaletteBitmapReadBackAsIndices()
     {
-        ea r = P(R), m = default, ir = default, ig = default, ib = default;
+        F2UC r = P(R), m = default, ir = default, ig = default, ib = default;
         Bitmap bmp = Module1.F2UCToBmp(ref r);
         Assert.Equal(PixelFormat.Format8bppIndexed, bmp.PixelFormat);
         Assert.Equal(Color.FromArgb(30, 30, 30).ToArgb(), bmp.Palette.Entries[30].ToArgb());
@@ -165,8 +165,8 @@ public unsafe class FileTests
         string dir = TestData.TempFolder(), missing = Path.Combine(dir, "no.bmp"), bad = Path.Combine(dir, "bad.bmp"), four = Path.Combine(dir, "4.bmp");
         File.WriteAllText(bad, "not an image");
         new Bitmap(3, 2, PixelFormat.Format4bppIndexed).Save(four, ImageFormat.Bmp);
-        ea m = default, r = default, g = default, b = default;
-        ee c = default;
+        F2UC m = default, r = default, g = default, b = default;
+        F2CX c = default;
         Assert.False(Module1.BmpToF2UC(missing, ref m, ref r, ref g, ref b));
         foreach (string fn in new[] { missing, four })
         {
@@ -198,7 +198,7 @@ public unsafe class FileTests
     public void Part1V2UCPlanesRoundTripThroughBitmapsAndFiles()
     {
         std.er r = Rows1(R), g = Rows1(G), b = Rows1(B), m = default, r2 = default, g2 = default, b2 = default;
-        ea p = P(G);
+        F2UC p = P(G);
         foreach (var (bmp, want) in new[] { (Module1.V2UCToBmp(&r, &g, &b), RGBM), (Colour(PixelFormat.Format32bppArgb), RGBM), (Module1.V2UCToBmp(&g), GGGG), (Module1.F2UCToBmp(ref p), GGGG) })
         {
             Assert.True(Module1.BmpToV2UC(bmp, &m, &r2, &g2, &b2));
@@ -216,7 +216,7 @@ public unsafe class FileTests
     public void Part2V2UCPlanesRoundTripThroughBitmapsAndFiles()
     {
         std.ed r = Rows2(R), g = Rows2(G), b = Rows2(B), m = default, r2 = default, g2 = default, b2 = default;
-        ea p = P(G);
+        F2UC p = P(G);
         foreach (var (bmp, want) in new[] { (Module1.V2UCToBmp(&r, &g, &b), RGBM), (Colour(PixelFormat.Format32bppArgb), RGBM), (Module1.V2UCToBmp(&g), GGGG), (Module1.F2UCToBmp(ref p), GGGG) })
         {
             Assert.True(Module1.BmpToV2UC(bmp, &m, &r2, &g2, &b2));
@@ -233,7 +233,7 @@ public unsafe class FileTests
     [Fact]
     public void MismatchedOrEmptyPlanesGiveA1x1PlaceholderOrFalse()
     {
-        ea r = P(R), g = P(G), narrow = TestData.Bytes(2, 3, R), empty = default;
+        F2UC r = P(R), g = P(G), narrow = TestData.Bytes(2, 3, R), empty = default;
         Assert.Equal(new Size(1, 1), Module1.F2UCToBmp(ref r, ref g, ref narrow).Size);
         Assert.Equal(new Size(1, 1), Module1.F2UCToBmp(ref empty).Size);
         string dir = TestData.TempFolder(), fn = Path.Combine(dir, "f.bmp");
@@ -466,12 +466,12 @@ public unsafe class FileTests
     {
         XmlDocument doc = Settings();
         Assert.Equal("", Module1.GetAttribute(Module1.GetTag(doc, "c")[0], "s"));
-        Assert.Equal("", Module1.GetStrFromTagAttribute(doc, "zz", "s"));
-        Assert.Equal(0, Module1.GetIntFromTagAttribute(doc, "zz", "i"));
+        Assert.Equal("", Module1.GetStrFromTagAttribute(doc, "missing", "s"));
+        Assert.Equal(0, Module1.GetIntFromTagAttribute(doc, "missing", "i"));
         Assert.Equal(0, Module1.GetIntFromTagAttribute(doc, "c", "i"));
-        Assert.Equal(0.0, Module1.GetDoubleFromTagAttribute(doc, "zz", "d"));
+        Assert.Equal(0.0, Module1.GetDoubleFromTagAttribute(doc, "missing", "d"));
         Assert.False(Module1.GetBoolFromTagAttribute(doc, "c", "b"));
-        Assert.False(Module1.GetBoolFromTagAttribute(doc, "zz", "b"));
+        Assert.False(Module1.GetBoolFromTagAttribute(doc, "missing", "b"));
         Assert.Equal(0, Module1.GetIntFromStr(null));
         Assert.Equal(0.0, Module1.GetDoubleFromStr("abc"));
     }

@@ -3,16 +3,16 @@ using Xunit;
 
 public unsafe class GeometryTests
 {
-    static ea Seq(int w, int h) => TestData.Bytes(w, h, Enumerable.Range(1, w * h).Select(v => (byte)v).ToArray());
+    static F2UC Seq(int w, int h) => TestData.Bytes(w, h, Enumerable.Range(1, w * h).Select(v => (byte)v).ToArray());
 
-    static ea Fill(int w, int h, byte v) => TestData.Bytes(w, h, Enumerable.Repeat(v, w * h).ToArray());
+    static F2UC Fill(int w, int h, byte v) => TestData.Bytes(w, h, Enumerable.Repeat(v, w * h).ToArray());
 
     [Theory]
     [InlineData(1, 1, new byte[] { 5, 6, 8, 9 })]
     [InlineData(-1, 2, new byte[] { 0, 7, 0, 0 })]
     public void CropCopiesTheWindowAtTheOffsetAndZerosTheRest(int posX, int posY, byte[] expected)
     {
-        ea i = Seq(3, 3), o = Fill(2, 2, 9);
+        F2UC i = Seq(3, 3), o = Fill(2, 2, 9);
         Assert.True(Module1.Crop(&i, &o, posX, posY));
         Assert.Equal(expected, TestData.Values(o));
     }
@@ -20,7 +20,7 @@ public unsafe class GeometryTests
     [Fact]
     public void MiseAEchelleStretchesInOverOut()
     {
-        ea i = Seq(2, 2), o = default;
+        F2UC i = Seq(2, 2), o = default;
         o.Resize(4, 2);
         Assert.True(Module1.MiseAEchelle(&i, &o, 0, 0, 0, 0, 0, 0, 0, 0, 9));
         Assert.Equal(new byte[] { 1, 1, 2, 2, 3, 3, 4, 4 }, TestData.Values(o));
@@ -29,7 +29,7 @@ public unsafe class GeometryTests
     [Fact]
     public void MiseAEchelleNegativeSizesDivideInAndOnlyTheWindowIsWritten()
     {
-        ea i = Seq(2, 2), o = Fill(3, 3, 7);
+        F2UC i = Seq(2, 2), o = Fill(3, 3, 7);
         Module1.MiseAEchelle(&i, &o, 1, 1, -1, -1, 0, 0, 0, 0, 9);
         Assert.Equal(new byte[] { 9, 9, 9, 9, 1, 2, 9, 3, 4 }, TestData.Values(o));
 
@@ -41,7 +41,7 @@ public unsafe class GeometryTests
     [Fact]
     public void MiseAEchelleWithoutInitKeepsPixelsOutsideTheImage()
     {
-        ea i = Seq(2, 2), o = Fill(3, 2, 7);
+        F2UC i = Seq(2, 2), o = Fill(3, 2, 7);
         Assert.True(Module1.MiseAEchelleWithoutInit(&i, &o, 1, 0, -1, -1, 0, -1, 0, -1));
         Assert.Equal(new byte[] { 7, 1, 2, 7, 3, 4 }, TestData.Values(o));
     }
@@ -52,7 +52,7 @@ public unsafe class GeometryTests
     [InlineData(2, 2, 4, 2, new byte[] { 1, 1, 2, 2, 3, 3, 4, 4 })]
     public void MiseAEchelleAspectRatioCentresTheLongerSideFit(int w, int h, int ow, int oh, byte[] expected)
     {
-        ea i = Seq(w, h), o = Fill(ow, oh, 7);
+        F2UC i = Seq(w, h), o = Fill(ow, oh, 7);
         Assert.True(Module1.MiseAEchelleAspectRatio(&i, &o));
         Assert.Equal(expected, TestData.Values(o));
     }
@@ -60,7 +60,7 @@ public unsafe class GeometryTests
     [Fact]
     public void MiseAEchelleScalesEachAxisOfAVolume()
     {
-        ef i = default, o = default;
+        F3UC i = default, o = default;
         i.Resize(2, 2, 2);
         o.Resize(1, 2, 4);
         for (int k = 0; k < 8; k++) i[k] = (byte)(k + 1);
@@ -74,14 +74,14 @@ public unsafe class GeometryTests
     [InlineData(4, 2, 1, 8, 4, 2, 0, 2, 3)]
     [InlineData(2, 4, 1, 4, 8, 2, 2, 0, 3)]
     [InlineData(2, 1, 4, 4, 2, 8, 2, 3, 0)]
-    public void FacteurAspectRatioFitsTheLongestSideAndCentres(int nx, int ny, int nz, int wn, int hn, int zn, int x, int y, int zz)
+    public void FacteurAspectRatioFitsTheLongestSideAndCentres(int nx, int ny, int nz, int wn, int hn, int depth, int x, int y, int zOffset)
     {
-        ef i = default, o = default;
+        F3UC i = default, o = default;
         i.Resize(nx, ny, nz);
         o.Resize(8, 8, 8);
         int W, H, Z, X, Y, ZZ;
         Module1.FacteurAspectRatio(&i, &o, &W, &H, &Z, &X, &Y, &ZZ);
-        Assert.Equal(new[] { wn, hn, zn, x, y, zz }, new[] { W, H, Z, X, Y, ZZ });
+        Assert.Equal(new[] { wn, hn, depth, x, y, zOffset }, new[] { W, H, Z, X, Y, ZZ });
     }
 
     [Theory]
@@ -89,7 +89,7 @@ public unsafe class GeometryTests
     [InlineData(-2, 0, 2, 0, -2, 4, 2, 4, new byte[] { 0, 1, 0, 9 })]
     public void ExtractResamplesTheQuadrilateralAndZerosOutsideIn(int x0, int y0, int x1, int y1, int x2, int y2, int x3, int y3, byte[] expected)
     {
-        ea i = Seq(4, 4), o = default;
+        F2UC i = Seq(4, 4), o = default;
         o.Resize(2, 2);
         Assert.True(Module1.Extract(ref i, ref o, x0, y0, x1, y1, x2, y2, x3, y3));
         Assert.Equal(expected, TestData.Values(o));
@@ -98,7 +98,7 @@ public unsafe class GeometryTests
     [Fact]
     public void DuoAndCoteACotePutTheSecondImageRightOfTheFirst()
     {
-        ea a = Seq(2, 2), b = TestData.Bytes(1, 2, 5, 6), r1 = default, r2 = default;
+        F2UC a = Seq(2, 2), b = TestData.Bytes(1, 2, 5, 6), r1 = default, r2 = default;
         r1.Resize(3, 2);
         r2.Resize(3, 2);
         Assert.True(Module1.Duo(&a, &b, &r1));
@@ -110,8 +110,8 @@ public unsafe class GeometryTests
     [Fact]
     public void QuatroTilesUnequalTiles()
     {
-        ea p0 = Seq(2, 1), p1 = TestData.Bytes(3, 1, 3, 4, 5), p2 = TestData.Bytes(3, 2, 6, 7, 8, 9, 10, 11);
-        ea p3 = TestData.Bytes(2, 2, 12, 13, 14, 15), r = default;
+        F2UC p0 = Seq(2, 1), p1 = TestData.Bytes(3, 1, 3, 4, 5), p2 = TestData.Bytes(3, 2, 6, 7, 8, 9, 10, 11);
+        F2UC p3 = TestData.Bytes(2, 2, 12, 13, 14, 15), r = default;
         r.Resize(5, 3);
         Assert.True(Module1.Quatro(ref p0, ref p1, ref p2, ref p3, ref r));
         Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 12, 13, 9, 10, 11, 14, 15 }, TestData.Values(r));
@@ -128,7 +128,7 @@ public unsafe class GeometryTests
     [Fact]
     public void CompositionsRejectMismatchedSizes()
     {
-        ea a = Seq(1, 1), tall = Seq(1, 2), wide = Seq(2, 1), r21 = Fill(2, 1, 0), r31 = Fill(3, 1, 0), r22 = Fill(2, 2, 0);
+        F2UC a = Seq(1, 1), tall = Seq(1, 2), wide = Seq(2, 1), r21 = Fill(2, 1, 0), r31 = Fill(3, 1, 0), r22 = Fill(2, 2, 0);
         Assert.False(Module1.Duo(&a, &tall, &r22));
         Assert.False(Module1.Duo(&a, &a, &r22));
         Assert.False(Module1.Duo(&a, &a, &r31));
@@ -144,7 +144,7 @@ public unsafe class GeometryTests
     [Fact]
     public void MixWeighsTheSecondImageByOpacity()
     {
-        ea a = TestData.Bytes(2, 1, 200, 100), b = TestData.Bytes(2, 1, 100, 200), r = default;
+        F2UC a = TestData.Bytes(2, 1, 200, 100), b = TestData.Bytes(2, 1, 100, 200), r = default;
         Assert.True(Module1.Mix(ref a, ref b, ref r, 25));
         Assert.Equal(new byte[] { 175, 125 }, TestData.Values(r));
     }
@@ -152,7 +152,7 @@ public unsafe class GeometryTests
     [Fact]
     public void MixCopiesWhereOnlyOneImageCovers()
     {
-        ea wide = TestData.Bytes(2, 1, 100, 50), tall = TestData.Bytes(1, 2, 200, 30), r = default;
+        F2UC wide = TestData.Bytes(2, 1, 100, 50), tall = TestData.Bytes(1, 2, 200, 30), r = default;
         Assert.True(Module1.Mix(ref wide, ref tall, ref r, 50));
         Assert.Equal(new byte[] { 150, 50, 30, 0 }, TestData.Values(r));
         Assert.True(Module1.Mix(ref tall, ref wide, ref r, 50));
@@ -166,7 +166,7 @@ public unsafe class GeometryTests
     [InlineData(101, false)]
     public void MixAcceptsOnlyOpacity0To100(int opa, bool ok)
     {
-        ea a = Seq(1, 1), r = default;
+        F2UC a = Seq(1, 1), r = default;
         Assert.Equal(ok, Module1.Mix(ref a, ref a, ref r, opa));
         Assert.Equal(ok, r.pix != null);
     }
@@ -174,7 +174,7 @@ public unsafe class GeometryTests
     [Fact]
     public void ParalaxeXAndYStretchTheInterpolatedSpan()
     {
-        ea i = Seq(4, 2), o = default;
+        F2UC i = Seq(4, 2), o = default;
         Assert.True(Module1.ParalaxeX(ref i, ref o, 0, 4, 2, 4));
         Assert.Equal(new byte[] { 1, 2, 3, 4, 0, 5, 6, 7 }, TestData.Values(o));
 
@@ -186,7 +186,7 @@ public unsafe class GeometryTests
     [Fact]
     public void ParalaxeXYImageAndPointFormsSampleTheSameSource()
     {
-        ea i = Seq(4, 4), o = default;
+        F2UC i = Seq(4, 4), o = default;
         Assert.True(Module1.ParalaxeXY(ref i, ref o, 0, 4, 2, 4, 0, 4, 2, 4));
         Assert.Equal(new byte[] { 1, 2, 0, 0, 5, 6, 3, 4, 0, 9, 6, 7, 0, 13, 10, 11 }, TestData.Values(o));
 
@@ -202,7 +202,7 @@ public unsafe class GeometryTests
     [Fact]
     public void WarpsWithFrameEdgesAreIdentityAndCollapsedEdgesRepeatOneLine()
     {
-        ea i = Seq(4, 2), o = default;
+        F2UC i = Seq(4, 2), o = default;
         Module1.ParalaxeX(ref i, ref o, 0, 4, 0, 4);
         Assert.Equal(TestData.Values(i), TestData.Values(o));
         Module1.ParalaxeY(ref i, ref o, 0, 2, 0, 2);
@@ -221,8 +221,8 @@ public unsafe class GeometryTests
     [Fact]
     public void ColourPlanesConvertToLuminanceAndFactorsAndBack()
     {
-        ea r = TestData.Bytes(2, 1, 60, 128), g = TestData.Bytes(2, 1, 90, 128), b = TestData.Bytes(2, 1, 120, 128), l = default;
-        ed fr = default, fg = default, fb = default;
+        F2UC r = TestData.Bytes(2, 1, 60, 128), g = TestData.Bytes(2, 1, 90, 128), b = TestData.Bytes(2, 1, 120, 128), l = default;
+        F2D fr = default, fg = default, fb = default;
         Assert.True(Module1.RGBNVGConvert(ref r, ref g, ref b, ref l, ref fr, ref fg, ref fb));
         Assert.Equal(new byte[] { 90, 128 }, TestData.Values(l));
         Assert.Equal(7260 / 14940.0, fr[0], 12);
@@ -253,8 +253,8 @@ public unsafe class GeometryTests
         Assert.Equal(((byte)10, 0.0, 0.0), (l, fr, fg));
         Assert.Equal(7580 / 2460.0, fb, 12);
 
-        ea one = Seq(1, 1), two = Seq(2, 1), L = default;
-        ed d1 = TestData.Doubles(1, 1, 1), d2 = TestData.Doubles(2, 1, 1, 1), f = default;
+        F2UC one = Seq(1, 1), two = Seq(2, 1), L = default;
+        F2D d1 = TestData.Doubles(1, 1, 1), d2 = TestData.Doubles(2, 1, 1, 1), f = default;
         Assert.False(Module1.RGBNVGConvert(ref two, ref one, ref two, ref L, ref f, ref f, ref f));
         Assert.False(Module1.NVGRGBConvert(ref two, ref d2, ref d1, ref d2, ref one, ref one, ref one));
     }

@@ -6,30 +6,30 @@ using System.IO;
 /// </summary>
 internal static unsafe class TestData
 {
-    internal static ea Bytes(int w, int h, params byte[] values)
+    internal static F2UC Bytes(int w, int h, params byte[] values)
     {
-        ea a = default(ea);
+        F2UC a = default(F2UC);
         a.Resize(w, h);
         for (int i = 0; i < w * h; i++) a[i] = values[i];
         return a;
     }
 
-    internal static ed Doubles(int w, int h, params double[] values)
+    internal static F2D Doubles(int w, int h, params double[] values)
     {
-        ed a = default(ed);
+        F2D a = default(F2D);
         Module1.Resize(&a, w, h);
         for (int i = 0; i < w * h; i++) a[i] = values[i];
         return a;
     }
 
-    internal static byte[] Values(ea a)
+    internal static byte[] Values(F2UC a)
     {
         byte[] v = new byte[a.nx * a.ny];
         for (int i = 0; i < v.Length; i++) v[i] = a[i];
         return v;
     }
 
-    internal static double[] Values(ed a)
+    internal static double[] Values(F2D a)
     {
         double[] v = new double[a.nx * a.ny];
         for (int i = 0; i < v.Length; i++) v[i] = a[i];
