@@ -330,333 +330,333 @@ internal partial class Module1
         return (true);
     }
 
-    internal unsafe static int GetW(ek* I)
+    internal unsafe static int GetW(V1F* I)
     {
-        int w = (int)aae(I);
+        int w = (int)SizeOf(I);
         return (w);
     }
 
-    internal unsafe static int GetW(el* I)
+    internal unsafe static int GetW(V1D* I)
     {
-        int w = (int)aak(I);
+        int w = (int)SizeOf(I);
         return (w);
     }
 
-    internal unsafe static int GetW(em* I)
+    internal unsafe static int GetW(V1I* I)
     {
-        int w = (int)xs(I);
+        int w = (int)SizeOf(I);
         return (w);
     }
 
-    internal unsafe static int GetW(en* I)
+    internal unsafe static int GetW(V1UC* I)
     {
-        int w = (int)ye(I);
+        int w = (int)SizeOf(I);
         return (w);
     }
 
-    internal unsafe static void Resize(ek* T, int W)
+    internal unsafe static void Resize(V1F* T, int W)
     {
-        aad(T, (uint)W);
+        SetSize(T, (uint)W);
     }
 
-    internal unsafe static void Resize(em* T, int W)
+    internal unsafe static void Resize(V1I* T, int W)
     {
-        xr(T, (uint)W);
+        SetSize(T, (uint)W);
     }
 
-    internal unsafe static void Resize(en* T, int W)
+    internal unsafe static void Resize(V1UC* T, int W)
     {
-        yd(T, (uint)W);
+        SetSize(T, (uint)W);
     }
 
-    internal unsafe static void Resize(el* T, int W)
+    internal unsafe static void Resize(V1D* T, int W)
     {
-        aaj(T, (uint)W);
+        SetSize(T, (uint)W);
     }
 
-    internal unsafe static int GetH(eo* I)
+    internal unsafe static int GetH(V2F* I)
     {
-        int h = (int)aaq(I);
+        int h = (int)SizeOf(I);
         return (h);
     }
 
-    internal unsafe static int GetH(ep* I)
+    internal unsafe static int GetH(V2D* I)
     {
-        int h = (int)aaw(I);
+        int h = (int)SizeOf(I);
         return (h);
     }
 
-    internal unsafe static int GetH(eq* I)
+    internal unsafe static int GetH(V2I* I)
     {
-        int h = (int)abe(I);
+        int h = (int)SizeOf(I);
         return (h);
     }
 
-    internal unsafe static int GetH(er* I)
+    internal unsafe static int GetH(V2UC* I)
     {
-        int h = (int)abl(I);
+        int h = (int)SizeOf(I);
         return (h);
     }
 
-    internal unsafe static int GetH(es* I)
+    internal unsafe static int GetH(V2UI* I)
     {
-        int h = (int)abq(I);
+        int h = (int)SizeOf(I);
         return (h);
     }
 
-    internal unsafe static int GetW(eo* I)
+    internal unsafe static int GetW(V2F* I)
     {
         // Width is taken from row 0, which assumes all rows share one width and at least one row
         // exists.
-        int w = (int)aae(aar(I, 0));
+        int w = (int)SizeOf(At(I, 0));
         return (w);
     }
 
-    internal unsafe static int GetW(ep* I)
+    internal unsafe static int GetW(V2D* I)
     {
-        int w = (int)aak(aax(I, 0));
+        int w = (int)SizeOf(At(I, 0));
         return (w);
     }
 
-    internal unsafe static int GetW(eq* I)
+    internal unsafe static int GetW(V2I* I)
     {
-        int w = (int)xs(abf(I, 0));
+        int w = (int)SizeOf(At(I, 0));
         return (w);
     }
 
-    internal unsafe static int GetW(er* I)
+    internal unsafe static int GetW(V2UC* I)
     {
-        int w = (int)ye(abm(I, 0));
+        int w = (int)SizeOf(At(I, 0));
         return (w);
     }
 
-    internal unsafe static int GetW(es* I)
+    internal unsafe static int GetW(V2UI* I)
     {
-        int w = (int)abu(abr(I, 0));
+        int w = (int)SizeOf(At(I, 0));
         return (w);
     }
 
-    internal unsafe static void Resize(eo* T, int W, int H)
+    internal unsafe static void Resize(V2F* T, int W, int H)
     {
         int j;
 
         // The outer count is set first so each row exists before it is sized; every row gets the
         // same width W.
-        aap(T, (uint)H);
+        SetSize(T, (uint)H);
         for (j = 0; j < H; j++)
         {
-            aad(aar(T, (uint)j), (uint)W);
+            SetSize(At(T, (uint)j), (uint)W);
         }
     }
 
-    internal unsafe static void Resize(ep* T, int W, int H)
+    internal unsafe static void Resize(V2D* T, int W, int H)
     {
         int j;
 
-        aav(T, (uint)H);
+        SetSize(T, (uint)H);
         for (j = 0; j < H; j++)
         {
-            aaj(aax(T, (uint)j), (uint)W);
+            SetSize(At(T, (uint)j), (uint)W);
         }
     }
 
-    internal unsafe static void Resize(eq* T, int W, int H)
+    internal unsafe static void Resize(V2I* T, int W, int H)
     {
         int j;
 
-        abd(T, (uint)H);
+        SetSize(T, (uint)H);
         for (j = 0; j < H; j++)
         {
-            xr(abf(T, (uint)j), (uint)W);
+            SetSize(At(T, (uint)j), (uint)W);
         }
     }
 
-    internal unsafe static void Resize(er* T, int W, int H)
+    internal unsafe static void Resize(V2UC* T, int W, int H)
     {
         int j;
 
-        abk(T, (uint)H);
+        SetSize(T, (uint)H);
         for (j = 0; j < H; j++)
         {
-            yd(abm(T, (uint)j), (uint)W);
+            SetSize(At(T, (uint)j), (uint)W);
         }
     }
 
-    internal unsafe static void Resize(es* T, int W, int H)
+    internal unsafe static void Resize(V2UI* T, int W, int H)
     {
         int j;
 
-        abp(T, (uint)H);
+        SetSize(T, (uint)H);
         for (j = 0; j < H; j++)
         {
-            abt(abr(T, (uint)j), (uint)W);
+            SetSize(At(T, (uint)j), (uint)W);
         }
     }
 
-    internal unsafe static int GetZ(et* I)
+    internal unsafe static int GetZ(V3UC* I)
     {
-        int z = (int)abz(I);
+        int z = (int)SizeOf(I);
         return (z);
     }
 
-    internal unsafe static int GetH(et* I)
+    internal unsafe static int GetH(V3UC* I)
     {
-        int h = (int)abl(aca(I, 0));
+        int h = (int)SizeOf(At(I, 0));
         return (h);
     }
 
-    internal unsafe static int GetW(et* I)
+    internal unsafe static int GetW(V3UC* I)
     {
         // Height and width come from slice 0 and its row 0, so at least one slice and one row must
         // exist.
-        int w = (int)ye(abm(aca(I, 0), 0));
+        int w = (int)SizeOf(At(At(I, 0), 0));
         return (w);
     }
 
-    internal unsafe static void Resize(et* T, int W, int H, int Z)
+    internal unsafe static void Resize(V3UC* T, int W, int H, int Z)
     {
         int i, j;
 
         // Each slice is given H rows and each row W entries, so every slice ends up with the same
         // W x H shape.
-        aby(T, (uint)Z);
+        SetSize(T, (uint)Z);
         for (i = 0; i < Z; i++)
         {
-            abk(aca(T, (uint)i), (uint)H);
+            SetSize(At(T, (uint)i), (uint)H);
             for (j = 0; j < H; j++)
             {
-                yd(abm(aca(T, (uint)i), (uint)j), (uint)W);
+                SetSize(At(At(T, (uint)i), (uint)j), (uint)W);
             }
     }
     }
 
-    internal unsafe static int GetZ(eu* I)
+    internal unsafe static int GetZ(V3I* I)
     {
-        int z = (int)acf(I);
+        int z = (int)SizeOf(I);
         return (z);
     }
 
-    internal unsafe static int GetH(eu* I)
+    internal unsafe static int GetH(V3I* I)
     {
-        int h = (int)abe(acg(I, 0));
+        int h = (int)SizeOf(At(I, 0));
         return (h);
     }
 
-    internal unsafe static int GetW(eu* I)
+    internal unsafe static int GetW(V3I* I)
     {
-        int w = (int)xs(abf(acg(I, 0), 0));
+        int w = (int)SizeOf(At(At(I, 0), 0));
         return (w);
     }
 
-    internal unsafe static void Resize(eu* T, int W, int H, int Z)
+    internal unsafe static void Resize(V3I* T, int W, int H, int Z)
     {
         int i, j;
 
-        ace(T, (uint)Z);
+        SetSize(T, (uint)Z);
         for (i = 0; i < Z; i++)
         {
-            abd(acg(T, (uint)i), (uint)H);
+            SetSize(At(T, (uint)i), (uint)H);
             for (j = 0; j < H; j++)
             {
-                xr(abf(acg(T, (uint)i), (uint)j), (uint)W);
-            }
-        }
-    }
-    internal unsafe static int GetZ(ev* I)
-    {
-        int z = (int)ack(I);
-        return (z);
-    }
-
-    internal unsafe static int GetH(ev* I)
-    {
-        int h = (int)abq(acl(I, 0));
-        return (h);
-    }
-
-    internal unsafe static int GetW(ev* I)
-    {
-        int w = (int)abu(abr(acl(I, 0), 0));
-        return (w);
-    }
-
-    internal unsafe static void Resize(ev* T, int W, int H, int Z)
-    {
-        int i, j;
-
-        acj(T, (uint)Z);
-        for (i = 0; i < Z; i++)
-        {
-            abp(acl(T, (uint)i), (uint)H);
-            for (j = 0; j < H; j++)
-            {
-                abt(abr(acl(T, (uint)i), (uint)j), (uint)W);
+                SetSize(At(At(T, (uint)i), (uint)j), (uint)W);
             }
         }
     }
-
-    internal unsafe static int GetZ(ew* I)
+    internal unsafe static int GetZ(V3UI* I)
     {
-        int z = (int)acp(I);
+        int z = (int)SizeOf(I);
         return (z);
     }
 
-    internal unsafe static int GetH(ew* I)
+    internal unsafe static int GetH(V3UI* I)
     {
-        int h = (int)aaw(acq(I, 0));
+        int h = (int)SizeOf(At(I, 0));
         return (h);
     }
 
-    internal unsafe static int GetW(ew* I)
+    internal unsafe static int GetW(V3UI* I)
     {
-        int w = (int)aak(aax(acq(I, 0), 0));
+        int w = (int)SizeOf(At(At(I, 0), 0));
         return (w);
     }
 
-    internal unsafe static void Resize(ew* T, int W, int H, int Z)
+    internal unsafe static void Resize(V3UI* T, int W, int H, int Z)
     {
         int i, j;
 
-        aco(T, (uint)Z);
+        SetSize(T, (uint)Z);
         for (i = 0; i < Z; i++)
         {
-            aav(acq(T, (uint)i), (uint)H);
+            SetSize(At(T, (uint)i), (uint)H);
             for (j = 0; j < H; j++)
             {
-                aaj(aax(acq(T, (uint)i), (uint)j), (uint)W);
+                SetSize(At(At(T, (uint)i), (uint)j), (uint)W);
             }
         }
     }
 
-    internal unsafe static int GetZ(ex* I)
+    internal unsafe static int GetZ(V3D* I)
     {
-        int z = (int)acu(I);
+        int z = (int)SizeOf(I);
         return (z);
     }
 
-    internal unsafe static int GetH(ex* I)
+    internal unsafe static int GetH(V3D* I)
     {
-        int h = (int)aaq(acv(I, 0));
+        int h = (int)SizeOf(At(I, 0));
         return (h);
     }
 
-    internal unsafe static int GetW(ex* I)
+    internal unsafe static int GetW(V3D* I)
     {
-        int w = (int)aae(aar(acv(I, 0), 0));
+        int w = (int)SizeOf(At(At(I, 0), 0));
         return (w);
     }
 
-    internal unsafe static void Resize(ex* T, int W, int H, int Z)
+    internal unsafe static void Resize(V3D* T, int W, int H, int Z)
     {
         int i, j;
 
-        act(T, (uint)Z);
+        SetSize(T, (uint)Z);
         for (i = 0; i < Z; i++)
         {
-            aap(acv(T, (uint)i), (uint)H);
+            SetSize(At(T, (uint)i), (uint)H);
             for (j = 0; j < H; j++)
             {
-                aad(aar(acv(T, (uint)i), (uint)j), (uint)W);
+                SetSize(At(At(T, (uint)i), (uint)j), (uint)W);
+            }
+        }
+    }
+
+    internal unsafe static int GetZ(V3F* I)
+    {
+        int z = (int)SizeOf(I);
+        return (z);
+    }
+
+    internal unsafe static int GetH(V3F* I)
+    {
+        int h = (int)SizeOf(At(I, 0));
+        return (h);
+    }
+
+    internal unsafe static int GetW(V3F* I)
+    {
+        int w = (int)SizeOf(At(At(I, 0), 0));
+        return (w);
+    }
+
+    internal unsafe static void Resize(V3F* T, int W, int H, int Z)
+    {
+        int i, j;
+
+        SetSize(T, (uint)Z);
+        for (i = 0; i < Z; i++)
+        {
+            SetSize(At(T, (uint)i), (uint)H);
+            for (j = 0; j < H; j++)
+            {
+                SetSize(At(At(T, (uint)i), (uint)j), (uint)W);
             }
         }
     }
@@ -730,7 +730,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool V3UCToRaw(et* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    unsafe internal static bool V3UCToRaw(V3UC* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
     {
         int x, y, z;
         BinaryWriter binWriter = null;
@@ -764,7 +764,7 @@ internal partial class Module1
                 {
                     for (x = 0; x < W; x++)
                     {
-                        binWriter.Write(*yg(abm(aca(IM, (uint)z), (uint)y), (uint)x));
+                        binWriter.Write(*At(At(At(IM, (uint)z), (uint)y), (uint)x));
                     }
                 }
 
@@ -780,7 +780,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool V3DToRaw(ew* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    unsafe internal static bool V3DToRaw(V3D* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
 
     {
         int x, y, z;
@@ -810,7 +810,7 @@ internal partial class Module1
                 {
                     for (x = 0; x < W; x++)
                     {
-                        binWriter.Write(*aal(aax(acq(IM, (uint)z), (uint)y), (uint)x));
+                        binWriter.Write(*At(At(At(IM, (uint)z), (uint)y), (uint)x));
                     }
                 }
             }
@@ -825,7 +825,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool V3UIToRaw(ev* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    unsafe internal static bool V3UIToRaw(V3UI* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
 
     {
         int x, y, z;
@@ -858,7 +858,7 @@ internal partial class Module1
                       
                         // Each voxel is read as a 32-bit int and written as a 4-byte unsigned
                         // value, so the file holds 4 * W * H * Z bytes.
-                        binWriter.Write((uint)(*((int*)abv(abr(acl(IM, (uint)z), (uint)y), (uint)x))));
+                        binWriter.Write((uint)(*((int*)At(At(At(IM, (uint)z), (uint)y), (uint)x))));
                     }
                 }
              }
@@ -873,7 +873,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe internal static bool BmpToV2UC(Bitmap bmp, er* IM, er* IR, er* IG, er* IB)
+    unsafe internal static bool BmpToV2UC(Bitmap bmp, V2UC* IM, V2UC* IR, V2UC* IG, V2UC* IB)
     {
         int i, j, ind;
 
@@ -914,9 +914,9 @@ internal partial class Module1
                     // (blue) byte and IR the third, and the per-row Stride offset skips the
                     // padding that aligns each row to four bytes.
                     ind = (rowStart + (i * 3));
-                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind];
-                    *yg(abm(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
-                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind + 2];
+                    *At(At(IB, (uint)j), (uint)i) = valuesInt[ind];
+                    *At(At(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
+                    *At(At(IR, (uint)j), (uint)i) = valuesInt[ind + 2];
 
                 }
             }
@@ -932,9 +932,9 @@ internal partial class Module1
                     // 32bpp pixels are four bytes apart; the fourth (alpha or unused) byte is
                     // skipped, and the first three bytes go to IB, IG and IR as in the 24bpp case.
                     ind = (rowStart + (i * 4));
-                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind];
-                    *yg(abm(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
-                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind + 2];
+                    *At(At(IB, (uint)j), (uint)i) = valuesInt[ind];
+                    *At(At(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
+                    *At(At(IR, (uint)j), (uint)i) = valuesInt[ind + 2];
 
                 }
             }
@@ -950,10 +950,10 @@ internal partial class Module1
                 for (i = 0; i < width; i++)
                 {
                     ind = rowStart  + i;
-                    *yg(abm(IR, (uint)j), (uint)i) = valuesInt[ind];
-                    *yg(abm(IG, (uint)j), (uint)i) = valuesInt[ind];
-                    *yg(abm(IB, (uint)j), (uint)i) = valuesInt[ind];
-                    *yg(abm(IM, (uint)j), (uint)i) = valuesInt[ind];
+                    *At(At(IR, (uint)j), (uint)i) = valuesInt[ind];
+                    *At(At(IG, (uint)j), (uint)i) = valuesInt[ind];
+                    *At(At(IB, (uint)j), (uint)i) = valuesInt[ind];
+                    *At(At(IM, (uint)j), (uint)i) = valuesInt[ind];
                 }
             }
 
@@ -972,9 +972,9 @@ internal partial class Module1
             {
                 for (i = 0; i < width; i++)
                 {
-                    *((sbyte*)yg(abm(IM, (uint)j), (uint)i)) =
-                           (sbyte)((*yg(abm(IR, (uint)j), (uint)i) + *yg(abm(IG, (uint)j), (uint)i) +
-                            *yg(abm(IB, (uint)j), (uint)i)) / 3);
+                    *((sbyte*)At(At(IM, (uint)j), (uint)i)) =
+                           (sbyte)((*At(At(IR, (uint)j), (uint)i) + *At(At(IG, (uint)j), (uint)i) +
+                            *At(At(IB, (uint)j), (uint)i)) / 3);
 
                 }
 

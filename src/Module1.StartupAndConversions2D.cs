@@ -681,7 +681,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static int GetFormat(dx* A)
+	internal unsafe static int GetFormat(V1D_x64* A)
 	{
 		int result = 103;
 		return result;

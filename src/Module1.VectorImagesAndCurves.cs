@@ -289,7 +289,7 @@ unsafe partial class Module1
     *  @param UIntER **IMB In/Out l'image
     *  @return int -10 si c'est une image en gris 16 bits, le nombre de tranches sinon, 0 en cas d'echec.
     */
-    unsafe static internal int TiffMPToV2UC(string fn, int* number, std.er* IM, std.er* IMR, std.er* IMG, std.er* IMB)
+    unsafe static internal int TiffMPToV2UC(string fn, int* number, std.V2UC* IM, std.V2UC* IMR, std.V2UC* IMG, std.V2UC* IMB)
     {
 
         TiffBitmapDecoder td = null;
@@ -327,7 +327,7 @@ unsafe partial class Module1
         return td.Frames.Count;
     }
 
-    unsafe static internal bool V2IToTiff16bits(std.eq* I, string fn)
+    unsafe static internal bool V2IToTiff16bits(std.V2I* I, string fn)
     {
         // Writes the plane as a single-frame 16-bit grey TIFF and returns false if creating the
         // image throws ArgumentException. Other exceptions reach the caller.
@@ -344,7 +344,7 @@ unsafe partial class Module1
             for (j = 0; j < size2; j++)
             {
                 for (i = 0; i < size1; i++)
-                    IM[j * size1 + i] = (short)(*xu(abf(I, (uint)j), (uint)i));
+                    IM[j * size1 + i] = (short)(*At(At(I, (uint)j), (uint)i));
 
             }
             tb = new TiffBitmapEncoder();
@@ -374,7 +374,7 @@ unsafe partial class Module1
     *  @param UIntER **IB In/Out,image des bleus
     *  @return bool
     */
-    unsafe static internal bool BmpToV2UC(string fnIN, std.er* IM, std.er* IR, std.er* IG, std.er* IB)
+    unsafe static internal bool BmpToV2UC(string fnIN, std.V2UC* IM, std.V2UC* IR, std.V2UC* IG, std.V2UC* IB)
     {
         FileStream f = null;
         Bitmap bmpUI = null;
@@ -515,7 +515,7 @@ unsafe partial class Module1
         return l;
     }
 
-    unsafe static internal byte* V2UCToUC(std.er* TR)
+    unsafe static internal byte* V2UCToUC(std.V2UC* TR)
     {
         int i, j;
         int width, height;
@@ -533,14 +533,14 @@ unsafe partial class Module1
         {
             for (i = 0; i < width; i++)
             {
-                *(t + hw) = *yg(abm(TR, (uint)j), (uint)i);
+                *(t + hw) = *At(At(TR, (uint)j), (uint)i);
                 hw++;
             }
         }
         return t;
     }
 
-    unsafe static internal Bitmap V2UCToBmp(std.er* TR, std.er* TG, std.er* TB)
+    unsafe static internal Bitmap V2UCToBmp(std.V2UC* TR, std.V2UC* TG, std.V2UC* TB)
     {
         int i, j;
         Bitmap ret = null;
@@ -568,9 +568,9 @@ unsafe partial class Module1
             for (i = 0; i < width; i++)
             {
                 // The 24-bit layout stores each pixel as blue, green, red bytes.
-                s[rgb24 + i * 3] = *yg(abm(TB, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 1] = *yg(abm(TG, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 2] = *yg(abm(TR, (uint)j), (uint)i);
+                s[rgb24 + i * 3] = *At(At(TB, (uint)j), (uint)i);
+                s[rgb24 + i * 3 + 1] = *At(At(TG, (uint)j), (uint)i);
+                s[rgb24 + i * 3 + 2] = *At(At(TR, (uint)j), (uint)i);
             }
         }
         IntPtr ptr2 = bmpData.Scan0;
@@ -585,7 +585,7 @@ unsafe partial class Module1
     *  @param UIntER *TR In
     *  @return bmp
     */
-    unsafe static internal Bitmap V2UCToBmp(std.er* TR)
+    unsafe static internal Bitmap V2UCToBmp(std.V2UC* TR)
     {
         // Passing the same plane three times gives a grey colour image.
         Bitmap ret = V2UCToBmp(TR, TR, TR);
@@ -599,7 +599,7 @@ unsafe partial class Module1
     *  @param char *fnOUT In fichier bmp.
     *  @return bool
     */
-    unsafe static internal bool V2UCToBmp(std.er* TR, std.er* TG, std.er* TB, string fnOUT)
+    unsafe static internal bool V2UCToBmp(std.V2UC* TR, std.V2UC* TG, std.V2UC* TB, string fnOUT)
     {
         int i, j;
         Bitmap ret = null;
@@ -627,9 +627,9 @@ unsafe partial class Module1
         for (j = 0;j < height; j++) {
             rgb24 = j * bmpData.Stride;
             for (i = 0;i < width; i++) {
-                s[rgb24 + i * 3] = *yg(abm(TB, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 1] = *yg(abm(TG, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 2] = *yg(abm(TR, (uint)j), (uint)i);
+                s[rgb24 + i * 3] = *At(At(TB, (uint)j), (uint)i);
+                s[rgb24 + i * 3 + 1] = *At(At(TG, (uint)j), (uint)i);
+                s[rgb24 + i * 3 + 2] = *At(At(TR, (uint)j), (uint)i);
             }
         }
         IntPtr  ptr2 = bmpData.Scan0;
@@ -653,7 +653,7 @@ unsafe partial class Module1
     *  @param char *fnOUT In fichier bmp.
     *  @return bool
     */
-    unsafe static internal bool V2UCToBmp(std.er* TR, string fnOUT)
+    unsafe static internal bool V2UCToBmp(std.V2UC* TR, string fnOUT)
     {
         bool r = V2UCToBmp(TR, TR, TR, fnOUT);
         return r;
@@ -663,24 +663,24 @@ unsafe partial class Module1
   *  @param ARW *T In/Out un tableau de double
   *  @return double[], Out le tableau CSharp
   */
-    unsafe static internal double[] ToCLIArray(std.el* T)
+    unsafe static internal double[] ToCLIArray(std.V1D* T)
     {
         uint i;
         double[] array = new double[0];
         // An empty source gives a zero-length array, never null.
-        if (aak(T) == 0) return array;
-        array = new double[(int)aak(T)];
-        for (i = 0; i < aak(T); i++) array[(int)i] = *aal(T, i);
+        if (SizeOf(T) == 0) return array;
+        array = new double[(int)SizeOf(T)];
+        for (i = 0; i < SizeOf(T); i++) array[(int)i] = *At(T, i);
         return array;
     }
 
-    unsafe static internal List<double> ToList(std.el* T) {
+    unsafe static internal List<double> ToList(std.V1D* T) {
         uint i;
         List<double> liste = new List<double>(0);
         // An empty source gives an empty list, never null.
-        if (aak(T) == 0) return liste;
-        liste = new List<double>((int)aak(T));
-        for (i = 0; i < aak(T); i++) liste.Add(*aal(T, i));
+        if (SizeOf(T) == 0) return liste;
+        liste = new List<double>((int)SizeOf(T));
+        for (i = 0; i < SizeOf(T); i++) liste.Add(*At(T, i));
         return liste;
     }
 
@@ -691,16 +691,16 @@ unsafe partial class Module1
     *  @param ARW *tabIntensity In, liste des ordonnï¿½es
     *  Construit un fichier CSV (rapport mscdat) du chemin de croissance.
     */
-    unsafe static internal void SauvegardeARW(string fn,std.el *tabMinute, std.el *tabIntensity){
+    unsafe static internal void SauvegardeARW(string fn,std.V1D *tabMinute, std.V1D *tabIntensity){
         uint i;
         StreamWriter sw = null;
         // The file is always overwritten.
         sw = new StreamWriter(fn);
         // When the two lists differ in length, the file is still created but left empty.
-        if (aak(tabMinute) == aak(tabIntensity)) {
-            for (i = 0;i < aak(tabMinute); i++) {
-                double inten = *aal(tabIntensity, i);
-                double t = *aal(tabMinute, i);
+        if (SizeOf(tabMinute) == SizeOf(tabIntensity)) {
+            for (i = 0;i < SizeOf(tabMinute); i++) {
+                double inten = *At(tabIntensity, i);
+                double t = *At(tabMinute, i);
                 // The numbers use the current culture's decimal separator. The field separator is
                 // a semicolon, so a decimal comma does not clash with it.
                 sw.WriteLine((t.ToString() + ";") + inten.ToString());
@@ -825,7 +825,7 @@ unsafe partial class Module1
     *  @param unsigned char tA
     *  @param bool notnew 
     */
-    unsafe static internal void SauvegardeCUR(string fn,std.el *tabMinute, std.el *tabIntensity,int _tt, byte tR, byte tG, byte tB, byte tA, bool notnew)
+    unsafe static internal void SauvegardeCUR(string fn,std.V1D *tabMinute, std.V1D *tabIntensity,int _tt, byte tR, byte tG, byte tB, byte tA, bool notnew)
     {
         uint i;
         StreamWriter sw = null;
@@ -854,10 +854,10 @@ unsafe partial class Module1
         sw.WriteLine(tA1.ToString());
         // When the lengths differ, only the header is written, which leaves a curve with no
         // points.
-        if (aak(tabMinute) == aak(tabIntensity)) {
-            for (i = 0;i < aak(tabMinute); i++) {
-                titi = *aal(tabIntensity, i);
-                toto = *aal(tabMinute, i);
+        if (SizeOf(tabMinute) == SizeOf(tabIntensity)) {
+            for (i = 0;i < SizeOf(tabMinute); i++) {
+                titi = *At(tabIntensity, i);
+                toto = *At(tabMinute, i);
                 // The space separator with culture-dependent numbers means a comma decimal writes
                 // "1,5 2,25".
                 sw.WriteLine((toto.ToString() + " ") + titi.ToString());
@@ -878,7 +878,7 @@ unsafe partial class Module1
     *  @param unsigned char tA
     *  @param bool notnew 
     */
-    unsafe static internal void SauvegardeForceDotCUR(string fn, std.el *tabMinute, std.el *tabIntensity, int _tt, byte tR, byte tG, byte tB, byte tA, bool notnew)
+    unsafe static internal void SauvegardeForceDotCUR(string fn, std.V1D *tabMinute, std.V1D *tabIntensity, int _tt, byte tR, byte tG, byte tB, byte tA, bool notnew)
     {
         uint i;
         StreamWriter sw = null;
@@ -905,10 +905,10 @@ unsafe partial class Module1
         sw.WriteLine(tB1.ToString());
         tA1=tA;
         sw.WriteLine(tA1.ToString());
-        if (aak(tabMinute) == aak(tabIntensity)) {
-            for (i = 0;i < aak(tabMinute); i++) {
-                titi = *aal(tabIntensity, i);
-                toto = *aal(tabMinute, i);
+        if (SizeOf(tabMinute) == SizeOf(tabIntensity)) {
+            for (i = 0;i < SizeOf(tabMinute); i++) {
+                titi = *At(tabIntensity, i);
+                toto = *At(tabMinute, i);
                 sw.WriteLine((toto.ToString(cul) + " ") + titi.ToString(cul));
             }
         }

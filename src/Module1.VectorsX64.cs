@@ -10,285 +10,285 @@ using System.Xml;
 
 internal unsafe partial class Module1
 {
-    internal static int GetW(std.dw* I)
+    internal static int GetW(std.V1F_x64* I)
     {
-        return (int)cvy(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetW(std.dx* I)
+    internal static int GetW(std.V1D_x64* I)
     {
-        return (int)cwe(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetW(std.dy* I)
+    internal static int GetW(std.V1I_x64* I)
     {
-        return (int)cwn(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetW(std.dz* I)
+    internal static int GetW(std.V1UC_x64* I)
     {
-        return (int)cwz(I);
+        return (int)SizeOf(I);
     }
 
-    internal static void Resize(std.dw* T, int W)
+    internal static void Resize(std.V1F_x64* T, int W)
     {
-        cvx(T, (ulong)W);
+        SetSize(T, (ulong)W);
     }
 
-    internal static void Resize(std.dy* T, int W)
+    internal static void Resize(std.V1I_x64* T, int W)
     {
-        cwm(T, (ulong)W);
+        SetSize(T, (ulong)W);
     }
 
-    internal static void Resize(std.dz* T, int W)
+    internal static void Resize(std.V1UC_x64* T, int W)
     {
-        cwy(T, (ulong)W);
+        SetSize(T, (ulong)W);
     }
 
-    internal static void Resize(std.dx* T, int W)
+    internal static void Resize(std.V1D_x64* T, int W)
     {
-        cwd(T, (ulong)W);
+        SetSize(T, (ulong)W);
     }
 
-    internal static int GetH(std.ea* I)
+    internal static int GetH(std.V2F_x64* I)
     {
-        return (int)cxf(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetH(std.eb* I)
+    internal static int GetH(std.V2D_x64* I)
     {
-        return (int)cxl(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetH(std.ec* I)
+    internal static int GetH(std.V2I_x64* I)
     {
-        return (int)cxt(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetH(std.ed* I)
+    internal static int GetH(std.V2UC_x64* I)
     {
-        return (int)cya(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetH(std.ee* I)
+    internal static int GetH(std.V2UI_x64* I)
     {
-        return (int)cye(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetW(std.ea* I)
+    internal static int GetW(std.V2F_x64* I)
     {
-        return (int)cvy(cxg(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
-    internal static int GetW(std.eb* I)
+    internal static int GetW(std.V2D_x64* I)
     {
-        return (int)cwe(cxm(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
-    internal static int GetW(std.ec* I)
+    internal static int GetW(std.V2I_x64* I)
     {
-        return (int)cwn(cxu(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
-    internal static int GetW(std.ed* I)
+    internal static int GetW(std.V2UC_x64* I)
     {
-        return (int)cwz(cyb(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
-    internal static int GetW(std.ee* I)
+    internal static int GetW(std.V2UI_x64* I)
     {
-        return (int)cyh(cyf(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
     /// <summary>
     /// Sizes the outer vector to H rows, then each row to W elements; the getters read the width
     /// from row 0 only.
     /// </summary>
-    internal static void Resize(std.ea* T, int W, int H)
+    internal static void Resize(std.V2F_x64* T, int W, int H)
     {
-        cxe(T, (ulong)H);
+        SetSize(T, (ulong)H);
         for (int row = 0; row < H; row++)
         {
-            cvx(cxg(T, (ulong)row), (ulong)W);
+            SetSize(At(T, (ulong)row), (ulong)W);
         }
     }
 
-    internal static void Resize(std.eb* T, int W, int H)
+    internal static void Resize(std.V2D_x64* T, int W, int H)
     {
-        cxk(T, (ulong)H);
+        SetSize(T, (ulong)H);
         for (int row = 0; row < H; row++)
         {
-            cwd(cxm(T, (ulong)row), (ulong)W);
+            SetSize(At(T, (ulong)row), (ulong)W);
         }
     }
 
-    internal static void Resize(std.ec* T, int W, int H)
+    internal static void Resize(std.V2I_x64* T, int W, int H)
     {
-        cxs(T, (ulong)H);
+        SetSize(T, (ulong)H);
         for (int row = 0; row < H; row++)
         {
-            cwm(cxu(T, (ulong)row), (ulong)W);
+            SetSize(At(T, (ulong)row), (ulong)W);
         }
     }
 
-    internal static void Resize(std.ed* T, int W, int H)
+    internal static void Resize(std.V2UC_x64* T, int W, int H)
     {
-        cxz(T, (ulong)H);
+        SetSize(T, (ulong)H);
         for (int row = 0; row < H; row++)
         {
-            cwy(cyb(T, (ulong)row), (ulong)W);
+            SetSize(At(T, (ulong)row), (ulong)W);
         }
     }
 
-    internal static void Resize(std.ee* T, int W, int H)
+    internal static void Resize(std.V2UI_x64* T, int W, int H)
     {
-        cyd(T, (ulong)H);
+        SetSize(T, (ulong)H);
         for (int row = 0; row < H; row++)
         {
-            cyg(cyf(T, (ulong)row), (ulong)W);
+            SetSize(At(T, (ulong)row), (ulong)W);
         }
     }
 
-    internal static int GetZ(std.ef* I)
+    internal static int GetZ(std.V3UC_x64* I)
     {
-        return (int)cym(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetH(std.ef* I)
+    internal static int GetH(std.V3UC_x64* I)
     {
-        return (int)cya(cyn(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
-    internal static int GetW(std.ef* I)
+    internal static int GetW(std.V3UC_x64* I)
     {
-        return (int)cwz(cyb(cyn(I, 0ul), 0ul));
+        return (int)SizeOf(At(At(I, 0ul), 0ul));
     }
 
     /// <summary>
     /// Sizes every slice and every row, so all slices share one H and W; the getters read them from
     /// slice 0 and row 0.
     /// </summary>
-    internal static void Resize(std.ef* T, int W, int H, int Z)
+    internal static void Resize(std.V3UC_x64* T, int W, int H, int Z)
     {
-        cyl(T, (ulong)Z);
+        SetSize(T, (ulong)Z);
         for (int slice = 0; slice < Z; slice++)
         {
-            cxz(cyn(T, (ulong)slice), (ulong)H);
+            SetSize(At(T, (ulong)slice), (ulong)H);
             for (int row = 0; row < H; row++)
             {
-                cwy(cyb(cyn(T, (ulong)slice), (ulong)row), (ulong)W);
+                SetSize(At(At(T, (ulong)slice), (ulong)row), (ulong)W);
             }
         }
     }
 
-    internal static int GetZ(std.eg* I)
+    internal static int GetZ(std.V3I_x64* I)
     {
-        return (int)cys(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetH(std.eg* I)
+    internal static int GetH(std.V3I_x64* I)
     {
-        return (int)cxt(cyt(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
-    internal static int GetW(std.eg* I)
+    internal static int GetW(std.V3I_x64* I)
     {
-        return (int)cwn(cxu(cyt(I, 0ul), 0ul));
+        return (int)SizeOf(At(At(I, 0ul), 0ul));
     }
 
-    internal static void Resize(std.eg* T, int W, int H, int Z)
+    internal static void Resize(std.V3I_x64* T, int W, int H, int Z)
     {
-        cyr(T, (ulong)Z);
+        SetSize(T, (ulong)Z);
         for (int slice = 0; slice < Z; slice++)
         {
-            cxs(cyt(T, (ulong)slice), (ulong)H);
+            SetSize(At(T, (ulong)slice), (ulong)H);
             for (int row = 0; row < H; row++)
             {
-                cwm(cxu(cyt(T, (ulong)slice), (ulong)row), (ulong)W);
+                SetSize(At(At(T, (ulong)slice), (ulong)row), (ulong)W);
             }
         }
     }
 
-    internal static int GetZ(std.eh* I)
+    internal static int GetZ(std.V3UI_x64* I)
     {
-        return (int)cyx(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetH(std.eh* I)
+    internal static int GetH(std.V3UI_x64* I)
     {
-        return (int)cye(cyy(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
-    internal static int GetW(std.eh* I)
+    internal static int GetW(std.V3UI_x64* I)
     {
-        return (int)cyh(cyf(cyy(I, 0ul), 0ul));
+        return (int)SizeOf(At(At(I, 0ul), 0ul));
     }
 
-    internal static void Resize(std.eh* T, int W, int H, int Z)
+    internal static void Resize(std.V3UI_x64* T, int W, int H, int Z)
     {
-        cyw(T, (ulong)Z);
+        SetSize(T, (ulong)Z);
         for (int slice = 0; slice < Z; slice++)
         {
-            cyd(cyy(T, (ulong)slice), (ulong)H);
+            SetSize(At(T, (ulong)slice), (ulong)H);
             for (int row = 0; row < H; row++)
             {
-                cyg(cyf(cyy(T, (ulong)slice), (ulong)row), (ulong)W);
+                SetSize(At(At(T, (ulong)slice), (ulong)row), (ulong)W);
             }
         }
     }
 
-    internal static int GetZ(std.ei* I)
+    internal static int GetZ(std.V3D_x64* I)
     {
-        return (int)czc(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetH(std.ei* I)
+    internal static int GetH(std.V3D_x64* I)
     {
-        return (int)cxl(czd(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
-    internal static int GetW(std.ei* I)
+    internal static int GetW(std.V3D_x64* I)
     {
-        return (int)cwe(cxm(czd(I, 0ul), 0ul));
+        return (int)SizeOf(At(At(I, 0ul), 0ul));
     }
 
-    internal static void Resize(std.ei* T, int W, int H, int Z)
+    internal static void Resize(std.V3D_x64* T, int W, int H, int Z)
     {
-        czb(T, (ulong)Z);
+        SetSize(T, (ulong)Z);
         for (int slice = 0; slice < Z; slice++)
         {
-            cxk(czd(T, (ulong)slice), (ulong)H);
+            SetSize(At(T, (ulong)slice), (ulong)H);
             for (int row = 0; row < H; row++)
             {
-                cwd(cxm(czd(T, (ulong)slice), (ulong)row), (ulong)W);
+                SetSize(At(At(T, (ulong)slice), (ulong)row), (ulong)W);
             }
         }
     }
 
-    internal static int GetZ(std.ej* I)
+    internal static int GetZ(std.V3F_x64* I)
     {
-        return (int)czh(I);
+        return (int)SizeOf(I);
     }
 
-    internal static int GetH(std.ej* I)
+    internal static int GetH(std.V3F_x64* I)
     {
-        return (int)cxf(czi(I, 0ul));
+        return (int)SizeOf(At(I, 0ul));
     }
 
-    internal static int GetW(std.ej* I)
+    internal static int GetW(std.V3F_x64* I)
     {
-        return (int)cvy(cxg(czi(I, 0ul), 0ul));
+        return (int)SizeOf(At(At(I, 0ul), 0ul));
     }
 
-    internal static void Resize(std.ej* T, int W, int H, int Z)
+    internal static void Resize(std.V3F_x64* T, int W, int H, int Z)
     {
-        czg(T, (ulong)Z);
+        SetSize(T, (ulong)Z);
         for (int slice = 0; slice < Z; slice++)
         {
-            cxe(czi(T, (ulong)slice), (ulong)H);
+            SetSize(At(T, (ulong)slice), (ulong)H);
             for (int row = 0; row < H; row++)
             {
-                cvx(cxg(czi(T, (ulong)slice), (ulong)row), (ulong)W);
+                SetSize(At(At(T, (ulong)slice), (ulong)row), (ulong)W);
             }
         }
     }
@@ -307,7 +307,7 @@ internal unsafe partial class Module1
     /// written into the file name so RawType can recover them.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool V3UCToRaw(std.ef* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    internal static bool V3UCToRaw(std.V3UC_x64* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
     {
         int width = GetW(IM);
         int height = GetH(IM);
@@ -326,7 +326,7 @@ internal unsafe partial class Module1
                 {
                     for (int x = 0; x < width; x++)
                     {
-                        writer.Write(*cxa(cyb(cyn(IM, (ulong)z), (ulong)y), (ulong)x));
+                        writer.Write(*At(At(At(IM, (ulong)z), (ulong)y), (ulong)x));
                     }
                 }
             }
@@ -345,7 +345,7 @@ internal unsafe partial class Module1
     /// Same layout as V3UCToRaw, with each element written by BinaryWriter as an 8-byte double.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool V3DToRaw(std.ei* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    internal static bool V3DToRaw(std.V3D_x64* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
     {
         int width = GetW(IM);
         int height = GetH(IM);
@@ -364,7 +364,7 @@ internal unsafe partial class Module1
                 {
                     for (int x = 0; x < width; x++)
                     {
-                        writer.Write(*cwf(cxm(czd(IM, (ulong)z), (ulong)y), (ulong)x));
+                        writer.Write(*At(At(At(IM, (ulong)z), (ulong)y), (ulong)x));
                     }
                 }
             }
@@ -384,7 +384,7 @@ internal unsafe partial class Module1
     /// BinaryWriter overload.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool V3UIToRaw(std.eh* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
+    internal static bool V3UIToRaw(std.V3UI_x64* IM, string fnOUT, [MarshalAs(UnmanagedType.U1)] bool indicWHZ)
     {
         int width = GetW(IM);
         int height = GetH(IM);
@@ -403,7 +403,7 @@ internal unsafe partial class Module1
                 {
                     for (int x = 0; x < width; x++)
                     {
-                        writer.Write(*cyi(cyf(cyy(IM, (ulong)z), (ulong)y), (ulong)x));
+                        writer.Write(*At(At(At(IM, (ulong)z), (ulong)y), (ulong)x));
                     }
                 }
             }
@@ -423,7 +423,7 @@ internal unsafe partial class Module1
     /// width bytes.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool BmpToV2UC(Bitmap bmp, std.ed* IM, std.ed* IR, std.ed* IG, std.ed* IB)
+    internal static bool BmpToV2UC(Bitmap bmp, std.V2UC_x64* IM, std.V2UC_x64* IR, std.V2UC_x64* IG, std.V2UC_x64* IB)
     {
         int width = bmp.Width;
         int height = bmp.Height;
@@ -450,9 +450,9 @@ internal unsafe partial class Module1
                     // GDI+ 24-bit data is in blue, green, red order, so IB receives the first byte
                     // of each pixel and IR the third.
                     int index = rowStart + x * 3;
-                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index];
-                    *cxa(cyb(IG, (ulong)y), (ulong)x) = pixels[index + 1];
-                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index + 2];
+                    *At(At(IB, (ulong)y), (ulong)x) = pixels[index];
+                    *At(At(IG, (ulong)y), (ulong)x) = pixels[index + 1];
+                    *At(At(IR, (ulong)y), (ulong)x) = pixels[index + 2];
                 }
             }
         }
@@ -466,9 +466,9 @@ internal unsafe partial class Module1
                     // Same byte order as the 24-bit case with a stride of 4; the fourth byte of
                     // each pixel is ignored.
                     int index = rowStart + x * 4;
-                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index];
-                    *cxa(cyb(IG, (ulong)y), (ulong)x) = pixels[index + 1];
-                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index + 2];
+                    *At(At(IB, (ulong)y), (ulong)x) = pixels[index];
+                    *At(At(IG, (ulong)y), (ulong)x) = pixels[index + 1];
+                    *At(At(IR, (ulong)y), (ulong)x) = pixels[index + 2];
                 }
             }
         }
@@ -482,10 +482,10 @@ internal unsafe partial class Module1
                 for (int x = 0; x < width; x++)
                 {
                     int index = rowStart + x;
-                    *cxa(cyb(IR, (ulong)y), (ulong)x) = pixels[index];
-                    *cxa(cyb(IG, (ulong)y), (ulong)x) = pixels[index];
-                    *cxa(cyb(IB, (ulong)y), (ulong)x) = pixels[index];
-                    *cxa(cyb(IM, (ulong)y), (ulong)x) = pixels[index];
+                    *At(At(IR, (ulong)y), (ulong)x) = pixels[index];
+                    *At(At(IG, (ulong)y), (ulong)x) = pixels[index];
+                    *At(At(IB, (ulong)y), (ulong)x) = pixels[index];
+                    *At(At(IM, (ulong)y), (ulong)x) = pixels[index];
                 }
             }
             bmp.UnlockBits(data);
@@ -498,7 +498,7 @@ internal unsafe partial class Module1
         {
             for (int x = 0; x < width; x++)
             {
-                *cxa(cyb(IM, (ulong)y), (ulong)x) = (byte)((*cxa(cyb(IR, (ulong)y), (ulong)x) + *cxa(cyb(IG, (ulong)y), (ulong)x) + *cxa(cyb(IB, (ulong)y), (ulong)x)) / 3);
+                *At(At(IM, (ulong)y), (ulong)x) = (byte)((*At(At(IR, (ulong)y), (ulong)x) + *At(At(IG, (ulong)y), (ulong)x) + *At(At(IB, (ulong)y), (ulong)x)) / 3);
             }
         }
         return true;
@@ -508,7 +508,7 @@ internal unsafe partial class Module1
     /// Decodes one frame of a multi-page TIFF into the four grids; returns the frame count, 0 for a
     /// missing or empty file, or -10 for a Gray16 frame.
     /// </summary>
-    internal static int TiffMPToV2UC(string fn, int* number, std.ed* IM, std.ed* IMR, std.ed* IMG, std.ed* IMB)
+    internal static int TiffMPToV2UC(string fn, int* number, std.V2UC_x64* IM, std.V2UC_x64* IMR, std.V2UC_x64* IMG, std.V2UC_x64* IMB)
     {
         if (!File.Exists(fn))
         {
@@ -557,7 +557,7 @@ internal unsafe partial class Module1
     /// width*2 bytes.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool V2IToTiff16bits(std.ec* I, string fn)
+    internal static bool V2IToTiff16bits(std.V2I_x64* I, string fn)
     {
         try
         {
@@ -569,7 +569,7 @@ internal unsafe partial class Module1
                 int rowStart = y * width;
                 for (int x = 0; x < width; x++)
                 {
-                    pixels[rowStart + x] = (short)*cwp(cxu(I, (ulong)y), (ulong)x);
+                    pixels[rowStart + x] = (short)*At(At(I, (ulong)y), (ulong)x);
                 }
             }
             TiffBitmapEncoder encoder = new TiffBitmapEncoder();
@@ -587,7 +587,7 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool BmpToV2UC(string fnIN, std.ed* IM, std.ed* IR, std.ed* IG, std.ed* IB)
+    internal static bool BmpToV2UC(string fnIN, std.V2UC_x64* IM, std.V2UC_x64* IR, std.V2UC_x64* IG, std.V2UC_x64* IB)
     {
         if (!File.Exists(fnIN))
         {
@@ -657,7 +657,7 @@ internal unsafe partial class Module1
     /// Mismatched or empty channels give a 1x1 bitmap instead of an error, so the caller always
     /// receives a bitmap.
     /// </summary>
-    internal static Bitmap V2UCToBmp(std.ed* TR, std.ed* TG, std.ed* TB)
+    internal static Bitmap V2UCToBmp(std.V2UC_x64* TR, std.V2UC_x64* TG, std.V2UC_x64* TB)
     {
         if (GetW(TR) != GetW(TG) || GetW(TG) != GetW(TB))
         {
@@ -684,9 +684,9 @@ internal unsafe partial class Module1
             {
                 // Channel bytes are written in blue, green, red order, the same order BmpToV2UC
                 // reads them, so a round trip keeps each grid in place.
-                pixels[rowStart + x * 3] = *cxa(cyb(TB, (ulong)y), (ulong)x);
-                pixels[rowStart + x * 3 + 1] = *cxa(cyb(TG, (ulong)y), (ulong)x);
-                pixels[rowStart + x * 3 + 2] = *cxa(cyb(TR, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3] = *At(At(TB, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 1] = *At(At(TG, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 2] = *At(At(TR, (ulong)y), (ulong)x);
             }
         }
         Marshal.Copy(pixels, 0, data.Scan0, data.Stride * data.Height);
@@ -694,13 +694,13 @@ internal unsafe partial class Module1
         return bitmap;
     }
 
-    internal static Bitmap V2UCToBmp(std.ed* TR)
+    internal static Bitmap V2UCToBmp(std.V2UC_x64* TR)
     {
         return V2UCToBmp(TR, TR, TR);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool V2UCToBmp(std.ed* TR, std.ed* TG, std.ed* TB, string fnOUT)
+    internal static bool V2UCToBmp(std.V2UC_x64* TR, std.V2UC_x64* TG, std.V2UC_x64* TB, string fnOUT)
     {
         if (GetW(TR) != GetW(TG) || GetW(TG) != GetW(TB))
         {
@@ -731,9 +731,9 @@ internal unsafe partial class Module1
             int rowStart = y * data.Stride;
             for (int x = 0; x < width; x++)
             {
-                pixels[rowStart + x * 3] = *cxa(cyb(TB, (ulong)y), (ulong)x);
-                pixels[rowStart + x * 3 + 1] = *cxa(cyb(TG, (ulong)y), (ulong)x);
-                pixels[rowStart + x * 3 + 2] = *cxa(cyb(TR, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3] = *At(At(TB, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 1] = *At(At(TG, (ulong)y), (ulong)x);
+                pixels[rowStart + x * 3 + 2] = *At(At(TR, (ulong)y), (ulong)x);
             }
         }
         Marshal.Copy(pixels, 0, data.Scan0, data.Stride * data.Height);
@@ -754,37 +754,37 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool V2UCToBmp(std.ed* TR, string fnOUT)
+    internal static bool V2UCToBmp(std.V2UC_x64* TR, string fnOUT)
     {
         return V2UCToBmp(TR, TR, TR, fnOUT);
     }
 
-    internal static double[] ToCLIArray(std.dx* T)
+    internal static double[] ToCLIArray(std.V1D_x64* T)
     {
         double[] empty = new double[0];
-        if (cwe(T) == 0ul)
+        if (SizeOf(T) == 0ul)
         {
             return empty;
         }
-        double[] array = new double[(int)cwe(T)];
-        for (uint i = 0u; i < cwe(T); i++)
+        double[] array = new double[(int)SizeOf(T)];
+        for (uint i = 0u; i < SizeOf(T); i++)
         {
-            array[(int)i] = *cwf(T, i);
+            array[(int)i] = *At(T, i);
         }
         return array;
     }
 
-    internal static List<double> ToList(std.dx* T)
+    internal static List<double> ToList(std.V1D_x64* T)
     {
         List<double> empty = new List<double>(0);
-        if (cwe(T) == 0ul)
+        if (SizeOf(T) == 0ul)
         {
             return empty;
         }
-        List<double> list = new List<double>((int)cwe(T));
-        for (uint i = 0u; i < cwe(T); i++)
+        List<double> list = new List<double>((int)SizeOf(T));
+        for (uint i = 0u; i < SizeOf(T); i++)
         {
-            list.Add(*cwf(T, i));
+            list.Add(*At(T, i));
         }
         return list;
     }
@@ -793,15 +793,15 @@ internal unsafe partial class Module1
     /// Writes "minute;intensity" lines using the current culture's number format; lists of
     /// different lengths produce an empty file.
     /// </summary>
-    internal static void SauvegardeARW(string fn, std.dx* tabMinute, std.dx* tabIntensity)
+    internal static void SauvegardeARW(string fn, std.V1D_x64* tabMinute, std.V1D_x64* tabIntensity)
     {
         StreamWriter writer = new StreamWriter(fn);
-        if (cwe(tabMinute) == cwe(tabIntensity))
+        if (SizeOf(tabMinute) == SizeOf(tabIntensity))
         {
-            for (uint i = 0u; i < cwe(tabMinute); i++)
+            for (uint i = 0u; i < SizeOf(tabMinute); i++)
             {
-                double intensity = *cwf(tabIntensity, i);
-                double minute = *cwf(tabMinute, i);
+                double intensity = *At(tabIntensity, i);
+                double minute = *At(tabMinute, i);
                 writer.WriteLine(minute.ToString() + ";" + intensity.ToString());
             }
         }
@@ -812,7 +812,7 @@ internal unsafe partial class Module1
     /// Appends or overwrites a curve block: "NEW", thickness (at least 1), R, G, B, A, then one
     /// "minute intensity" line per point in French number format.
     /// </summary>
-    internal static void SauvegardeCUR(string fn, std.dx* tabMinute, std.dx* tabIntensity, int _tt, byte tR, byte tG, byte tB, byte tA, [MarshalAs(UnmanagedType.U1)] bool notnew)
+    internal static void SauvegardeCUR(string fn, std.V1D_x64* tabMinute, std.V1D_x64* tabIntensity, int _tt, byte tR, byte tG, byte tB, byte tA, [MarshalAs(UnmanagedType.U1)] bool notnew)
     {
         StreamWriter writer = new StreamWriter(fn, notnew);
         CultureInfo culture = CultureInfo.CreateSpecificCulture("fr-FR");
@@ -827,12 +827,12 @@ internal unsafe partial class Module1
         writer.WriteLine(tG.ToString());
         writer.WriteLine(tB.ToString());
         writer.WriteLine(tA.ToString());
-        if (cwe(tabMinute) == cwe(tabIntensity))
+        if (SizeOf(tabMinute) == SizeOf(tabIntensity))
         {
-            for (uint i = 0u; i < cwe(tabMinute); i++)
+            for (uint i = 0u; i < SizeOf(tabMinute); i++)
             {
-                double intensity = *cwf(tabIntensity, i);
-                double minute = *cwf(tabMinute, i);
+                double intensity = *At(tabIntensity, i);
+                double minute = *At(tabMinute, i);
                 writer.WriteLine(minute.ToString(culture) + " " + intensity.ToString(culture));
             }
         }
@@ -893,7 +893,7 @@ internal unsafe partial class Module1
         writer.Close();
     }
 
-    internal static void SauvegardeCUR(string fn, std.dx* tabMinute, std.dx* tabIntensity, [MarshalAs(UnmanagedType.U1)] bool notnew)
+    internal static void SauvegardeCUR(string fn, std.V1D_x64* tabMinute, std.V1D_x64* tabIntensity, [MarshalAs(UnmanagedType.U1)] bool notnew)
     {
         // Default curve style: thickness 2, opaque black.
         SauvegardeCUR(fn, tabMinute, tabIntensity, 2, (byte)0, (byte)0, (byte)0, (byte)255, notnew);
@@ -951,7 +951,7 @@ internal unsafe partial class Module1
     /// 150 to 255, red and green rise from 225 to 255 and blue rises from 75 to 255; e.g. at 255
     /// red is 105*30/105+225 = 255.
     /// </summary>
-    internal static void CreateLUTGlow(std.dz* R, std.dz* G, std.dz* B)
+    internal static void CreateLUTGlow(std.V1UC_x64* R, std.V1UC_x64* G, std.V1UC_x64* B)
     {
         int size = 256;
         Resize(R, size);
@@ -960,15 +960,15 @@ internal unsafe partial class Module1
         int threshold = 150;
         for (int i = 0; i < threshold; i++)
         {
-            *cxa(R, (ulong)i) = 225;
-            *cxa(G, (ulong)i) = (byte)(i * 225 / threshold);
-            *cxa(B, (ulong)i) = (byte)(i / 2);
+            *At(R, (ulong)i) = 225;
+            *At(G, (ulong)i) = (byte)(i * 225 / threshold);
+            *At(B, (ulong)i) = (byte)(i / 2);
         }
         for (int i = threshold; i < size; i++)
         {
-            *cxa(R, (ulong)i) = (byte)((i - threshold) * 30 / (255 - threshold) + 225);
-            *cxa(G, (ulong)i) = *cxa(R, (ulong)i);
-            *cxa(B, (ulong)i) = (byte)(threshold / 2 + (i - threshold) * (255 - threshold / 2) / (255 - threshold));
+            *At(R, (ulong)i) = (byte)((i - threshold) * 30 / (255 - threshold) + 225);
+            *At(G, (ulong)i) = *At(R, (ulong)i);
+            *At(B, (ulong)i) = (byte)(threshold / 2 + (i - threshold) * (255 - threshold / 2) / (255 - threshold));
         }
     }
 
@@ -977,7 +977,7 @@ internal unsafe partial class Module1
     /// R, G and B, which is at most 255.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool Histo(std.ed* R, std.ed* G, std.ed* B, std.dy* HH, std.dy* HR, std.dy* HG, std.dy* HB)
+    internal static bool Histo(std.V2UC_x64* R, std.V2UC_x64* G, std.V2UC_x64* B, std.V1I_x64* HH, std.V1I_x64* HR, std.V1I_x64* HG, std.V1I_x64* HB)
     {
         int width = GetW(R);
         int height = GetH(R);
@@ -993,131 +993,131 @@ internal unsafe partial class Module1
         Resize(HB, 256);
         for (int i = 0; i < 256; i++)
         {
-            *cwp(HH, (ulong)i) = 0;
-            *cwp(HR, (ulong)i) = 0;
-            *cwp(HG, (ulong)i) = 0;
-            *cwp(HB, (ulong)i) = 0;
+            *At(HH, (ulong)i) = 0;
+            *At(HR, (ulong)i) = 0;
+            *At(HG, (ulong)i) = 0;
+            *At(HB, (ulong)i) = 0;
         }
         for (int y = 0; y < height; y++)
         {
             for (int x = 0; x < width; x++)
             {
-                byte red = *cxa(cyb(R, (ulong)y), (ulong)x);
-                byte green = *cxa(cyb(G, (ulong)y), (ulong)x);
-                byte blue = *cxa(cyb(B, (ulong)y), (ulong)x);
-                (*cwp(HH, (ulong)((red + green + blue) / 3)))++;
-                (*cwp(HR, red))++;
-                (*cwp(HG, green))++;
-                (*cwp(HB, blue))++;
+                byte red = *At(At(R, (ulong)y), (ulong)x);
+                byte green = *At(At(G, (ulong)y), (ulong)x);
+                byte blue = *At(At(B, (ulong)y), (ulong)x);
+                (*At(HH, (ulong)((red + green + blue) / 3)))++;
+                (*At(HR, red))++;
+                (*At(HG, green))++;
+                (*At(HB, blue))++;
             }
         }
         return true;
     }
 
-    internal static int ValMax(std.ed* I)
+    internal static int ValMax(std.V2UC_x64* I)
     {
         int width = GetW(I);
         int height = GetH(I);
         // The scan is seeded from the first element, so the grid must have at least one row and
         // one column.
-        int max = *cxa(cyb(I, 0ul), 0ul);
+        int max = *At(At(I, 0ul), 0ul);
         for (int y = 0; y < height; y++)
         {
             for (int x = 0; x < width; x++)
             {
-                if (*cxa(cyb(I, (ulong)y), (ulong)x) > max)
+                if (*At(At(I, (ulong)y), (ulong)x) > max)
                 {
-                    max = *cxa(cyb(I, (ulong)y), (ulong)x);
+                    max = *At(At(I, (ulong)y), (ulong)x);
                 }
             }
         }
         return max;
     }
 
-    internal static int ValMax(std.ec* I)
+    internal static int ValMax(std.V2I_x64* I)
     {
         int width = GetW(I);
         int height = GetH(I);
-        int max = *cwp(cxu(I, 0ul), 0ul);
+        int max = *At(At(I, 0ul), 0ul);
         for (int y = 0; y < height; y++)
         {
             for (int x = 0; x < width; x++)
             {
-                if (*cwp(cxu(I, (ulong)y), (ulong)x) > max)
+                if (*At(At(I, (ulong)y), (ulong)x) > max)
                 {
-                    max = *cwp(cxu(I, (ulong)y), (ulong)x);
+                    max = *At(At(I, (ulong)y), (ulong)x);
                 }
             }
         }
         return max;
     }
 
-    internal static double ValMax(std.eb* I)
+    internal static double ValMax(std.V2D_x64* I)
     {
         int width = GetW(I);
         int height = GetH(I);
-        double max = *cwf(cxm(I, 0ul), 0ul);
+        double max = *At(At(I, 0ul), 0ul);
         for (int y = 0; y < height; y++)
         {
             for (int x = 0; x < width; x++)
             {
-                if (*cwf(cxm(I, (ulong)y), (ulong)x) > max)
+                if (*At(At(I, (ulong)y), (ulong)x) > max)
                 {
-                    max = *cwf(cxm(I, (ulong)y), (ulong)x);
+                    max = *At(At(I, (ulong)y), (ulong)x);
                 }
             }
         }
         return max;
     }
 
-    internal static int ValMin(std.ed* I)
+    internal static int ValMin(std.V2UC_x64* I)
     {
         int width = GetW(I);
         int height = GetH(I);
-        int min = *cxa(cyb(I, 0ul), 0ul);
+        int min = *At(At(I, 0ul), 0ul);
         for (int y = 0; y < height; y++)
         {
             for (int x = 0; x < width; x++)
             {
-                if (*cxa(cyb(I, (ulong)y), (ulong)x) < min)
+                if (*At(At(I, (ulong)y), (ulong)x) < min)
                 {
-                    min = *cxa(cyb(I, (ulong)y), (ulong)x);
+                    min = *At(At(I, (ulong)y), (ulong)x);
                 }
             }
         }
         return min;
     }
 
-    internal static int ValMin(std.ec* I)
+    internal static int ValMin(std.V2I_x64* I)
     {
         int width = GetW(I);
         int height = GetH(I);
-        int min = *cwp(cxu(I, 0ul), 0ul);
+        int min = *At(At(I, 0ul), 0ul);
         for (int y = 0; y < height; y++)
         {
             for (int x = 0; x < width; x++)
             {
-                if (*cwp(cxu(I, (ulong)y), (ulong)x) < min)
+                if (*At(At(I, (ulong)y), (ulong)x) < min)
                 {
-                    min = *cwp(cxu(I, (ulong)y), (ulong)x);
+                    min = *At(At(I, (ulong)y), (ulong)x);
                 }
             }
         }
         return min;
     }
 
-    internal static double ValMin(std.eb* I)
+    internal static double ValMin(std.V2D_x64* I)
     {
         int width = GetW(I);
         int height = GetH(I);
-        double min = *cwf(cxm(I, 0ul), 0ul);
+        double min = *At(At(I, 0ul), 0ul);
         for (int y = 0; y < height; y++)
         {
             for (int x = 0; x < width; x++)
             {
-                if (*cwf(cxm(I, (ulong)y), (ulong)x) < min)
+                if (*At(At(I, (ulong)y), (ulong)x) < min)
                 {
-                    min = *cwf(cxm(I, (ulong)y), (ulong)x);
+                    min = *At(At(I, (ulong)y), (ulong)x);
                 }
             }
         }
@@ -1128,7 +1128,7 @@ internal unsafe partial class Module1
     /// Working right to left, each pixel is compared with its left neighbour before that neighbour
     /// changes, so every value moves at most one step per call.
     /// </summary>
-    internal static void MinWithLeftNeighbour(std.ed* I)
+    internal static void MinWithLeftNeighbour(std.V2UC_x64* I)
     {
         int height = GetH(I);
         int width = GetW(I);
@@ -1136,9 +1136,9 @@ internal unsafe partial class Module1
         {
             for (int x = width - 1; x > 0; x--)
             {
-                if (*cxa(cyb(I, (ulong)y), (ulong)x) > *cxa(cyb(I, (ulong)y), (ulong)(x - 1)))
+                if (*At(At(I, (ulong)y), (ulong)x) > *At(At(I, (ulong)y), (ulong)(x - 1)))
                 {
-                    *cxa(cyb(I, (ulong)y), (ulong)x) = *cxa(cyb(I, (ulong)y), (ulong)(x - 1));
+                    *At(At(I, (ulong)y), (ulong)x) = *At(At(I, (ulong)y), (ulong)(x - 1));
                 }
             }
         }
@@ -1148,7 +1148,7 @@ internal unsafe partial class Module1
     /// Working left to right, each pixel is compared with its right neighbour before that neighbour
     /// changes, so every value moves at most one step per call.
     /// </summary>
-    internal static void MinWithRightNeighbour(std.ed* I)
+    internal static void MinWithRightNeighbour(std.V2UC_x64* I)
     {
         int height = GetH(I);
         int width = GetW(I);
@@ -1156,9 +1156,9 @@ internal unsafe partial class Module1
         {
             for (int x = 0; x < width - 1; x++)
             {
-                if (*cxa(cyb(I, (ulong)y), (ulong)x) > *cxa(cyb(I, (ulong)y), (ulong)(x + 1)))
+                if (*At(At(I, (ulong)y), (ulong)x) > *At(At(I, (ulong)y), (ulong)(x + 1)))
                 {
-                    *cxa(cyb(I, (ulong)y), (ulong)x) = *cxa(cyb(I, (ulong)y), (ulong)(x + 1));
+                    *At(At(I, (ulong)y), (ulong)x) = *At(At(I, (ulong)y), (ulong)(x + 1));
                 }
             }
         }
@@ -1168,7 +1168,7 @@ internal unsafe partial class Module1
     /// Right-to-left order gives the same one-step limit as the min variant, using the maximum
     /// instead.
     /// </summary>
-    internal static void MaxWithLeftNeighbour(std.ed* I)
+    internal static void MaxWithLeftNeighbour(std.V2UC_x64* I)
     {
         int height = GetH(I);
         int width = GetW(I);
@@ -1176,9 +1176,9 @@ internal unsafe partial class Module1
         {
             for (int x = width - 1; x > 0; x--)
             {
-                if (*cxa(cyb(I, (ulong)y), (ulong)x) < *cxa(cyb(I, (ulong)y), (ulong)(x - 1)))
+                if (*At(At(I, (ulong)y), (ulong)x) < *At(At(I, (ulong)y), (ulong)(x - 1)))
                 {
-                    *cxa(cyb(I, (ulong)y), (ulong)x) = *cxa(cyb(I, (ulong)y), (ulong)(x - 1));
+                    *At(At(I, (ulong)y), (ulong)x) = *At(At(I, (ulong)y), (ulong)(x - 1));
                 }
             }
         }
@@ -1188,7 +1188,7 @@ internal unsafe partial class Module1
     /// Left-to-right order gives the same one-step limit as the min variant, using the maximum
     /// instead.
     /// </summary>
-    internal static void MaxWithRightNeighbour(std.ed* I)
+    internal static void MaxWithRightNeighbour(std.V2UC_x64* I)
     {
         int height = GetH(I);
         int width = GetW(I);
@@ -1196,9 +1196,9 @@ internal unsafe partial class Module1
         {
             for (int x = 0; x < width - 1; x++)
             {
-                if (*cxa(cyb(I, (ulong)y), (ulong)x) < *cxa(cyb(I, (ulong)y), (ulong)(x + 1)))
+                if (*At(At(I, (ulong)y), (ulong)x) < *At(At(I, (ulong)y), (ulong)(x + 1)))
                 {
-                    *cxa(cyb(I, (ulong)y), (ulong)x) = *cxa(cyb(I, (ulong)y), (ulong)(x + 1));
+                    *At(At(I, (ulong)y), (ulong)x) = *At(At(I, (ulong)y), (ulong)(x + 1));
                 }
             }
         }
@@ -1208,7 +1208,7 @@ internal unsafe partial class Module1
     /// Counts voxels whose value is non-zero across every slice; the result is an int, so it can
     /// wrap past int.MaxValue filled voxels.
     /// </summary>
-    internal static int Volume(std.ef* I)
+    internal static int Volume(std.V3UC_x64* I)
     {
         int depth = GetZ(I);
         int height = GetH(I);
@@ -1220,7 +1220,7 @@ internal unsafe partial class Module1
             {
                 for (int x = 0; x < width; x++)
                 {
-                    if (*cxa(cyb(cyn(I, (ulong)z), (ulong)y), (ulong)x) != 0)
+                    if (*At(At(At(I, (ulong)z), (ulong)y), (ulong)x) != 0)
                     {
                         count++;
                     }
@@ -1230,7 +1230,7 @@ internal unsafe partial class Module1
         return count;
     }
 
-    internal static double Vv(std.ef* I)
+    internal static double Vv(std.V3UC_x64* I)
     {
         int depth = GetZ(I);
         int height = GetH(I);
@@ -1242,7 +1242,7 @@ internal unsafe partial class Module1
             {
                 for (int x = 0; x < width; x++)
                 {
-                    if (*cxa(cyb(cyn(I, (ulong)z), (ulong)y), (ulong)x) != 0)
+                    if (*At(At(At(I, (ulong)z), (ulong)y), (ulong)x) != 0)
                     {
                         count += 1d;
                     }

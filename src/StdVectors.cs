@@ -1,100 +1,99 @@
 // The std::vector containers of the first part: a data pointer and a count. A zero-initialised
 // vector is empty; resizing keeps the old elements and zeroes the new ones, so new rows and slices
-// are empty vectors. The first part counts in uint, the x64 part (StdVectorsX64.cs) in ulong.
+// are empty vectors. V1 holds elements, V2 rows of V1, V3 slices of V2; F is float, D double,
+// I int, UC byte and UI uint. The first part counts in uint, the x64 part (StdVectorsX64.cs) in
+// ulong.
 using std;
 
 namespace std
 {
-    internal unsafe struct ek
+    internal unsafe struct V1F
     {
         internal float* p;
         internal ulong n;
     }
 
-    internal unsafe struct el
+    internal unsafe struct V1D
     {
         internal double* p;
         internal ulong n;
     }
 
-    internal unsafe struct em
+    internal unsafe struct V1I
     {
         internal int* p;
         internal ulong n;
     }
 
-    internal unsafe struct en
+    internal unsafe struct V1UC
     {
         internal byte* p;
         internal ulong n;
     }
 
-    /// <summary>
-    /// The uint rows of es and ee, which the files leave unnamed.
-    /// </summary>
-    internal unsafe struct vector_uint
+    internal unsafe struct V1UI
     {
         internal uint* p;
         internal ulong n;
     }
 
-    internal unsafe struct eo
+    internal unsafe struct V2F
     {
-        internal ek* p;
+        internal V1F* p;
         internal ulong n;
     }
 
-    internal unsafe struct ep
+    internal unsafe struct V2D
     {
-        internal el* p;
+        internal V1D* p;
         internal ulong n;
     }
 
-    internal unsafe struct eq
+    internal unsafe struct V2I
     {
-        internal em* p;
+        internal V1I* p;
         internal ulong n;
     }
 
-    internal unsafe struct er
+    internal unsafe struct V2UC
     {
-        internal en* p;
+        internal V1UC* p;
         internal ulong n;
     }
 
-    internal unsafe struct es
+    internal unsafe struct V2UI
     {
-        internal vector_uint* p;
+        internal V1UI* p;
         internal ulong n;
     }
 
-    internal unsafe struct et
+    internal unsafe struct V3UC
     {
-        internal er* p;
+        internal V2UC* p;
         internal ulong n;
     }
 
-    internal unsafe struct eu
+    internal unsafe struct V3I
     {
-        internal eq* p;
+        internal V2I* p;
         internal ulong n;
     }
 
-    internal unsafe struct ev
+    internal unsafe struct V3UI
     {
-        internal es* p;
+        internal V2UI* p;
         internal ulong n;
     }
 
-    internal unsafe struct ew
+    internal unsafe struct V3D
     {
-        internal ep* p;
+        internal V2D* p;
         internal ulong n;
     }
 
-    internal unsafe struct ex
+    internal unsafe struct V3F
     {
-        internal eo* p;
+        internal V2F* p;
         internal ulong n;
     }
 }
@@ -104,7 +103,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Resizes a vector to m elements, keeping the first ones and zeroing the rest.
     /// </summary>
-    internal static void vresize<T>(ref T* p, ref ulong n, ulong m) where T : unmanaged
+    internal static void Reallocate<T>(ref T* p, ref ulong n, ulong m) where T : unmanaged
     {
         T* q = (T*)cea((uint)((m == 0 ? 1 : m) * (ulong)sizeof(T)));
         for (ulong i = 0; i < m; i++)
@@ -116,48 +115,48 @@ internal unsafe partial class Module1
         n = m;
     }
 
-    internal static uint aae(ek* v) => (uint)v->n;
-    internal static void aad(ek* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static uint aak(el* v) => (uint)v->n;
-    internal static void aaj(el* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static double* aal(el* v, uint i) => v->p + i;
-    internal static uint xs(em* v) => (uint)v->n;
-    internal static void xr(em* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static int* xu(em* v, uint i) => v->p + i;
-    internal static uint ye(en* v) => (uint)v->n;
-    internal static void yd(en* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static byte* yg(en* v, uint i) => v->p + i;
-    internal static uint abu(vector_uint* v) => (uint)v->n;
-    internal static void abt(vector_uint* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static uint* abv(vector_uint* v, uint i) => v->p + i;
-    internal static uint aaq(eo* v) => (uint)v->n;
-    internal static void aap(eo* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static ek* aar(eo* v, uint i) => v->p + i;
-    internal static uint aaw(ep* v) => (uint)v->n;
-    internal static void aav(ep* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static el* aax(ep* v, uint i) => v->p + i;
-    internal static uint abe(eq* v) => (uint)v->n;
-    internal static void abd(eq* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static em* abf(eq* v, uint i) => v->p + i;
-    internal static uint abl(er* v) => (uint)v->n;
-    internal static void abk(er* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static en* abm(er* v, uint i) => v->p + i;
-    internal static uint abq(es* v) => (uint)v->n;
-    internal static void abp(es* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static vector_uint* abr(es* v, uint i) => v->p + i;
-    internal static uint abz(et* v) => (uint)v->n;
-    internal static void aby(et* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static er* aca(et* v, uint i) => v->p + i;
-    internal static uint acf(eu* v) => (uint)v->n;
-    internal static void ace(eu* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static eq* acg(eu* v, uint i) => v->p + i;
-    internal static uint ack(ev* v) => (uint)v->n;
-    internal static void acj(ev* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static es* acl(ev* v, uint i) => v->p + i;
-    internal static uint acp(ew* v) => (uint)v->n;
-    internal static void aco(ew* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static ep* acq(ew* v, uint i) => v->p + i;
-    internal static uint acu(ex* v) => (uint)v->n;
-    internal static void act(ex* v, uint n) => vresize(ref v->p, ref v->n, n);
-    internal static eo* acv(ex* v, uint i) => v->p + i;
+    internal static uint SizeOf(V1F* v) => (uint)v->n;
+    internal static void SetSize(V1F* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static uint SizeOf(V1D* v) => (uint)v->n;
+    internal static void SetSize(V1D* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static double* At(V1D* v, uint i) => v->p + i;
+    internal static uint SizeOf(V1I* v) => (uint)v->n;
+    internal static void SetSize(V1I* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static int* At(V1I* v, uint i) => v->p + i;
+    internal static uint SizeOf(V1UC* v) => (uint)v->n;
+    internal static void SetSize(V1UC* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static byte* At(V1UC* v, uint i) => v->p + i;
+    internal static uint SizeOf(V1UI* v) => (uint)v->n;
+    internal static void SetSize(V1UI* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static uint* At(V1UI* v, uint i) => v->p + i;
+    internal static uint SizeOf(V2F* v) => (uint)v->n;
+    internal static void SetSize(V2F* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V1F* At(V2F* v, uint i) => v->p + i;
+    internal static uint SizeOf(V2D* v) => (uint)v->n;
+    internal static void SetSize(V2D* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V1D* At(V2D* v, uint i) => v->p + i;
+    internal static uint SizeOf(V2I* v) => (uint)v->n;
+    internal static void SetSize(V2I* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V1I* At(V2I* v, uint i) => v->p + i;
+    internal static uint SizeOf(V2UC* v) => (uint)v->n;
+    internal static void SetSize(V2UC* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V1UC* At(V2UC* v, uint i) => v->p + i;
+    internal static uint SizeOf(V2UI* v) => (uint)v->n;
+    internal static void SetSize(V2UI* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V1UI* At(V2UI* v, uint i) => v->p + i;
+    internal static uint SizeOf(V3UC* v) => (uint)v->n;
+    internal static void SetSize(V3UC* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V2UC* At(V3UC* v, uint i) => v->p + i;
+    internal static uint SizeOf(V3I* v) => (uint)v->n;
+    internal static void SetSize(V3I* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V2I* At(V3I* v, uint i) => v->p + i;
+    internal static uint SizeOf(V3UI* v) => (uint)v->n;
+    internal static void SetSize(V3UI* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V2UI* At(V3UI* v, uint i) => v->p + i;
+    internal static uint SizeOf(V3D* v) => (uint)v->n;
+    internal static void SetSize(V3D* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V2D* At(V3D* v, uint i) => v->p + i;
+    internal static uint SizeOf(V3F* v) => (uint)v->n;
+    internal static void SetSize(V3F* v, uint n) => Reallocate(ref v->p, ref v->n, n);
+    internal static V2F* At(V3F* v, uint i) => v->p + i;
 }

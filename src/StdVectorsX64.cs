@@ -1,136 +1,143 @@
-// The std::vector containers of the x64 part (Module1.VectorsX64.cs), counted in ulong; see
-// StdVectors.cs.
+// The std::vector containers of the x64 part (Module1.VectorsX64.cs): the same vectors as those of
+// StdVectors.cs, counted in ulong, and kept apart under the suffix _x64 so that the overloads of
+// both parts stand side by side.
 namespace std
 {
-    internal unsafe struct dw
+    internal unsafe struct V1F_x64
     {
         internal float* p;
         internal ulong n;
     }
 
-    internal unsafe struct dx
+    internal unsafe struct V1D_x64
     {
         internal double* p;
         internal ulong n;
     }
 
-    internal unsafe struct dy
+    internal unsafe struct V1I_x64
     {
         internal int* p;
         internal ulong n;
     }
 
-    internal unsafe struct dz
+    internal unsafe struct V1UC_x64
     {
         internal byte* p;
         internal ulong n;
     }
 
-    internal unsafe struct ea
+    internal unsafe struct V1UI_x64
     {
-        internal dw* p;
+        internal uint* p;
         internal ulong n;
     }
 
-    internal unsafe struct eb
+    internal unsafe struct V2F_x64
     {
-        internal dx* p;
+        internal V1F_x64* p;
         internal ulong n;
     }
 
-    internal unsafe struct ec
+    internal unsafe struct V2D_x64
     {
-        internal dy* p;
+        internal V1D_x64* p;
         internal ulong n;
     }
 
-    internal unsafe struct ed
+    internal unsafe struct V2I_x64
     {
-        internal dz* p;
+        internal V1I_x64* p;
         internal ulong n;
     }
 
-    internal unsafe struct ee
+    internal unsafe struct V2UC_x64
     {
-        internal vector_uint* p;
+        internal V1UC_x64* p;
         internal ulong n;
     }
 
-    internal unsafe struct ef
+    internal unsafe struct V2UI_x64
     {
-        internal ed* p;
+        internal V1UI_x64* p;
         internal ulong n;
     }
 
-    internal unsafe struct eg
+    internal unsafe struct V3UC_x64
     {
-        internal ec* p;
+        internal V2UC_x64* p;
         internal ulong n;
     }
 
-    internal unsafe struct eh
+    internal unsafe struct V3I_x64
     {
-        internal ee* p;
+        internal V2I_x64* p;
         internal ulong n;
     }
 
-    internal unsafe struct ei
+    internal unsafe struct V3UI_x64
     {
-        internal eb* p;
+        internal V2UI_x64* p;
         internal ulong n;
     }
 
-    internal unsafe struct ej
+    internal unsafe struct V3D_x64
     {
-        internal ea* p;
+        internal V2D_x64* p;
+        internal ulong n;
+    }
+
+    internal unsafe struct V3F_x64
+    {
+        internal V2F_x64* p;
         internal ulong n;
     }
 }
 
 internal unsafe partial class Module1
 {
-    internal static ulong cvy(std.dw* v) => v->n;
-    internal static void cvx(std.dw* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static ulong cwe(std.dx* v) => v->n;
-    internal static void cwd(std.dx* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static double* cwf(std.dx* v, ulong i) => v->p + i;
-    internal static ulong cwn(std.dy* v) => v->n;
-    internal static void cwm(std.dy* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static int* cwp(std.dy* v, ulong i) => v->p + i;
-    internal static ulong cwz(std.dz* v) => v->n;
-    internal static void cwy(std.dz* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static byte* cxa(std.dz* v, ulong i) => v->p + i;
-    internal static ulong cxf(std.ea* v) => v->n;
-    internal static void cxe(std.ea* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.dw* cxg(std.ea* v, ulong i) => v->p + i;
-    internal static ulong cxl(std.eb* v) => v->n;
-    internal static void cxk(std.eb* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.dx* cxm(std.eb* v, ulong i) => v->p + i;
-    internal static ulong cxt(std.ec* v) => v->n;
-    internal static void cxs(std.ec* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.dy* cxu(std.ec* v, ulong i) => v->p + i;
-    internal static ulong cya(std.ed* v) => v->n;
-    internal static void cxz(std.ed* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.dz* cyb(std.ed* v, ulong i) => v->p + i;
-    internal static ulong cye(std.ee* v) => v->n;
-    internal static void cyd(std.ee* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.vector_uint* cyf(std.ee* v, ulong i) => v->p + i;
-    internal static ulong cym(std.ef* v) => v->n;
-    internal static void cyl(std.ef* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.ed* cyn(std.ef* v, ulong i) => v->p + i;
-    internal static ulong cys(std.eg* v) => v->n;
-    internal static void cyr(std.eg* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.ec* cyt(std.eg* v, ulong i) => v->p + i;
-    internal static ulong cyx(std.eh* v) => v->n;
-    internal static void cyw(std.eh* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.ee* cyy(std.eh* v, ulong i) => v->p + i;
-    internal static ulong czc(std.ei* v) => v->n;
-    internal static void czb(std.ei* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.eb* czd(std.ei* v, ulong i) => v->p + i;
-    internal static ulong czh(std.ej* v) => v->n;
-    internal static void czg(std.ej* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static std.ea* czi(std.ej* v, ulong i) => v->p + i;
-    internal static ulong cyh(std.vector_uint* v) => v->n;
-    internal static void cyg(std.vector_uint* v, ulong n) => vresize(ref v->p, ref v->n, n);
-    internal static uint* cyi(std.vector_uint* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V1F_x64* v) => v->n;
+    internal static void SetSize(std.V1F_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static ulong SizeOf(std.V1D_x64* v) => v->n;
+    internal static void SetSize(std.V1D_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static double* At(std.V1D_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V1I_x64* v) => v->n;
+    internal static void SetSize(std.V1I_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static int* At(std.V1I_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V1UC_x64* v) => v->n;
+    internal static void SetSize(std.V1UC_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static byte* At(std.V1UC_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V1UI_x64* v) => v->n;
+    internal static void SetSize(std.V1UI_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static uint* At(std.V1UI_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V2F_x64* v) => v->n;
+    internal static void SetSize(std.V2F_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V1F_x64* At(std.V2F_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V2D_x64* v) => v->n;
+    internal static void SetSize(std.V2D_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V1D_x64* At(std.V2D_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V2I_x64* v) => v->n;
+    internal static void SetSize(std.V2I_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V1I_x64* At(std.V2I_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V2UC_x64* v) => v->n;
+    internal static void SetSize(std.V2UC_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V1UC_x64* At(std.V2UC_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V2UI_x64* v) => v->n;
+    internal static void SetSize(std.V2UI_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V1UI_x64* At(std.V2UI_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V3UC_x64* v) => v->n;
+    internal static void SetSize(std.V3UC_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V2UC_x64* At(std.V3UC_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V3I_x64* v) => v->n;
+    internal static void SetSize(std.V3I_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V2I_x64* At(std.V3I_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V3UI_x64* v) => v->n;
+    internal static void SetSize(std.V3UI_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V2UI_x64* At(std.V3UI_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V3D_x64* v) => v->n;
+    internal static void SetSize(std.V3D_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V2D_x64* At(std.V3D_x64* v, ulong i) => v->p + i;
+    internal static ulong SizeOf(std.V3F_x64* v) => v->n;
+    internal static void SetSize(std.V3F_x64* v, ulong n) => Reallocate(ref v->p, ref v->n, n);
+    internal static std.V2F_x64* At(std.V3F_x64* v, ulong i) => v->p + i;
 }

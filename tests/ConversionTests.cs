@@ -65,7 +65,7 @@ public unsafe class ConversionTests
         Assert.True(GetIm(&c2, &im)); Eq(new double[6], im.pix, im.nx, im.ny);
 
         Assert.Equal(new[] { 100, 101, 102, 103, 200, 201, 202, 203, 204 }, new[] {
-            GetFormat((FD*)null), GetFormat((FUC*)null), GetFormat((FI*)null), GetFormat((std.dx*)null),
+            GetFormat((FD*)null), GetFormat((FUC*)null), GetFormat((FI*)null), GetFormat((std.V1D_x64*)null),
             GetFormat((F2UC*)null), GetFormat((F2I*)null), GetFormat((F2F*)null), GetFormat((F2D*)null), GetFormat((F2CX*)null) });
     }
 
@@ -234,14 +234,14 @@ public unsafe class ConversionTests
     [Fact]
     public void VectorResizeKeepsOldElementsAndZeroesNewOnes()
     {
-        std.el a = default;
+        std.V1D a = default;
         Module1.Resize(&a, 2);
         a.p[0] = 1.5; a.p[1] = -2;
         Module1.Resize(&a, 4);
         Assert.Equal(4, GetW(&a));
         Assert.Equal(new[] { 1.5, -2, 0, 0 }, Read(a.p, 4));
 
-        std.dy b = default;
+        std.V1I_x64 b = default;
         Module1.Resize(&b, 1);
         b.p[0] = 7;
         Module1.Resize(&b, 3);
@@ -252,26 +252,26 @@ public unsafe class ConversionTests
     [Fact]
     public void VectorResizeGivesDimensionsBack()
     {
-        { std.eo v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
-        { std.ep v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
-        { std.eq v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
-        { std.er v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
-        { std.es v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
-        { std.ea v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
-        { std.eb v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
-        { std.ec v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
-        { std.ed v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
-        { std.ee v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2F v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2D v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2I v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2UC v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2UI v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2F_x64 v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2D_x64 v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2I_x64 v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2UC_x64 v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
+        { std.V2UI_x64 v = default; Module1.Resize(&v, 3, 2); Assert.Equal((3, 2, 3ul), (GetW(&v), GetH(&v), v.p[1].n)); }
         var d3 = (3, 2, 4, 2ul, 3ul);
-        { std.et v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
-        { std.eu v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
-        { std.ev v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
-        { std.ew v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
-        { std.ex v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
-        { std.ef v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
-        { std.eg v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
-        { std.eh v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
-        { std.ei v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
-        { std.ej v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3UC v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3I v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3UI v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3D v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3F v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3UC_x64 v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3I_x64 v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3UI_x64 v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3D_x64 v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
+        { std.V3F_x64 v = default; Module1.Resize(&v, 3, 2, 4); Assert.Equal(d3, (GetW(&v), GetH(&v), GetZ(&v), v.p[3].n, v.p[3].p[1].n)); }
     }
 }

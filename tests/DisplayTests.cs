@@ -73,7 +73,7 @@ public unsafe class DisplayTests
     [Fact]
     public void CreateLUTGlow_RisesToWhiteAfterThreshold()
     {
-        std.dz R = default, G = default, B = default;
+        std.V1UC_x64 R = default, G = default, B = default;
         CreateLUTGlow(&R, &G, &B);
         Assert.Equal(256, GetW(&R));
         byte* r = R.p, g = G.p, b = B.p;
@@ -208,22 +208,22 @@ public unsafe class DisplayTests
         Assert.True(outlined > 0);
     }
 
-    static std.ed Grid(int w, int h, params byte[] v)
+    static std.V2UC_x64 Grid(int w, int h, params byte[] v)
     {
-        std.ed grid = default;
+        std.V2UC_x64 grid = default;
         Resize(&grid, w, h);
         for (int i = 0; i < v.Length; i++) grid.p[i / w].p[i % w] = v[i];
         return grid;
     }
 
-    static byte[] Values(std.ed grid) =>
+    static byte[] Values(std.V2UC_x64 grid) =>
         Enumerable.Range(0, (int)grid.n).SelectMany(y => Enumerable.Range(0, (int)grid.p[y].n).Select(x => grid.p[y].p[x])).ToArray();
 
     [Fact]
     public void Histo_CountsLuminanceAndChannelsFromZeroEachCall()
     {
-        std.ed r = Grid(2, 2, 0, 255, 9, 9), g = Grid(2, 2, 0, 255, 0, 9), b = Grid(2, 2, 0, 255, 0, 9);
-        std.dy hh = default, hr = default, hg = default, hb = default;
+        std.V2UC_x64 r = Grid(2, 2, 0, 255, 9, 9), g = Grid(2, 2, 0, 255, 0, 9), b = Grid(2, 2, 0, 255, 0, 9);
+        std.V1I_x64 hh = default, hr = default, hg = default, hb = default;
         Assert.True(Histo(&r, &g, &b, &hh, &hr, &hg, &hb));
         Assert.True(Histo(&r, &g, &b, &hh, &hr, &hg, &hb));
         Assert.Equal(256, GetW(&hh));
@@ -237,8 +237,8 @@ public unsafe class DisplayTests
     [Fact]
     public void Histo_RejectsChannelsOfOtherSizes()
     {
-        std.ed r = Grid(2, 2, 1, 2, 3, 4), narrow = Grid(1, 2, 1, 2), low = Grid(2, 1, 1, 2);
-        std.dy hh = default, hr = default, hg = default, hb = default;
+        std.V2UC_x64 r = Grid(2, 2, 1, 2, 3, 4), narrow = Grid(1, 2, 1, 2), low = Grid(2, 1, 1, 2);
+        std.V1I_x64 hh = default, hr = default, hg = default, hb = default;
         Assert.False(Histo(&r, &narrow, &r, &hh, &hr, &hg, &hb));
         Assert.False(Histo(&r, &r, &low, &hh, &hr, &hg, &hb));
     }
@@ -246,9 +246,9 @@ public unsafe class DisplayTests
     [Fact]
     public void ValMaxValMin_ScanEveryRowOfEachElementType()
     {
-        std.ed bytes = Grid(2, 2, 9, 5, 200, 3);
-        std.ec ints = default;
-        std.eb doubles = default;
+        std.V2UC_x64 bytes = Grid(2, 2, 9, 5, 200, 3);
+        std.V2I_x64 ints = default;
+        std.V2D_x64 doubles = default;
         Resize(&ints, 2, 2);
         Resize(&doubles, 2, 2);
         int[] iv = { 4, 0, -7, 1000 };
@@ -262,7 +262,7 @@ public unsafe class DisplayTests
     [Fact]
     public void VolumeAndVv_CountNonZeroVoxelsOfEverySlice()
     {
-        std.ef vol = default;
+        std.V3UC_x64 vol = default;
         Resize(&vol, 2, 2, 2);
         vol.p[0].p[0].p[1] = 4;
         vol.p[1].p[0].p[0] = 255;
@@ -278,7 +278,7 @@ public unsafe class DisplayTests
     [InlineData(3, new byte[] { 5, 9, 9, 7, 7, 8, 8, 6, 6, 4 })]
     public void NeighbourFilters_MoveEachValueOneStep(int filter, byte[] expected)
     {
-        std.ed grid = Grid(5, 2, 5, 1, 9, 3, 7, 0, 8, 2, 6, 4);
+        std.V2UC_x64 grid = Grid(5, 2, 5, 1, 9, 3, 7, 0, 8, 2, 6, 4);
         if (filter == 0) MinWithLeftNeighbour(&grid);
         if (filter == 1) MinWithRightNeighbour(&grid);
         if (filter == 2) MaxWithLeftNeighbour(&grid);

@@ -41,51 +41,51 @@ public unsafe class FileTests
         return V(r, g, b, m);
     }
 
-    static std.er Rows1(byte[] v)
+    static std.V2UC Rows1(byte[] v)
     {
-        std.er r = default;
+        std.V2UC r = default;
         Module1.Resize(&r, 3, 2);
-        for (int i = 0; i < 6; i++) *Module1.yg(Module1.abm(&r, (uint)(i / 3)), (uint)(i % 3)) = v[i];
+        for (int i = 0; i < 6; i++) *Module1.At(Module1.At(&r, (uint)(i / 3)), (uint)(i % 3)) = v[i];
         return r;
     }
 
-    static std.ed Rows2(byte[] v)
+    static std.V2UC_x64 Rows2(byte[] v)
     {
-        std.ed r = default;
+        std.V2UC_x64 r = default;
         Module1.Resize(&r, 3, 2);
-        for (int i = 0; i < 6; i++) *Module1.cxa(Module1.cyb(&r, (ulong)(i / 3)), (ulong)(i % 3)) = v[i];
+        for (int i = 0; i < 6; i++) *Module1.At(Module1.At(&r, (ulong)(i / 3)), (ulong)(i % 3)) = v[i];
         return r;
     }
 
-    static byte[] Flat(std.er r)
+    static byte[] Flat(std.V2UC r)
     {
         int w = Module1.GetW(&r);
         var v = new byte[w * Module1.GetH(&r)];
-        for (int i = 0; i < v.Length; i++) v[i] = *Module1.yg(Module1.abm(&r, (uint)(i / w)), (uint)(i % w));
+        for (int i = 0; i < v.Length; i++) v[i] = *Module1.At(Module1.At(&r, (uint)(i / w)), (uint)(i % w));
         return v;
     }
 
-    static byte[] Flat(std.ed r)
+    static byte[] Flat(std.V2UC_x64 r)
     {
         int w = Module1.GetW(&r);
         var v = new byte[w * Module1.GetH(&r)];
-        for (int i = 0; i < v.Length; i++) v[i] = *Module1.cxa(Module1.cyb(&r, (ulong)(i / w)), (ulong)(i % w));
+        for (int i = 0; i < v.Length; i++) v[i] = *Module1.At(Module1.At(&r, (ulong)(i / w)), (ulong)(i % w));
         return v;
     }
 
-    static std.el Vec1(params double[] d)
+    static std.V1D Vec1(params double[] d)
     {
-        std.el v = default;
+        std.V1D v = default;
         Module1.Resize(&v, d.Length);
-        for (int i = 0; i < d.Length; i++) *Module1.aal(&v, (uint)i) = d[i];
+        for (int i = 0; i < d.Length; i++) *Module1.At(&v, (uint)i) = d[i];
         return v;
     }
 
-    static std.dx Vec2(params double[] d)
+    static std.V1D_x64 Vec2(params double[] d)
     {
-        std.dx v = default;
+        std.V1D_x64 v = default;
         Module1.Resize(&v, d.Length);
-        for (int i = 0; i < d.Length; i++) *Module1.cwf(&v, (ulong)i) = d[i];
+        for (int i = 0; i < d.Length; i++) *Module1.At(&v, (ulong)i) = d[i];
         return v;
     }
 
@@ -197,7 +197,7 @@ public unsafe class FileTests
     [Fact]
     public void Part1V2UCPlanesRoundTripThroughBitmapsAndFiles()
     {
-        std.er r = Rows1(R), g = Rows1(G), b = Rows1(B), m = default, r2 = default, g2 = default, b2 = default;
+        std.V2UC r = Rows1(R), g = Rows1(G), b = Rows1(B), m = default, r2 = default, g2 = default, b2 = default;
         F2UC p = P(G);
         foreach (var (bmp, want) in new[] { (Module1.V2UCToBmp(&r, &g, &b), RGBM), (Colour(PixelFormat.Format32bppArgb), RGBM), (Module1.V2UCToBmp(&g), GGGG), (Module1.F2UCToBmp(ref p), GGGG) })
         {
@@ -215,7 +215,7 @@ public unsafe class FileTests
     [Fact]
     public void Part2V2UCPlanesRoundTripThroughBitmapsAndFiles()
     {
-        std.ed r = Rows2(R), g = Rows2(G), b = Rows2(B), m = default, r2 = default, g2 = default, b2 = default;
+        std.V2UC_x64 r = Rows2(R), g = Rows2(G), b = Rows2(B), m = default, r2 = default, g2 = default, b2 = default;
         F2UC p = P(G);
         foreach (var (bmp, want) in new[] { (Module1.V2UCToBmp(&r, &g, &b), RGBM), (Colour(PixelFormat.Format32bppArgb), RGBM), (Module1.V2UCToBmp(&g), GGGG), (Module1.F2UCToBmp(ref p), GGGG) })
         {
@@ -240,8 +240,8 @@ public unsafe class FileTests
         Assert.True(Module1.F2UCToBmp(ref r, ref g, ref narrow, fn));
         Assert.Single(Load(fn)[0]);
 
-        std.er a1 = Rows1(R), b1 = default;
-        std.ed a2 = Rows2(R), b2 = default;
+        std.V2UC a1 = Rows1(R), b1 = default;
+        std.V2UC_x64 a2 = Rows2(R), b2 = default;
         Module1.Resize(&b1, 2, 2);
         Module1.Resize(&b2, 3, 1);
         Assert.Equal(new Size(1, 1), Module1.V2UCToBmp(&a1, &a1, &b1).Size);
@@ -254,19 +254,19 @@ public unsafe class FileTests
     [Fact]
     public void RawWritersPutVoxelsXFastestAndRawTypeReadsTheVoxelSize()
     {
-        std.et a = default; std.ew b = default; std.ev c = default;
-        std.ef e = default; std.ei f = default; std.eh g = default;
+        std.V3UC a = default; std.V3D b = default; std.V3UI c = default;
+        std.V3UC_x64 e = default; std.V3D_x64 f = default; std.V3UI_x64 g = default;
         Module1.Resize(&a, 3, 2, 2); Module1.Resize(&b, 3, 2, 2); Module1.Resize(&c, 3, 2, 2);
         Module1.Resize(&e, 3, 2, 2); Module1.Resize(&f, 3, 2, 2); Module1.Resize(&g, 3, 2, 2);
         for (int i = 0; i < 12; i++)
         {
             uint z = (uint)(i / 6), y = (uint)(i / 3 % 2), x = (uint)(i % 3);
-            *Module1.yg(Module1.abm(Module1.aca(&a, z), y), x) = (byte)i;
-            *Module1.aal(Module1.aax(Module1.acq(&b, z), y), x) = i;
-            *Module1.abv(Module1.abr(Module1.acl(&c, z), y), x) = (uint)i;
-            *Module1.cxa(Module1.cyb(Module1.cyn(&e, z), y), x) = (byte)i;
-            *Module1.cwf(Module1.cxm(Module1.czd(&f, z), y), x) = i;
-            *Module1.cyi(Module1.cyf(Module1.cyy(&g, z), y), x) = (uint)i;
+            *Module1.At(Module1.At(Module1.At(&a, z), y), x) = (byte)i;
+            *Module1.At(Module1.At(Module1.At(&b, z), y), x) = i;
+            *Module1.At(Module1.At(Module1.At(&c, z), y), x) = (uint)i;
+            *Module1.At(Module1.At(Module1.At(&e, z), y), x) = (byte)i;
+            *Module1.At(Module1.At(Module1.At(&f, z), y), x) = i;
+            *Module1.At(Module1.At(Module1.At(&g, z), y), x) = (uint)i;
         }
         string dir = TestData.TempFolder();
         Assert.True(Module1.V3UCToRaw(&a, Path.Combine(dir, "uc1.raw"), true));
@@ -322,7 +322,7 @@ public unsafe class FileTests
         using (new Culture(""))
         {
             string fn = Path.Combine(TestData.TempFolder(), "c.cur");
-            std.el x = Vec1(1.5, 3), y = Vec1(2.25, -4), one = Vec1(7);
+            std.V1D x = Vec1(1.5, 3), y = Vec1(2.25, -4), one = Vec1(7);
             Module1.SauvegardeCUR(fn, &x, &y, 0, 10, 20, 30, 40, false);
             Module1.SauvegardeCUR(fn, &x, &one, 2, 1, 2, 3, 4, true);
             Assert.Equal(new[] { "NEW", "1", "10", "20", "30", "40", "1.5 2.25", "3 -4", "NEW", "2", "1", "2", "3", "4" }, File.ReadAllLines(fn));
@@ -337,8 +337,8 @@ public unsafe class FileTests
         using (new Culture(""))
         {
             string dir = TestData.TempFolder();
-            std.el a = default;
-            std.dx b = default;
+            std.V1D a = default;
+            std.V1D_x64 b = default;
             Module1.SauvegardeCUR(Path.Combine(dir, "1.cur"), &a, &a, tt, 0, 0, 0, 0, false);
             Module1.SauvegardeCUR(Path.Combine(dir, "2.cur"), &b, &b, tt, 0, 0, 0, 0, false);
             Assert.Equal(part1, File.ReadAllLines(Path.Combine(dir, "1.cur"))[1]);
@@ -352,7 +352,7 @@ public unsafe class FileTests
         using (new Culture(""))
         {
             string fn = Path.Combine(TestData.TempFolder(), "c.cur");
-            std.dx x = Vec2(1.5, 3), y = Vec2(2.25, -4), one = Vec2(7);
+            std.V1D_x64 x = Vec2(1.5, 3), y = Vec2(2.25, -4), one = Vec2(7);
             sbyte* text = stackalloc sbyte[] { 72, 105, 0 };
             Module1.SauvegardeCUR(fn, &x, &y, 1, 1, 2, 3, 4, false);
             Module1.SauvegardeCUR(fn, &x, &one, true);
@@ -371,7 +371,7 @@ public unsafe class FileTests
         using (new Culture("fr-FR"))
         {
             string fn = Path.Combine(TestData.TempFolder(), "d.cur");
-            std.el x = Vec1(1.5), y = Vec1(2.25);
+            std.V1D x = Vec1(1.5), y = Vec1(2.25);
             Module1.SauvegardeForceDotCUR(fn, &x, &y, 0, 1, 2, 3, 4, false);
             Assert.Equal(new[] { "NEW", "1", "1", "2", "3", "4", "1.5 2.25" }, File.ReadAllLines(fn));
         }
@@ -383,8 +383,8 @@ public unsafe class FileTests
         using (new Culture(""))
         {
             string dir = TestData.TempFolder();
-            std.el x1 = Vec1(1.5, 3), y1 = Vec1(2.25, -4), one1 = Vec1(7);
-            std.dx x2 = Vec2(1.5, 3), y2 = Vec2(2.25, -4), one2 = Vec2(7);
+            std.V1D x1 = Vec1(1.5, 3), y1 = Vec1(2.25, -4), one1 = Vec1(7);
+            std.V1D_x64 x2 = Vec2(1.5, 3), y2 = Vec2(2.25, -4), one2 = Vec2(7);
             Module1.SauvegardeARW(Path.Combine(dir, "1.arw"), &x1, &y1);
             Module1.SauvegardeARW(Path.Combine(dir, "2.arw"), &x2, &y2);
             Module1.SauvegardeARW(Path.Combine(dir, "3.arw"), &x1, &one1);
@@ -426,8 +426,8 @@ public unsafe class FileTests
     [Fact]
     public void VectorsExportToArraysAndListsEmptyOnesToEmptyNotNull()
     {
-        std.el a = Vec1(1.5, -2), e1 = default;
-        std.dx b = Vec2(1.5, -2), e2 = default;
+        std.V1D a = Vec1(1.5, -2), e1 = default;
+        std.V1D_x64 b = Vec2(1.5, -2), e2 = default;
         var v = new[] { 1.5, -2 };
         Assert.Equal(v, Module1.ToCLIArray(&a));
         Assert.Equal(v, Module1.ToCLIArray(&b));
