@@ -1,6 +1,6 @@
 // The flat pixel arrays, unmanaged with the data pointer first. Element (y, x) is
 // pix[y * nx + x] and voxel (z, y, x) is pix[(z * ny + y) * nx + x]. The memory comes from
-// Module1.cea and goes back through Module1.cdr, so a zero-initialised array is empty.
+// Module1.malloc and goes back through Module1.free, so a zero-initialised array is empty.
 
 internal unsafe struct FUC
 {

@@ -992,7 +992,7 @@ unsafe partial class Module1
         MemoryStream jpgStream;
         BitmapEncoder enc;
 
-        TiffBitmapDecoder tf;
+        TiffBitmapDecoder tiffDecoder;
 
         BitmapSource bmps;
 
@@ -1011,15 +1011,15 @@ unsafe partial class Module1
             try
             {
                 // TIFF is decoded through WPF, and only its first frame is used.
-                tf = new TiffBitmapDecoder(fs, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                tiffDecoder = new TiffBitmapDecoder(fs, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
 
-                if (tf.Frames.Count < 1)
+                if (tiffDecoder.Frames.Count < 1)
                 {
                     fs.Close();
                     return bmp;
                 }
 
-                bmps = tf.Frames[0];
+                bmps = tiffDecoder.Frames[0];
                 jpgStream = new MemoryStream();
                 // Re-encodes the frame as PNG in memory so System.Drawing can build a Bitmap from
                 // a format it reads.

@@ -99,8 +99,8 @@ internal partial class Module1
         T->ny = H;
         T->nz = Z;
         SetWidth(T, W);
-        Module1.cdr(T->pix);
-        Byte* array = ((Byte*)(Module1.cea(((uint)((W * H) * Z)))));
+        Module1.free(T->pix);
+        Byte* array = ((Byte*)(Module1.malloc(((uint)((W * H) * Z)))));
         T->pix = array;
     }
 
@@ -110,7 +110,7 @@ internal partial class Module1
         T->ny = H;
         T->nz = Z;
         SetWidth(T, W);
-        Module1.cdr(T->pix);
+        Module1.free(T->pix);
         uint a;
         uint b;
         // The int product is taken as unsigned; a negative or overflowed product gives a large
@@ -126,7 +126,7 @@ internal partial class Module1
         {
             b = uint.MaxValue;
         }
-        Int32* array = ((Int32*)(Module1.cea(b)));
+        Int32* array = ((Int32*)(Module1.malloc(b)));
         T->pix = array;
     }
 
@@ -136,7 +136,7 @@ internal partial class Module1
         T->ny = H;
         T->nz = Z;
         SetWidth(T, W);
-        Module1.cdr(T->pix);
+        Module1.free(T->pix);
         uint a;
         uint b;
         a = ((uint)((W * H) * Z));
@@ -148,7 +148,7 @@ internal partial class Module1
         {
             b = uint.MaxValue;
         }
-        Single* array = ((Single*)(Module1.cea(b)));
+        Single* array = ((Single*)(Module1.malloc(b)));
         T->pix = array;
     }
 
@@ -158,7 +158,7 @@ internal partial class Module1
         T->ny = H;
         T->nz = Z;
         SetWidth(T, W);
-        Module1.cdr(T->pix);
+        Module1.free(T->pix);
         uint a;
         uint b;
         a = ((uint)((W * H) * Z));
@@ -171,7 +171,7 @@ internal partial class Module1
         {
             b = uint.MaxValue;
         }
-        Double* array = ((Double*)(Module1.cea(b)));
+        Double* array = ((Double*)(Module1.malloc(b)));
         T->pix = array;
     }
 

@@ -49,8 +49,8 @@ internal unsafe partial class Module1
     {
         T->nx = W;
         T->ny = H;
-        cdr(T->pix);
-        T->pix = (CompX*)cea((uint)(W * H * sizeof(CompX)));
+        free(T->pix);
+        T->pix = (CompX*)malloc((uint)(W * H * sizeof(CompX)));
     }
 
     internal static void Resize(F3CX* T, int W, int H, int Z)
@@ -58,8 +58,8 @@ internal unsafe partial class Module1
         T->nx = W;
         T->ny = H;
         T->nz = Z;
-        cdr(T->pix);
-        T->pix = (CompX*)cea((uint)(W * H * Z * sizeof(CompX)));
+        free(T->pix);
+        T->pix = (CompX*)malloc((uint)(W * H * Z * sizeof(CompX)));
     }
 
     // ref forms to pointer forms.

@@ -12,25 +12,25 @@ internal partial class Module1
     /// attribute.
     /// </summary>
     [FixedAddressValueType]
-    internal static int mg;
+    internal static int DomainUninitialized;
 
     [FixedAddressValueType]
-    internal static Progress.State mj;
+    internal static Progress.State InitializedPerAppDomain;
 
     [FixedAddressValueType]
-    internal static bool ml;
+    internal static bool IsDefaultDomain;
 
     [FixedAddressValueType]
-    internal static Progress.State mo;
+    internal static Progress.State InitializedNative;
 
     [FixedAddressValueType]
-    internal static int mq;
+    internal static int DomainInitialized;
 
     [FixedAddressValueType]
-    internal static Progress.State mt;
+    internal static Progress.State InitializedVtables;
 
     [FixedAddressValueType]
-    internal static Progress.State mw;
+    internal static Progress.State InitializedPerProcess;
 
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
@@ -46,10 +46,10 @@ internal partial class Module1
     internal static unsafe delegate*<void>* __onexitend_app_domain;
 
     [FixedAddressValueType]
-    internal static unsafe void* qx;
+    internal static unsafe void* _lock;
 
     [FixedAddressValueType]
-    internal static int qy;
+    internal static int _ref_count;
 
     /// <summary>
     /// SuppressUnmanagedCodeSecurity skips the per-call stack walk for unmanaged-code permission.
@@ -85,12 +85,12 @@ internal partial class Module1
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void cdi(string p0, Exception p1);
+    public static extern void ThrowModuleLoadException(string p0, Exception p1);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void cdi(string p0);
+    public static extern void ThrowModuleLoadException(string p0);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -100,12 +100,12 @@ internal partial class Module1
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void cdk(Exception p0, Exception p1);
+    public static extern void ThrowNestedModuleLoadException(Exception p0, Exception p1);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void cdl(EventHandler p0);
+    public static extern void RegisterModuleUninitializer(EventHandler p0);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -129,17 +129,17 @@ internal partial class Module1
     [DllImport("msvcp90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ak* cdo(std.ak* p0, std.ak* p1);
+    public static extern unsafe std.basic_string* basic_string_Construct(std.basic_string* p0, std.basic_string* p1);
 
     [DllImport("msvcp90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void cdp(std.ak* p0);
+    public static extern unsafe void basic_string_Destruct(std.basic_string* p0);
 
     [DllImport("msvcp90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* cdq(std.ak* p0);
+    public static extern unsafe sbyte* basic_string_c_str(std.basic_string* p0);
 
     /// <summary>
     /// The @ prefix lets the C# keyword new serve as the method name.
@@ -154,30 +154,30 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* p0);
 
-    [DllImport("libc", EntryPoint = "free", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+    [DllImport("libc", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void cdr(void* p0);
+    public static extern unsafe void free(void* p0);
 
     [DllImport("msvcp90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void cds(int p0);
+    public static extern void _Lockit_ctor(int p0);
 
     [DllImport("msvcp90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void cdt(int p0);
+    public static extern void _Lockit_dtor(int p0);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.exception* cdu(std.exception* p0, std.exception* p1);
+    public static extern unsafe std.exception* exception_Construct(std.exception* p0, std.exception* p1);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void cdv(std.exception* p0);
+    public static extern unsafe void exception_Destruct(std.exception* p0);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -234,7 +234,7 @@ internal partial class Module1
     [DllImport("msvcp90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ak* cdo(std.ak* p0, sbyte* p1);
+    public static extern unsafe std.basic_string* basic_string_Construct(std.basic_string* p0, sbyte* p1);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -338,10 +338,10 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern double pow(double p0, double p1);
 
-    [DllImport("libc", EntryPoint = "malloc", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+    [DllImport("libc", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* cea(uint p0);
+    public static extern unsafe void* malloc(uint p0);
 
     /// <summary>
     /// A negative argument gives NaN.
@@ -354,22 +354,22 @@ internal partial class Module1
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* ceb(type_info* p0, __type_info_node* p1);
+    public static extern unsafe sbyte* type_info_name(type_info* p0, __type_info_node* p1);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.exception* cdu(std.exception* p0, sbyte** p1);
+    public static extern unsafe std.exception* exception_Construct(std.exception* p0, sbyte** p1);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.exception* cdu(std.exception* p0);
+    public static extern unsafe std.exception* exception_Construct(std.exception* p0);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* cec(std.exception* p0);
+    public static extern unsafe sbyte* exception_what(std.exception* p0);
 
     /// <summary>
     /// Returns a nonzero error code when the destination size p1 is smaller than the count p3.
@@ -444,7 +444,7 @@ internal partial class Module1
     /// default four-byte Win32 BOOL. The same holds for every check below.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool tc()
+    internal static bool IsInDllMain()
     {
         // uint.MaxValue is the only value that makes this false; every other reason, 0 included,
         // counts as set.
@@ -452,14 +452,14 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool td()
+    internal static bool IsInProcessAttach()
     {
         // 1 is the Windows DllMain reason code for process attach.
         return ((__native_dllmain_reason == 1u) ? 1 : 0) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool te()
+    internal static bool IsInProcessDetach()
     {
         // 0 is the Windows DllMain reason code for process detach; uint.MaxValue fails this
         // equality like any other value.
@@ -467,14 +467,14 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool tf()
+    internal static bool IsInVcclrit()
     {
-        // Same rule as tc, applied to the vcclrit reason instead of the DllMain reason.
+        // Same rule as IsInDllMain, applied to the vcclrit reason instead of the DllMain reason.
         return ((__native_vcclrit_reason != uint.MaxValue) ? 1 : 0) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool tg()
+    internal static bool IsSafeForManagedCode()
     {
         // False only when the DllMain reason is exactly 0 or 1 and the vcclrit reason is still
         // uint.MaxValue. For example, reasons 1 and uint.MaxValue give false, and reasons 1 and 0
@@ -488,18 +488,19 @@ internal partial class Module1
     /// <summary>
     /// Returns 0 for every cookie, null included, so the result says nothing about the argument.
     /// </summary>
-    internal unsafe static int th(void* cookie)
+    internal unsafe static int DoNothing(void* cookie)
     {
         GC.KeepAlive(int.MaxValue);
         return 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool tk()
+    internal static bool NeedsInitialization()
     {
-        // && binds tighter than ||, so this reads as (ti and not my) or (tj and not na and startup
+        // && binds tighter than ||, so this reads as (HasPerProcess and not
+        // DefaultInitializedPerProcess) or (HasNative and not DefaultInitializedNative and startup
         // state 0). The state is compared as an int, so only the member whose value is 0 passes
         // the second branch.
-        return (ti() && !my) || (tj() && !na && (int)__native_startup_state == 0);
+        return (HasPerProcess() && !DefaultInitializedPerProcess) || (HasNative() && !DefaultInitializedNative && (int)__native_startup_state == 0);
     }
 }

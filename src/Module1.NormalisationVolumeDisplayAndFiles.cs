@@ -69,7 +69,7 @@ internal unsafe partial class Module1
         int horIN = (int)(slice.nx * scale);
         int verIN = (int)(slice.ny * scale);
         MiseAEchelle(&slice, IM, decalX / fAcc, decalY / fAcc, horIN / fAcc, verIN / fAcc, 0, -1, 0, -1, (byte)64);
-        cdr(slice.pix);
+        free(slice.pix);
         return true;
     }
 
@@ -117,10 +117,10 @@ internal unsafe partial class Module1
         {
             fixed (F2CX* c = &I) F2UCToF2CX(&M, c);
         }
-        cdr(R.pix);
-        cdr(G.pix);
-        cdr(B.pix);
-        cdr(M.pix);
+        free(R.pix);
+        free(G.pix);
+        free(B.pix);
+        free(M.pix);
         return result;
     }
 }

@@ -13,129 +13,129 @@ using std;
 internal partial class Module1
 {
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool tl()
+	internal static bool NeedsUninitialization()
 	{
-		return mz;
+		return Entered;
 	}
 
-	internal static void to()
+	internal static void InitDomainInitialized()
 	{
-		mq = 0;
+		DomainInitialized = 0;
 	}
 
-	internal static void tp()
+	internal static void InitDomainUninitialized()
 	{
-		mg = 0;
+		DomainUninitialized = 0;
 	}
 
-	internal static void tq()
+	internal static void InitIsDefaultDomain()
 	{
-		ml = false;
+		IsDefaultDomain = false;
 	}
 
-	internal static void tr()
+	internal static void InitInitializedVtables()
 	{
-		mt = d.Progress.State.Uninitialized;
+		InitializedVtables = CrtImplementationDetails.Progress.State.Uninitialized;
 	}
 
-	internal static void ts()
+	internal static void InitInitializedNative()
 	{
-		mo = d.Progress.State.Uninitialized;
+		InitializedNative = CrtImplementationDetails.Progress.State.Uninitialized;
 	}
 
-	internal static void tt()
+	internal static void InitInitializedPerProcess()
 	{
-		mw = d.Progress.State.Uninitialized;
+		InitializedPerProcess = CrtImplementationDetails.Progress.State.Uninitialized;
 	}
 
-	internal static void tu()
+	internal static void InitInitializedPerAppDomain()
 	{
-		mj = d.Progress.State.Uninitialized;
+		InitializedPerAppDomain = CrtImplementationDetails.Progress.State.Uninitialized;
 	}
 
-	internal unsafe static void tx(d.LanguageSupport* support)
+	internal unsafe static void InitializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* support)
 	{
-		un((g*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		tn();
+		gcroot_Assign((gcroot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		InitFields();
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void ub(d.LanguageSupport* support)
+	internal unsafe static void InitializeUninitializer(CrtImplementationDetails.LanguageSupport* support)
 	{
-		un((g*)support, "The C++ module failed to load during registration for the unload events.\n");
-		cdl(new EventHandler(ug));
+		gcroot_Assign((gcroot*)support, "The C++ module failed to load during registration for the unload events.\n");
+		RegisterModuleUninitializer(new EventHandler(DomainUnload));
 	}
 
-	internal static void ud()
+	internal static void UninitializeAppDomain()
 	{
 		_app_exit_callback();
 	}
 
-	internal unsafe static int ue(void* cookie)
+	internal unsafe static int _UninitializeDefaultDomain(void* cookie)
 	{
 		_exit_callback();
-		my = false;
-		// _cexit runs only when nj is set, and the startup state is reset with it so that a later
-		// load starts from uninitialized.
-		if (nj)
+		DefaultInitializedPerProcess = false;
+		// _cexit runs only when DefaultInitializedNativeFromCctor is set, and the startup state is
+		// reset with it so that a later load starts from uninitialized.
+		if (DefaultInitializedNativeFromCctor)
 		{
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			nj = false;
+			DefaultInitializedNativeFromCctor = false;
 		}
-		na = false;
+		DefaultInitializedNative = false;
 		return 0;
 	}
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[PrePrepareMethod]
-	internal static void ug(object source, EventArgs arguments)
+	internal static void DomainUnload(object source, EventArgs arguments)
 	{
-		// mq must be non-zero, and the exchange on mg lets only the first caller in; a second
-		// firing of the unload or exit event does nothing.
-		if (mq != 0 && Interlocked.Exchange(ref mg, 1) == 0)
+		// DomainInitialized must be non-zero, and the exchange on DomainUninitialized lets only the
+		// first caller in; a second firing of the unload or exit event does nothing.
+		if (DomainInitialized != 0 && Interlocked.Exchange(ref DomainUninitialized, 1) == 0)
 		{
-			// The count is read before the callback runs, so only the last caller runs uf after
-			// its own exit callbacks.
-			bool isLast = Interlocked.Decrement(ref nb) == 0;
+			// The count is read before the callback runs, so only the last caller runs
+			// UninitializeDefaultDomain after its own exit callbacks.
+			bool isLast = Interlocked.Decrement(ref DomainCount) == 0;
 			_app_exit_callback();
 			if (isLast)
 			{
-				uf();
+				UninitializeDefaultDomain();
 			}
 		}
 	}
 
 	[DebuggerStepThrough]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void uh(d.LanguageSupport* support, Exception innerException)
+	internal unsafe static void Cleanup(CrtImplementationDetails.LanguageSupport* support, Exception innerException)
 	{
 		try
 		{
-			bool isLast = Interlocked.Decrement(ref nb) == 0;
-			ud();
+			bool isLast = Interlocked.Decrement(ref DomainCount) == 0;
+			UninitializeAppDomain();
 			if (isLast)
 			{
-				uf();
+				UninitializeDefaultDomain();
 			}
 		}
 		catch (Exception ex)
 		{
-			cdk(innerException, ex);
+			ThrowNestedModuleLoadException(innerException, ex);
 		}
 	}
 
 	[DebuggerStepThrough]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void ui(d.LanguageSupport* support)
+	internal unsafe static void _Initialize(CrtImplementationDetails.LanguageSupport* support)
 	{
 		bool flag = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			// The text stored in the holder is what cdi reports if any later step throws, so each
-			// stage sets its message before doing its work.
-			un((g*)support, "The C++ module failed to load.\n");
+			// The text stored in the holder is what ThrowModuleLoadException reports if any later
+			// step throws, so each stage sets its message before doing its work.
+			gcroot_Assign((gcroot*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -143,48 +143,48 @@ internal partial class Module1
 			finally
 			{
 				// The empty try with the work in finally keeps a thread abort from landing between
-				// the increment of nb and the setting of flag, so the catch undoes the count only
+				// the increment of DomainCount and the setting of flag, so the catch undoes the count only
 				// if it was really taken.
-				Interlocked.Increment(ref nb);
+				Interlocked.Increment(ref DomainCount);
 				flag = true;
 			}
-			uc(support);
+			Initialize(support);
 		}
 		catch (Exception ex)
 		{
-			// uh is called only when nb was raised, so a failure before the increment never pulls
+			// Cleanup is called only when DomainCount was raised, so a failure before the increment never pulls
 			// the shared count below its true value.
 			if (flag)
 			{
-				uh(support, ex);
+				Cleanup(support, ex);
 			}
-			cdi(uo((g*)support), ex);
+			ThrowModuleLoadException(gcroot_Get((gcroot*)support), ex);
 		}
 	}
 
-	internal unsafe static d.LanguageSupport* uj(d.LanguageSupport* support)
+	internal unsafe static CrtImplementationDetails.LanguageSupport* LanguageSupport_Construct(CrtImplementationDetails.LanguageSupport* support)
 	{
-		ul((g*)support);
+		gcroot_Construct((gcroot*)support);
 		return support;
 	}
 
-	internal unsafe static void uk(d.LanguageSupport* support)
+	internal unsafe static void LanguageSupport_Destruct(CrtImplementationDetails.LanguageSupport* support)
 	{
-		um((g*)support);
+		gcroot_Destruct((gcroot*)support);
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static g* ul(g* holder)
+	internal unsafe static gcroot* gcroot_Construct(gcroot* holder)
 	{
 		// The holder's first 4 bytes hold a GCHandle stored as an int, so this layout assumes
-		// 4-byte pointers. The handle starts with no target, and un fills it later.
+		// 4-byte pointers. The handle starts with no target, and gcroot_Assign fills it later.
 		IntPtr ptr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)holder = (int)ptr.ToPointer();
 		return holder;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void um(g* holder)
+	internal unsafe static void gcroot_Destruct(gcroot* holder)
 	{
 		IntPtr value = new IntPtr(*(int*)holder);
 		GCHandle gCHandle = (GCHandle)value;
@@ -195,7 +195,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static g* un(g* holder, string ex)
+	internal unsafe static gcroot* gcroot_Assign(gcroot* holder, string ex)
 	{
 		IntPtr value = new IntPtr(*(int*)holder);
 		GCHandle gCHandle = (GCHandle)value;
@@ -203,7 +203,7 @@ internal partial class Module1
 		return holder;
 	}
 
-	internal unsafe static string uo(g* holder)
+	internal unsafe static string gcroot_Get(gcroot* holder)
 	{
 		IntPtr value = new IntPtr(*(int*)holder);
 		GCHandle gCHandle = (GCHandle)value;
@@ -211,21 +211,21 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal unsafe static _Container_base_aux* us(_Container_base_aux* _Left, _Container_base_aux* _Right)
+	internal unsafe static _Container_base_aux* _Container_base_aux_Assign(_Container_base_aux* _Left, _Container_base_aux* _Right)
 	{
 		return _Left;
 	}
 
-	internal unsafe static sbyte* uu(logic_error* error)
+	internal unsafe static sbyte* logic_error_what(logic_error* error)
 	{
 		// The message pointer is taken from 12 bytes into the error object.
-		sbyte* result = cdq((ak*)&((byte*)error)[12]);
+		sbyte* result = basic_string_c_str((basic_string*)&((byte*)error)[12]);
 		return result;
 	}
 
-	internal unsafe static sbyte* uz(runtime_error* error)
+	internal unsafe static sbyte* runtime_error_what(runtime_error* error)
 	{
-		return cdq((ak*)&((byte*)error)[12]);
+		return basic_string_c_str((basic_string*)&((byte*)error)[12]);
 	}
 
 	internal unsafe static void _AtModuleExit_m(delegate*<void> pf)
@@ -238,7 +238,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static _Fac_node* vh(_Fac_node* node, _Fac_node* _Nextarg, locale.facet* _Facptrarg)
+	internal unsafe static _Fac_node* _Fac_node_Construct(_Fac_node* node, _Fac_node* _Nextarg, locale.facet* _Facptrarg)
 	{
 		*(int*)node = (int)_Nextarg;
 		*(int*)&((byte*)node)[4] = (int)_Facptrarg;
@@ -258,32 +258,32 @@ internal partial class Module1
 			}
 			finally
 			{
-				cds(dwFlags);
+				_Lockit_ctor(dwFlags);
 				flag = true;
 			}
-			while (pi != null)
+			while (_Fac_head != null)
 			{
-				_Fac_node* node = pi;
+				_Fac_node* node = _Fac_head;
 				// The head moves to the next node before the current one is deleted, because the
 				// delete frees the memory the next pointer is read from.
-				pi = (_Fac_node*)*(int*)pi;
-				vj(node, 1u);
+				_Fac_head = (_Fac_node*)*(int*)_Fac_head;
+				_Fac_node_Delete(node, 1u);
 			}
 		}
 		finally
 		{
 			if (flag)
 			{
-				// cdt runs only when cds did, so the two calls stay paired even if the cds finally
-				// was never reached.
-				cdt(dwFlags);
+				// _Lockit_dtor runs only when _Lockit_ctor did, so the two calls stay paired even if the
+				// _Lockit_ctor finally was never reached.
+				_Lockit_dtor(dwFlags);
 			}
 		}
 	}
 
-	internal unsafe static void* vj(_Fac_node* node, uint flags)
+	internal unsafe static void* _Fac_node_Delete(_Fac_node* node, uint flags)
 	{
-		vi(node);
+		_Fac_node_Destruct(node);
 		if ((flags & 1u) != 0)
 		{
 			delete((void*)node);
@@ -291,16 +291,16 @@ internal partial class Module1
 		return (void*)node;
 	}
 
-	internal unsafe static void vk(locale.facet* facet)
+	internal unsafe static void _Facet_Register_m(locale.facet* facet)
 	{
 		// _Fac_tidy_m is registered only when the list is empty, which is the first time a facet
 		// is added after start-up or after a cleanup.
-		if (pi == null)
+		if (_Fac_head == null)
 		{
 			_AtModuleExit_m((delegate*<void>)(&_Fac_tidy_m));
 		}
 		// Node layout is 8 bytes: the next pointer at offset 0 and the facet pointer at offset 4.
-		// Each new node goes on the head of pi.
+		// Each new node goes on the head of _Fac_head.
 		_Fac_node* ptr = (_Fac_node*)@new(8u);
 		bool flag = false;
 		_Fac_node* result;
@@ -308,7 +308,7 @@ internal partial class Module1
 		{
 			if (ptr != null)
 			{
-				*(int*)ptr = (int)pi;
+				*(int*)ptr = (int)_Fac_head;
 				*(int*)&((byte*)ptr)[4] = (int)facet;
 				result = ptr;
 			}
@@ -325,7 +325,7 @@ internal partial class Module1
 				delete((void*)ptr);
 			}
 		}
-		pi = result;
+		_Fac_head = result;
 	}
 
 	[SpecialName]
@@ -335,29 +335,29 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static ValueType vn()
+	internal unsafe static ValueType _lock_Handle()
 	{
-		if (qx != null)
+		if (_lock != null)
 		{
-			IntPtr value = new IntPtr(qx);
+			IntPtr value = new IntPtr(_lock);
 			return (ValueType)GCHandle.FromIntPtr(value);
 		}
 		return null;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void vo(object obj)
+	internal unsafe static void _lock_Construct(object obj)
 	{
-		qx = null;
-		vp(obj);
+		_lock = null;
+		_lock_Set(obj);
 	}
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool vs()
+	internal static bool IsLockInitialized()
 	{
 		int result;
-		if (vq() != null)
+		if (_lock_Get() != null)
 		{
 			result = 1;
 		}
@@ -369,53 +369,53 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void vt()
+	internal unsafe static void AddLockRef()
 	{
-		if (!vs())
+		if (!IsLockInitialized())
 		{
 			// When no lock object exists, a new one is made and the count restarts at 0, so the
-			// first vt leaves qy at 1.
+			// first AddLockRef leaves _ref_count at 1.
 			object pthis = new object();
-			qx = null;
-			vp(pthis);
-			qy = 0;
+			_lock = null;
+			_lock_Set(pthis);
+			_ref_count = 0;
 		}
-		qy++;
+		_ref_count++;
 	}
 
 	[DebuggerStepThrough]
-	internal static void vu()
+	internal static void RemoveLockRef()
 	{
-		qy--;
-		// vr runs only when the last holder releases its count.
-		if (qy == 0)
+		_ref_count--;
+		// _lock_Destruct runs only when the last holder releases its count.
+		if (_ref_count == 0)
 		{
-			vr();
+			_lock_Destruct();
 		}
 	}
 
 	[DebuggerStepThrough]
-	internal static void vv()
+	internal static void EnterLock()
 	{
-		Monitor.Enter(vq());
+		Monitor.Enter(_lock_Get());
 	}
 
 	[DebuggerStepThrough]
-	internal static void vw()
+	internal static void ExitLock()
 	{
-		Monitor.Exit(vq());
+		Monitor.Exit(_lock_Get());
 	}
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool vx()
+	internal static bool TryEnterLock()
 	{
 		// The lock is entered only if the lock object exists. The result tells the caller whether
-		// a matching vy is owed.
+		// a matching TryExitLock is owed.
 		bool result = false;
-		if (vs())
+		if (IsLockInitialized())
 		{
-			Monitor.Enter(vq());
+			Monitor.Enter(_lock_Get());
 			result = true;
 		}
 		return result;
@@ -423,12 +423,12 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool vy()
+	internal static bool TryExitLock()
 	{
 		bool result = false;
-		if (vs())
+		if (IsLockInitialized())
 		{
-			Monitor.Exit(vq());
+			Monitor.Exit(_lock_Get());
 			result = true;
 		}
 		return result;
@@ -436,19 +436,19 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool vz()
+	internal static bool __alloc_global_lock()
 	{
-		vt();
-		return vs();
+		AddLockRef();
+		return IsLockInitialized();
 	}
 
 	[DebuggerStepThrough]
-	internal static void wa()
+	internal static void __dealloc_global_lock()
 	{
-		qy--;
-		if (qy == 0)
+		_ref_count--;
+		if (_ref_count == 0)
 		{
-			vr();
+			_lock_Destruct();
 		}
 	}
 
@@ -457,14 +457,14 @@ internal partial class Module1
 	{
 		bool flag = true;
 		int result = 0;
-		if (vz() == flag)
+		if (__alloc_global_lock() == flag)
 		{
 			// 128 bytes give 32 slots of 4-byte function pointers. Begin and end start equal,
 			// which means the list is empty, and the capacity is set to 32.
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			qv = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-			qw = qv;
-			qu = 32u;
+			__onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32u;
 			result = 1;
 		}
 		return result;
@@ -474,27 +474,27 @@ internal partial class Module1
 	internal unsafe static int _initatexit_app_domain()
 	{
 		bool flag = true;
-		if (vz() == flag)
+		if (__alloc_global_lock() == flag)
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}
-		// This returns 1 even when vz reports no lock object.
+		// This returns 1 even when __alloc_global_lock reports no lock object.
 		return 1;
 	}
 
 	[DebuggerStepThrough]
-	internal static ModuleHandle wb()
+	internal static ModuleHandle ThisModuleHandle()
 	{
-		return typeof(d.ThisModule).Module.ModuleHandle;
+		return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static delegate*<void*> wc(delegate*<void*> methodToken)
+	internal unsafe static delegate*<void*> ResolveMethod(delegate*<void*> methodToken)
 	{
-		ModuleHandle moduleHandle = wb();
+		ModuleHandle moduleHandle = ThisModuleHandle();
 		// The pointer value is really a metadata token, and it is resolved against this module
 		// only.
 		RuntimeMethodHandle runtimeMethodHandle = moduleHandle.ResolveMethodHandle((int)methodToken);
@@ -502,53 +502,53 @@ internal partial class Module1
 		return (delegate*<void*>)functionPointer.ToPointer();
 	}
 
-	internal unsafe static _Aux_cont* wd(_Aux_cont* aux, _Container_base_aux* _Pcont)
+	internal unsafe static _Aux_cont* _Aux_cont_Construct(_Aux_cont* aux, _Container_base_aux* _Pcont)
 	{
 		*(int*)aux = (int)_Pcont;
 		return aux;
 	}
 
-	internal unsafe static _Container_base_aux* we(_Aux_cont* aux)
+	internal unsafe static _Container_base_aux* _Getcont(_Aux_cont* aux)
 	{
 		_Container_base_aux* result = (_Container_base_aux*)*(int*)aux;
 		return result;
 	}
 
-	internal unsafe static _Container_base_aux* us(_Container_base_aux* _Left)
+	internal unsafe static _Container_base_aux* _Container_base_aux_Construct(_Container_base_aux* _Left)
 	{
 		return _Left;
 	}
 
-	internal unsafe static void wf(_Container_base_aux* _Left, _Container_base_aux* _Right)
+	internal unsafe static void _Swap_aux(_Container_base_aux* _Left, _Container_base_aux* _Right)
 	{
-		bca((_Aux_cont**)_Left, (_Aux_cont**)_Right);
-		bcb(*(int*)_Left, *(int*)_Right);
+		swap((_Aux_cont**)_Left, (_Aux_cont**)_Right);
+		swap(*(int*)_Left, *(int*)_Right);
 	}
 
-	internal unsafe static void wg(_Container_base_aux* _Left)
+	internal unsafe static void _Container_base_aux_Destruct(_Container_base_aux* _Left)
 	{
 	}
 
-	internal unsafe static _Iterator_base_aux* wh(_Iterator_base_aux* iterator)
+	internal unsafe static _Iterator_base_aux* _Iterator_base_aux_Construct(_Iterator_base_aux* iterator)
 	{
 		*(int*)iterator = 0;
 		return iterator;
 	}
 
-	internal unsafe static void wi(_Iterator_base_aux* iterator, _Container_base_aux* _Pcont)
+	internal unsafe static void _Set_container(_Iterator_base_aux* iterator, _Container_base_aux* _Pcont)
 	{
 		*(int*)iterator = *(int*)_Pcont;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool wk(_Iterator_base_aux* _Left, _Iterator_base_aux* _Other)
+	internal unsafe static bool _Same_container(_Iterator_base_aux* _Left, _Iterator_base_aux* _Other)
 	{
 		int result = (*(int*)_Left == *(int*)_Other) ? 1 : 0;
 		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool wl(_Iterator_base_aux* iterator)
+	internal unsafe static bool _Has_container(_Iterator_base_aux* iterator)
 	{
 		// A zero first field means the iterator refers to no container.
 		int result = (*(int*)iterator != 0) ? 1 : 0;
@@ -571,7 +571,7 @@ internal partial class Module1
 
 	internal static double pow(double _X, int _Y)
 	{
-		double result = bcc(_X, _Y);
+		double result = _Pow_int(_X, _Y);
 		return result;
 	}
 
@@ -619,42 +619,42 @@ internal partial class Module1
 		T->nx = W;
 		// The old buffer is freed before the new one is allocated, so earlier contents are never
 		// kept.
-		cdr(T->pix);
-		byte* ptr = (byte*)cea((uint)W);
+		free(T->pix);
+		byte* ptr = (byte*)malloc((uint)W);
 		T->pix = ptr;
 	}
 
 	internal unsafe static void Resize(FI* T, int W)
 	{
 		T->nx = W;
-		cdr(T->pix);
+		free(T->pix);
 		int count = W;
 		// The guard keeps count * 4 within 32 bits. A larger count asks for 0xFFFFFFFF bytes
 		// instead of wrapping; for example, 1073741824 * 4 would wrap to 0.
 		int size = (((uint)count <= 1073741823u) ? (count * 4) : (-1));
-		int* ptr = (int*)cea((uint)size);
+		int* ptr = (int*)malloc((uint)size);
 		T->pix = ptr;
 	}
 
 	internal unsafe static void Resize(FF* T, int W)
 	{
 		T->nx = W;
-		cdr(T->pix);
+		free(T->pix);
 		int count = W;
 		int size = (((uint)count <= 1073741823u) ? (count * 4) : (-1));
-		float* ptr = (float*)cea((uint)size);
+		float* ptr = (float*)malloc((uint)size);
 		T->pix = ptr;
 	}
 
 	internal unsafe static void Resize(FD* T, int W)
 	{
 		T->nx = W;
-		cdr(T->pix);
+		free(T->pix);
 		int count = W;
 		// The limit is lower here because each element is 8 bytes: 536870911 * 8 still fits in 32
 		// bits.
 		int size = (((uint)count <= 536870911u) ? (count * 8) : (-1));
-		double* ptr = (double*)cea((uint)size);
+		double* ptr = (double*)malloc((uint)size);
 		T->pix = ptr;
 	}
 
@@ -744,9 +744,9 @@ internal partial class Module1
 		// The old buffer is freed only when one exists.
 		if (T->pix != null)
 		{
-			cdr(T->pix);
+			free(T->pix);
 		}
-		byte* ptr = (byte*)cea((uint)(W * H));
+		byte* ptr = (byte*)malloc((uint)(W * H));
 		T->pix = ptr;
 	}
 
@@ -757,12 +757,12 @@ internal partial class Module1
 		SetWidth(T, W);
 		if (T->pix != null)
 		{
-			cdr(T->pix);
+			free(T->pix);
 		}
 		uint count = (uint)(W * H);
 		// Example: 640 x 480 gives 307200 elements, which is 1228800 bytes.
 		uint size = ((count <= 1073741823u) ? (count * 4u) : uint.MaxValue);
-		int* ptr = (int*)cea(size);
+		int* ptr = (int*)malloc(size);
 		T->pix = ptr;
 	}
 
@@ -773,11 +773,11 @@ internal partial class Module1
 		SetWidth(T, W);
 		if (T->pix != null)
 		{
-			cdr(T->pix);
+			free(T->pix);
 		}
 		uint count = (uint)(W * H);
 		uint size = ((count <= 1073741823u) ? (count * 4u) : uint.MaxValue);
-		float* ptr = (float*)cea(size);
+		float* ptr = (float*)malloc(size);
 		T->pix = ptr;
 	}
 
@@ -788,11 +788,11 @@ internal partial class Module1
 		SetWidth(T, W);
 		if (T->pix != null)
 		{
-			cdr(T->pix);
+			free(T->pix);
 		}
 		uint count = (uint)(W * H);
 		uint size = ((count <= 536870911u) ? (count * 8u) : uint.MaxValue);
-		double* ptr = (double*)cea(size);
+		double* ptr = (double*)malloc(size);
 		T->pix = ptr;
 	}
 

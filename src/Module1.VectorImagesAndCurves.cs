@@ -41,19 +41,19 @@ unsafe partial class Module1
         // size saturates at the uint maximum instead of wrapping. For example, 1000 x 1000 pixels
         // gives 4,000,000 bytes.
         if (count <= 1073741823) sizeP = count * 4; else sizeP = 4294967295;
-        p = (int*)cea(sizeP);
+        p = (int*)malloc(sizeP);
         count = (uint)(*W * *H);
         uint sizeT1;
         if (count <= 1073741823) sizeT1 = count * 4; else sizeT1 = 4294967295;
-        t1 = (int*)cea(sizeT1);
+        t1 = (int*)malloc(sizeT1);
         count = (uint)(*W * *H);
         uint sizeT2;
         if (count <= 1073741823) sizeT2 = count * 4; else sizeT2 = 4294967295;
-        t2 = (int*)cea(sizeT2);
+        t2 = (int*)malloc(sizeT2);
         count = (uint)(*W * *H);
         uint sizeT3;
         if (count <= 1073741823) sizeT3 = count * 4; else sizeT3 = 4294967295;
-        t3 = (int*)cea(sizeT3);
+        t3 = (int*)malloc(sizeT3);
 
         // RectangleF(X,Y,Width,Height); 
         System.Drawing.Rectangle r0 = new System.Drawing.Rectangle(0, 0, *W, *H);
@@ -114,9 +114,9 @@ unsafe partial class Module1
                 }
             }
             bmp.UnlockBits(bmpData);
-            cdr(t1);
-            cdr(t3);
-            cdr(t2);
+            free(t1);
+            free(t3);
+            free(t2);
             t = p;
         }
         else
@@ -125,9 +125,9 @@ unsafe partial class Module1
             bmp.UnlockBits(bmpData);
             for (i = 0; i < *W * *H; i++)
                 *(p + i) = (*(t1 + i) + *(t2 + i) + *(t3 + i)) / 3;
-            cdr(t1);
-            cdr(t3);
-            cdr(t2);
+            free(t1);
+            free(t3);
+            free(t2);
             t = p;
         }
         return t;
@@ -159,10 +159,10 @@ unsafe partial class Module1
         // RectangleF(X,Y,Width,Height); 
         System.Drawing.Rectangle r0 = new System.Drawing.Rectangle(0, 0, *W, *H);
         Rectangle R0 = r0;
-        p = (byte*)cea((uint)(*W * *H));
-        t1 = (byte*)cea((uint)(*W * *H));
-        t2 = (byte*)cea((uint)(*W * *H));
-        t3 = (byte*)cea((uint)(*W * *H));
+        p = (byte*)malloc((uint)(*W * *H));
+        t1 = (byte*)malloc((uint)(*W * *H));
+        t2 = (byte*)malloc((uint)(*W * *H));
+        t3 = (byte*)malloc((uint)(*W * *H));
 
         bmpData = bmp.LockBits(R0, System.Drawing.Imaging.ImageLockMode.ReadWrite, bmp.PixelFormat);
         IntPtr ptr = bmpData.Scan0;
@@ -215,9 +215,9 @@ unsafe partial class Module1
                 }
             }
             bmp.UnlockBits(bmpData);
-            cdr(t1);
-            cdr(t3);
-            cdr(t2);
+            free(t1);
+            free(t3);
+            free(t2);
             t = p;
         }
         else
@@ -227,9 +227,9 @@ unsafe partial class Module1
             for (i = 0; i < *W * *H; i++)
                 *(p + i) = (byte)((*(t1 + i) + *(t2 + i) + *(t3 + i)) / 3);
 
-            cdr(t1);
-            cdr(t3);
-            cdr(t2);
+            free(t1);
+            free(t3);
+            free(t2);
             t = p;
         }
         return t;
@@ -244,13 +244,13 @@ unsafe partial class Module1
     {
         FileStream f = null;
         int nz;
-        TiffBitmapDecoder td = null;
+        TiffBitmapDecoder tiffDecoder = null;
         if (!File.Exists(fn)) return 0;
         // Create TIFF decoder
         using (f = File.Open(fn, FileMode.Open,FileAccess.Read))
         {
-            td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-            nz = td.Frames.Count;
+            tiffDecoder = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            nz = tiffDecoder.Frames.Count;
         }
         return nz;
     }
@@ -264,17 +264,17 @@ unsafe partial class Module1
     */
     unsafe static internal bool TiffMPGetWHZ(string fn, int* W, int* H, int* Z)
     {
-        TiffBitmapDecoder td = null;
+        TiffBitmapDecoder tiffDecoder = null;
         FileStream f = null;
-        td = null;
+        tiffDecoder = null;
         if (!File.Exists(fn)) return false;
         using (f = File.Open(fn, FileMode.Open,FileAccess.Read))
         {
             // Create TIFF decoder
-            td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-            *W = (int)td.Frames[0].Width;
-            *H = (int)td.Frames[0].Height;
-            *Z = td.Frames.Count;
+            tiffDecoder = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            *W = (int)tiffDecoder.Frames[0].Width;
+            *H = (int)tiffDecoder.Frames[0].Height;
+            *Z = tiffDecoder.Frames.Count;
         }
         return true;
     }
@@ -292,24 +292,24 @@ unsafe partial class Module1
     unsafe static internal int TiffMPToV2UC(string fn, int* number, std.V2UC* IM, std.V2UC* IMR, std.V2UC* IMG, std.V2UC* IMB)
     {
 
-        TiffBitmapDecoder td = null;
+        TiffBitmapDecoder tiffDecoder = null;
 
         if (!File.Exists(fn)) return 0;
         // Create TIFF decoder
         FileStream f = File.Open(fn, FileMode.Open,FileAccess.Read);
-        td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+        tiffDecoder = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
         // TIFF images may contain multiple images
-        if (td.Frames.Count < 1)
+        if (tiffDecoder.Frames.Count < 1)
         {
             f.Close();
             return 0;
         }
         // The requested frame index is clamped to the valid range and written back to the caller.
         // With 3 frames, a request of 7 becomes 2 and a request of -1 becomes 0.
-        if (*number >= td.Frames.Count) *number = td.Frames.Count - 1;
+        if (*number >= tiffDecoder.Frames.Count) *number = tiffDecoder.Frames.Count - 1;
         if (*number < 0) *number = 0;
 
-        BitmapSource bss = td.Frames[*number];
+        BitmapSource bss = tiffDecoder.Frames[*number];
         // The WPF frame is re-encoded as PNG in memory so that System.Drawing can load it as a
         // Bitmap.
         MemoryStream ms = new MemoryStream();
@@ -324,7 +324,7 @@ unsafe partial class Module1
         // The Gray16 test uses the source frame's format, because the Bitmap built from the PNG
         // may hold a different format. A 16-bit grey frame reports -10 instead of the frame count.
         if (bss.Format == System.Windows.Media.PixelFormats.Gray16) return -10;
-        return td.Frames.Count;
+        return tiffDecoder.Frames.Count;
     }
 
     unsafe static internal bool V2IToTiff16bits(std.V2I* I, string fn)
@@ -378,7 +378,7 @@ unsafe partial class Module1
     {
         FileStream f = null;
         Bitmap bmpUI = null;
-        TiffBitmapDecoder td=null;
+        TiffBitmapDecoder tiffDecoder=null;
         BitmapSource bss=null;
         MemoryStream ms = null;
         BitmapEncoder encoder = null;
@@ -390,15 +390,15 @@ unsafe partial class Module1
             {
                 // The file is tried as a TIFF first. A FileFormatException falls back to letting
                 // GDI+ decode the same file, which covers BMP, PNG, JPEG and similar files.
-                td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                tiffDecoder = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
                 // TIFF images may contain multiple images
-                if (td.Frames.Count < 1)
+                if (tiffDecoder.Frames.Count < 1)
                 {
                     f.Close();
                     return false;
                 }
                 // Only the first frame of a multi-page TIFF is used.
-                bss = td.Frames[0];
+                bss = tiffDecoder.Frames[0];
                 ms = new MemoryStream();
                 encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(bss));
@@ -453,7 +453,7 @@ unsafe partial class Module1
         FileStream f = null;
         int * l;
         Bitmap bmpUI = null;
-        TiffBitmapDecoder td = null;
+        TiffBitmapDecoder tiffDecoder = null;
         BitmapSource b = null;
         MemoryStream ms = null;
         BitmapEncoder encoder = null;
@@ -467,14 +467,14 @@ unsafe partial class Module1
             f = File.Open(fnIN, FileMode.Open, FileAccess.Read, FileShare.Read);
             try
             {
-                td = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                tiffDecoder = new TiffBitmapDecoder(f, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
                 // TIFF images may contain multiple images
-                if (td.Frames.Count < 1)
+                if (tiffDecoder.Frames.Count < 1)
                 {
                     f.Close();
                     return null;
                 }
-                b = td.Frames[0];
+                b = tiffDecoder.Frames[0];
                 ms = new MemoryStream();
                 encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(b));
@@ -528,7 +528,7 @@ unsafe partial class Module1
         if (width == 0) return null;
         hw = 0;
         // Row-major copy: pixel (i, j) lands at j*width + i.
-        t = (byte *)cea((uint)(width * height));
+        t = (byte *)malloc((uint)(width * height));
         for (j = 0; j < height; j++)
         {
             for (i = 0; i < width; i++)

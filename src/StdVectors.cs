@@ -105,12 +105,12 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void Reallocate<T>(ref T* p, ref ulong n, ulong m) where T : unmanaged
     {
-        T* q = (T*)cea((uint)((m == 0 ? 1 : m) * (ulong)sizeof(T)));
+        T* q = (T*)malloc((uint)((m == 0 ? 1 : m) * (ulong)sizeof(T)));
         for (ulong i = 0; i < m; i++)
         {
             q[i] = i < n ? p[i] : default(T);
         }
-        cdr(p);
+        free(p);
         p = q;
         n = m;
     }

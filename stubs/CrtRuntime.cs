@@ -3,12 +3,12 @@
 // library's logic, nothing in the library's jobs calls into it, and it does no real work: it
 // holds only the types, fields and functions that Module1.NativeImports.cs and
 // Module1.StartupAndConversions2D.cs name, so that they compile.
-global using Progress = d.Progress;
+global using Progress = CrtImplementationDetails.Progress;
 
 using System;
 using System.Runtime.InteropServices;
 
-namespace d
+namespace CrtImplementationDetails
 {
     internal static class Progress
     {
@@ -22,7 +22,7 @@ namespace d
 
     internal struct LanguageSupport
     {
-        internal g handle;
+        internal gcroot handle;
     }
 
     internal class ThisModule
@@ -32,7 +32,7 @@ namespace d
 
 namespace std
 {
-    internal struct ak { }
+    internal struct basic_string { }
     internal struct exception { }
     internal struct logic_error { }
     internal struct runtime_error { }
@@ -51,7 +51,7 @@ namespace std
 /// <summary>
 /// The slot that holds a GCHandle as an int.
 /// </summary>
-internal struct g
+internal struct gcroot
 {
     internal int handle;
 }
@@ -71,64 +71,64 @@ internal struct __type_info_node { }
 
 internal unsafe partial class Module1
 {
-    internal static bool mz;
-    internal static bool my;
-    internal static bool na;
-    internal static bool nj;
-    internal static int nb;
-    internal static std._Fac_node* pi;
-    internal static uint qu;
-    internal static delegate*<void>* qv;
-    internal static delegate*<void>* qw;
+    internal static bool Entered;
+    internal static bool DefaultInitializedPerProcess;
+    internal static bool DefaultInitializedNative;
+    internal static bool DefaultInitializedNativeFromCctor;
+    internal static int DomainCount;
+    internal static std._Fac_node* _Fac_head;
+    internal static uint __exit_list_size;
+    internal static delegate*<void>* __onexitbegin_m;
+    internal static delegate*<void>* __onexitend_m;
     internal static uint __native_dllmain_reason = uint.MaxValue;
     internal static uint __native_vcclrit_reason = uint.MaxValue;
     internal static __enative_startup_state __native_startup_state;
 
-    internal static bool ti() => AppDomain.CurrentDomain.IsDefaultAppDomain();
-    internal static bool tj() => !ti();
+    internal static bool HasPerProcess() => AppDomain.CurrentDomain.IsDefaultAppDomain();
+    internal static bool HasNative() => !HasPerProcess();
 
-    internal static void tn()
+    internal static void InitFields()
     {
-        to();
-        tp();
-        tq();
-        tr();
-        ts();
-        tt();
-        tu();
+        InitDomainInitialized();
+        InitDomainUninitialized();
+        InitIsDefaultDomain();
+        InitInitializedVtables();
+        InitInitializedNative();
+        InitInitializedPerProcess();
+        InitInitializedPerAppDomain();
     }
 
-    internal static void uc(d.LanguageSupport* support) => tn();
-    internal static void uf() { }
+    internal static void Initialize(CrtImplementationDetails.LanguageSupport* support) => InitFields();
+    internal static void UninitializeDefaultDomain() { }
     internal static void _app_exit_callback() { }
     internal static void _exit_callback() { }
 
-    internal static void vp(object obj)
+    internal static void _lock_Set(object obj)
     {
-        qx = GCHandle.ToIntPtr(GCHandle.Alloc(obj)).ToPointer();
+        _lock = GCHandle.ToIntPtr(GCHandle.Alloc(obj)).ToPointer();
     }
 
-    internal static object vq() => qx == null ? null : GCHandle.FromIntPtr(new IntPtr(qx)).Target;
+    internal static object _lock_Get() => _lock == null ? null : GCHandle.FromIntPtr(new IntPtr(_lock)).Target;
 
-    internal static void vr()
+    internal static void _lock_Destruct()
     {
-        if (qx != null)
+        if (_lock != null)
         {
-            GCHandle.FromIntPtr(new IntPtr(qx)).Free();
-            qx = null;
+            GCHandle.FromIntPtr(new IntPtr(_lock)).Free();
+            _lock = null;
         }
     }
 
     internal static int _atexit_m_appdomain(delegate*<void> pf) => 0;
-    internal static void vi(std._Fac_node* node) { }
+    internal static void _Fac_node_Destruct(std._Fac_node* node) { }
 
-    internal static void bca(std._Aux_cont** _Left, std._Aux_cont** _Right)
+    internal static void swap(std._Aux_cont** _Left, std._Aux_cont** _Right)
     {
         std._Aux_cont* t = *_Left;
         *_Left = *_Right;
         *_Right = t;
     }
 
-    internal static void bcb(int _Left, int _Right) { }
-    internal static double bcc(double _X, int _Y) => Math.Pow(_X, _Y);
+    internal static void swap(int _Left, int _Right) { }
+    internal static double _Pow_int(double _X, int _Y) => Math.Pow(_X, _Y);
 }

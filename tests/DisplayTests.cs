@@ -143,12 +143,12 @@ public unsafe class DisplayTests
     [Fact]
     public void F3UCPourAffichage_Type310ShowsOneVolumePerChannel()
     {
-        F3UC vr = default, vg = default, vb = default;
-        vr.Resize(2, 1, 1); vg.Resize(2, 1, 1); vb.Resize(2, 1, 1);
-        vr[0] = 10; vr[1] = 20; vg[0] = 30; vg[1] = 40; vb[0] = 50; vb[1] = 60;
+        F3UC volR = default, volG = default, volB = default;
+        volR.Resize(2, 1, 1); volG.Resize(2, 1, 1); volB.Resize(2, 1, 1);
+        volR[0] = 10; volR[1] = 20; volG[0] = 30; volG[1] = 40; volB[0] = 50; volB[1] = 60;
         F2UC r = default, g = default, b = default;
         cLUT lut = Lut(1);
-        Assert.True(F3UCPourAffichage(310, &lut, null, &vr, &vg, &vb, &r, &g, &b, 6, 2, 0, 0, 2, 0, 2.0, 2));
+        Assert.True(F3UCPourAffichage(310, &lut, null, &volR, &volG, &volB, &r, &g, &b, 6, 2, 0, 0, 2, 0, 2.0, 2));
         Assert.Equal(Inverted(64, 10, 20), TestData.Values(r));
         Assert.Equal(Inverted(64, 30, 40), TestData.Values(g));
         Assert.Equal(Inverted(64, 50, 60), TestData.Values(b));

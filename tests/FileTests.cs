@@ -142,9 +142,9 @@ public unsafe class FileTests
         Assert.Equal(new[] { R, R, R, R }, V(ir, ig, ib, m));
 
         int w, h;
-        int* pi = Module1.BmpToI(bmp, &w, &h);
+        int* ints = Module1.BmpToI(bmp, &w, &h);
         byte* pu = Module1.BmpToUC(bmp, &w, &h);
-        for (int i = 0; i < 6; i++) Assert.Equal((R[i], R[i]), (pi[i], pu[i]));
+        for (int i = 0; i < 6; i++) Assert.Equal((R[i], R[i]), (ints[i], pu[i]));
 
         string fn = Path.Combine(TestData.TempFolder(), "g.bmp");
         Assert.True(Module1.F2UCToBmp(&r, fn));
@@ -187,10 +187,10 @@ public unsafe class FileTests
         foreach (var pf in new[] { PixelFormat.Format24bppRgb, PixelFormat.Format32bppArgb })
         {
             int w = 0, h = 0, w2 = 0, h2 = 0;
-            int* pi = Module1.BmpToI(Colour(pf), &w, &h);
+            int* ints = Module1.BmpToI(Colour(pf), &w, &h);
             byte* pu = Module1.BmpToUC(Colour(pf), &w2, &h2);
             Assert.Equal((3, 2, 3, 2), (w, h, w2, h2));
-            for (int i = 0; i < 6; i++) Assert.Equal((M[i], M[i]), (pi[i], pu[i]));
+            for (int i = 0; i < 6; i++) Assert.Equal((M[i], M[i]), (ints[i], pu[i]));
         }
     }
 
@@ -332,15 +332,15 @@ public unsafe class FileTests
     [Theory]
     [InlineData(0, "1", "1")]
     [InlineData(-3, "-3", "1")]
-    public void OnlyPart2RaisesNegativeThicknessToOne(int tt, string part1, string part2)
+    public void OnlyPart2RaisesNegativeThicknessToOne(int thickness, string part1, string part2)
     {
         using (new Culture(""))
         {
             string dir = TestData.TempFolder();
             std.V1D a = default;
             std.V1D_x64 b = default;
-            Module1.SauvegardeCUR(Path.Combine(dir, "1.cur"), &a, &a, tt, 0, 0, 0, 0, false);
-            Module1.SauvegardeCUR(Path.Combine(dir, "2.cur"), &b, &b, tt, 0, 0, 0, 0, false);
+            Module1.SauvegardeCUR(Path.Combine(dir, "1.cur"), &a, &a, thickness, 0, 0, 0, 0, false);
+            Module1.SauvegardeCUR(Path.Combine(dir, "2.cur"), &b, &b, thickness, 0, 0, 0, 0, false);
             Assert.Equal(part1, File.ReadAllLines(Path.Combine(dir, "1.cur"))[1]);
             Assert.Equal(part2, File.ReadAllLines(Path.Combine(dir, "2.cur"))[1]);
         }
