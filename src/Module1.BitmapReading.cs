@@ -31,8 +31,8 @@ partial class Module1
         // A bottom-up bitmap reports a negative Stride, so the product is negative and no copy is
         // attempted.
         if (bmpData.Stride * bmpData.Height <= 0) return false;
-        byte[] FileBytes = new byte[bmpData.Stride * bmpData.Height];
-        Marshal.Copy(bmpData.Scan0, FileBytes, 0, bmpData.Stride * bmpData.Height);
+        byte[] pixelBytes = new byte[bmpData.Stride * bmpData.Height];
+        Marshal.Copy(bmpData.Scan0, pixelBytes, 0, bmpData.Stride * bmpData.Height);
 
         int f, x;
         int indx = 0;
@@ -45,9 +45,9 @@ partial class Module1
                 {
                     // Three bytes per pixel, stored by GDI+ in blue, green, red order.
                     int xx = off + f * 3;
-                    IB[indx] = FileBytes[xx];
-                    IG[indx] = FileBytes[xx + 1];
-                    IR[indx] = FileBytes[xx + 2];
+                    IB[indx] = pixelBytes[xx];
+                    IG[indx] = pixelBytes[xx + 1];
+                    IR[indx] = pixelBytes[xx + 2];
                     indx++; 
                 }
             }
@@ -64,9 +64,9 @@ partial class Module1
                     // Four bytes per pixel in blue, green, red, alpha order; the fourth byte is not
                     // read.
                     int xx = off + f * 4;
-                    IB[indx] = FileBytes[xx];
-                    IG[indx] = FileBytes[xx + 1];
-                    IR[indx] = FileBytes[xx + 2];
+                    IB[indx] = pixelBytes[xx];
+                    IG[indx] = pixelBytes[xx + 1];
+                    IR[indx] = pixelBytes[xx + 2];
                     indx++;
                 }
             }
@@ -81,10 +81,10 @@ partial class Module1
                     // For indexed data the stored byte is the palette index, not a looked-up
                     // colour, and it goes to all four arrays.
                     int xx = off + f;
-                    IR[indx] = FileBytes[xx];
-                    IG[indx] = FileBytes[xx];
-                    IB[indx] = FileBytes[xx];
-                    IM[indx] = FileBytes[xx];
+                    IR[indx] = pixelBytes[xx];
+                    IG[indx] = pixelBytes[xx];
+                    IB[indx] = pixelBytes[xx];
+                    IM[indx] = pixelBytes[xx];
                     indx++;
                 }
             }
@@ -151,11 +151,11 @@ partial class Module1
         Bitmap bmp=null;
         BitmapData bmpData = null;
         int Width, Height;
-        byte[] FileBytes;
+        byte[] pixelBytes;
         int indx = 0;
         Bitmap bmp2 = null;
         BitmapData bmp2Data = null;
-        byte[] FileBytes2 = null;
+        byte[] clonedBytes = null;
 
         *isrgb = false;
         // isrgb is cleared first so every early return leaves it false.
@@ -196,8 +196,8 @@ partial class Module1
         IM.Resize(Width, Height);
         bmpData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
         IntPtr ptrFirstPixel = bmpData.Scan0;
-        FileBytes = new byte[bmpData.Stride * bmpData.Height];
-        System.Runtime.InteropServices.Marshal.Copy(bmpData.Scan0, FileBytes, 0, bmpData.Stride * bmpData.Height);
+        pixelBytes = new byte[bmpData.Stride * bmpData.Height];
+        System.Runtime.InteropServices.Marshal.Copy(bmpData.Scan0, pixelBytes, 0, bmpData.Stride * bmpData.Height);
         indx = 0;
 
         int f;
@@ -209,9 +209,9 @@ partial class Module1
                 for (f = 0; f < Width; f++)
                 {
                     int xx = off + f * 3;
-                    IB[indx] = FileBytes[xx];
-                    IG[indx] = FileBytes[xx + 1];
-                    IR[indx] = FileBytes[xx + 2];
+                    IB[indx] = pixelBytes[xx];
+                    IG[indx] = pixelBytes[xx + 1];
+                    IR[indx] = pixelBytes[xx + 2];
                     indx++;
                 }
             }
@@ -227,9 +227,9 @@ partial class Module1
                 for (f = 0; f < Width; f++)
                 {
                     int xx = off + f * 4;
-                    IB[indx] = FileBytes[xx];
-                    IG[indx] = FileBytes[xx + 1];
-                    IR[indx] = FileBytes[xx + 2];
+                    IB[indx] = pixelBytes[xx];
+                    IG[indx] = pixelBytes[xx + 1];
+                    IR[indx] = pixelBytes[xx + 2];
                     indx++;
                 }
             }
@@ -244,10 +244,10 @@ partial class Module1
                 for (f = 0; f < Width; f++)
                 {
                     int xx = off + f;
-                    IR[indx] = FileBytes[xx];
-                    IG[indx] = FileBytes[xx];
-                    IB[indx] = FileBytes[xx];
-                    IM[indx] = FileBytes[xx];
+                    IR[indx] = pixelBytes[xx];
+                    IG[indx] = pixelBytes[xx];
+                    IB[indx] = pixelBytes[xx];
+                    IM[indx] = pixelBytes[xx];
                     indx++;
                 }
             }
@@ -261,15 +261,15 @@ partial class Module1
             // as the 8bpp path can be used.
             bmp2 = bmp.Clone(rect, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
             bmp2Data = bmp2.LockBits(rect, ImageLockMode.ReadWrite, bmp2.PixelFormat);
-            FileBytes2 = new byte[bmp2Data.Stride * bmp2Data.Height];
-            System.Runtime.InteropServices.Marshal.Copy(bmp2Data.Scan0, FileBytes2, 0, bmp2Data.Stride * bmp2Data.Height);
+            clonedBytes = new byte[bmp2Data.Stride * bmp2Data.Height];
+            System.Runtime.InteropServices.Marshal.Copy(bmp2Data.Scan0, clonedBytes, 0, bmp2Data.Stride * bmp2Data.Height);
             for (x = 0; x < Height; x++)
             {
                 int off = x * bmp2Data.Stride;
                 for (f = 0; f < Width; f++)
                 {
                     int xx = off + f;
-                    byte b = FileBytes2[xx];
+                    byte b = clonedBytes[xx];
                     // Any nonzero index becomes 255, giving a pure black and white image with
                     // values 0 or 255.
                     if (b != 0) b = 255;

@@ -797,17 +797,17 @@ unsafe partial class Module1
     /// </summary>
     internal static XmlNodeList GetTag(XmlDocument doc, string TagName)
     {
-        XmlNodeList lst = null;
+        XmlNodeList nodes = null;
 
         try
         {
-            lst = doc.GetElementsByTagName(TagName);
+            nodes = doc.GetElementsByTagName(TagName);
         }
         catch (XmlException ex)
         {
         }
 
-        return lst;
+        return nodes;
     }
 
     /// <summary>
@@ -815,19 +815,19 @@ unsafe partial class Module1
     /// </summary>
     internal static string GetAttribute(XmlNode elem, string AttributeName)
     {
-        XmlAttributeCollection xmlnac;
-        string tst = null;
+        XmlAttributeCollection attributes;
+        string attributeValue = null;
        
-        xmlnac = null;
-        tst = "";
+        attributes = null;
+        attributeValue = "";
         
 
         try
         {
-            xmlnac = elem.Attributes;
-            if (xmlnac[ AttributeName] != null)
+            attributes = elem.Attributes;
+            if (attributes[ AttributeName] != null)
             {
-                tst = xmlnac[AttributeName].Value.ToString();
+                attributeValue = attributes[AttributeName].Value.ToString();
             }
         }
         catch (Exception ex)
@@ -835,7 +835,7 @@ unsafe partial class Module1
 
         }
 
-        return tst;
+        return attributeValue;
     }
 
     /// <summary>
@@ -844,9 +844,9 @@ unsafe partial class Module1
     internal static int GetIntFromStr(string str)
     {
         int result;
-        int tst = 0;
-        int.TryParse(str, out tst);
-        result = tst;
+        int parsedValue = 0;
+        int.TryParse(str, out parsedValue);
+        result = parsedValue;
         return result;
     }
 
@@ -856,9 +856,9 @@ unsafe partial class Module1
     internal static double GetDoubleFromStr(string str)
     {
         double result;
-        double tst = 0;
-        double.TryParse(str, out tst);
-        result = tst;
+        double parsedValue = 0;
+        double.TryParse(str, out parsedValue);
+        result = parsedValue;
         return result;
     }
 
@@ -883,21 +883,21 @@ unsafe partial class Module1
 
     internal static bool GetBoolFromTagAttribute(XmlDocument doc, string TagName, string AttributeName)
     {
-        bool tst;
+        bool isTrue;
 
-        string tst2 = null;
+        string attributeText = null;
 
-        tst2 = GetAttribute(GetTag(doc, TagName)[0], AttributeName);
+        attributeText = GetAttribute(GetTag(doc, TagName)[0], AttributeName);
         // Only the exact lowercase string "true" counts as true.
-        if (tst2 == "true")
+        if (attributeText == "true")
         {
-            tst = true;
+            isTrue = true;
         }
         else
         {
-            tst = false;
+            isTrue = false;
         }
-        return tst;
+        return isTrue;
     }
 
     /// <summary>
@@ -906,26 +906,26 @@ unsafe partial class Module1
     /// </summary>
     internal static bool FileIsAccessible(string fn)
     {
-        System.IO.FileStream dxc;
+        System.IO.FileStream fileStream;
 
-        System.IO.FileInfo fx = null;
+        System.IO.FileInfo fileInfo = null;
 
-        dxc = null;
+        fileStream = null;
 
-        fx = new System.IO.FileInfo(fn);
+        fileInfo = new System.IO.FileInfo(fn);
 
         try
         {
-            dxc = fx.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
+            fileStream = fileInfo.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
 
         }
         catch (Exception ex) // problème d'accès
         {
-            if (dxc != null) dxc.Close();
+            if (fileStream != null) fileStream.Close();
             return false;
         }
 
-        dxc.Close();
+        fileStream.Close();
         return true;
     }
 
@@ -935,49 +935,49 @@ unsafe partial class Module1
     /// </summary>
     internal static bool LoadF2CX(string fn, ref F2CX I)
     {
-        bool tst;
+        bool succeeded;
 
         try
         {
-            tst = LoadF2CX_2(fn, ref I);
+            succeeded = LoadF2CX_2(fn, ref I);
         }
         catch (Exception ex)
         {
             return false;
         }
-        return tst;
+        return succeeded;
     }
 
 
     internal static bool LoadRGBF2UC(string fn, ref F2UC IR, ref F2UC IG, ref F2UC IB, ref F2UC I)
     {
-        bool tst;
+        bool succeeded;
 
         try
         {
-            tst = LoadRGBF2UC_2(fn, ref IR, ref IG, ref IB, ref I);
+            succeeded = LoadRGBF2UC_2(fn, ref IR, ref IG, ref IB, ref I);
         }
         catch (Exception ex)
         {
             return false;
         }
-        return tst;
+        return succeeded;
     }
 
 
     internal static bool SaveRGBF2UC(ref F2UC IR, ref F2UC IG, ref F2UC IB, string fn)
     {
-        bool tst;
+        bool succeeded;
 
         try
         {
-            tst = SaveRGBF2UC_2(ref IR, ref IG, ref IB, fn);
+            succeeded = SaveRGBF2UC_2(ref IR, ref IG, ref IB, fn);
         }
         catch (Exception ex)
         {
             return false;
         }
-        return tst;
+        return succeeded;
     }
 
     /// <summary>
@@ -989,15 +989,15 @@ unsafe partial class Module1
         Bitmap bmp = null ;
         System.IO.FileStream fs = null;
 
-        MemoryStream jpgStream;
-        BitmapEncoder enc;
+        MemoryStream imageStream;
+        BitmapEncoder pngEncoder;
 
         TiffBitmapDecoder tiffDecoder;
 
-        BitmapSource bmps;
+        BitmapSource tiffFrame;
 
-        jpgStream = null;
-        enc = null;
+        imageStream = null;
+        pngEncoder = null;
 
         if (System.IO.File.Exists(fnIN) == false)
         {
@@ -1019,18 +1019,18 @@ unsafe partial class Module1
                     return bmp;
                 }
 
-                bmps = tiffDecoder.Frames[0];
-                jpgStream = new MemoryStream();
+                tiffFrame = tiffDecoder.Frames[0];
+                imageStream = new MemoryStream();
                 // Re-encodes the frame as PNG in memory so System.Drawing can build a Bitmap from
                 // a format it reads.
-                enc = new PngBitmapEncoder();
+                pngEncoder = new PngBitmapEncoder();
 
 
-                enc.Frames.Add(BitmapFrame.Create(bmps));
-                enc.Save(jpgStream);
-                jpgStream.Seek(0, System.IO.SeekOrigin.Begin);
+                pngEncoder.Frames.Add(BitmapFrame.Create(tiffFrame));
+                pngEncoder.Save(imageStream);
+                imageStream.Seek(0, System.IO.SeekOrigin.Begin);
 
-                bmp = new Bitmap(jpgStream);
+                bmp = new Bitmap(imageStream);
                 fs.Close();
             }
             catch (System.IO.FileFormatException ex1)
@@ -1039,9 +1039,9 @@ unsafe partial class Module1
                 // whole file read from its start, since the failed TIFF attempt has moved the
                 // stream and the returned bitmap outlives it.
                 fs.Seek(0, System.IO.SeekOrigin.Begin);
-                jpgStream = new MemoryStream();
-                fs.CopyTo(jpgStream);
-                bmp = new Bitmap(jpgStream);
+                imageStream = new MemoryStream();
+                fs.CopyTo(imageStream);
+                bmp = new Bitmap(imageStream);
                 fs.Close();
             }
         }

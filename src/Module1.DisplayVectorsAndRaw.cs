@@ -103,13 +103,13 @@ internal partial class Module1
         Bitmap output = null;
 
         System.Drawing.Imaging.BitmapData bitmapData = null;
-        byte[] valuesInt = null;
+        byte[] pixelBytes = null;
 
         int i, j, k, x, y;
 
         byte value;
 
-        int movingX, movingY;
+        int planeWidth, planeHeight;
 
         // Any size mismatch between the three channels, against bmp, or a bmp that is not 24bpp
         // gives a 1x1 placeholder instead of an exception, and bmp is left untouched.
@@ -126,10 +126,10 @@ internal partial class Module1
             }
             else
             {
-                movingX = WidthOf(TR);
-                movingY = HeightOf(TR);
+                planeWidth = WidthOf(TR);
+                planeHeight = HeightOf(TR);
 
-                if ((movingX != bmp.Width) || (movingY != bmp.Height))
+                if ((planeWidth != bmp.Width) || (planeHeight != bmp.Height))
 
                 {
                     output = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
@@ -151,16 +151,16 @@ internal partial class Module1
                         IntPtr ptr = bitmapData.Scan0;
 
                         // Declare an array to hold the bytes of the bitmap.
-                        valuesInt = new byte[bitmapData.Stride * bitmapData.Height];
-                        System.Runtime.InteropServices.Marshal.Copy(ptr, valuesInt, 0, bitmapData.Stride * bitmapData.Height);
+                        pixelBytes = new byte[bitmapData.Stride * bitmapData.Height];
+                        System.Runtime.InteropServices.Marshal.Copy(ptr, pixelBytes, 0, bitmapData.Stride * bitmapData.Height);
 
                         k = 0;
 
 
-                        for (j = 0; j < movingY; j++)
+                        for (j = 0; j < planeHeight; j++)
                         {
                             int rowStart = j * bitmapData.Stride;
-                            for (i = 0; i < movingX; i++)
+                            for (i = 0; i < planeWidth; i++)
                             {
                                 // Each 24bpp pixel is three bytes wide and each row starts at j *
                                 // Stride, so padding bytes at the row end are never touched.
@@ -172,27 +172,27 @@ internal partial class Module1
                                 // of 255: compose 255 gives the channel value, 0 keeps the bitmap,
                                 // and 128 with channel 200 over bitmap 100 gives (25600 + 12700) /
                                 // 255 = 150.
-                                x = (int)((compose * value + (255 - compose) * valuesInt[indPix]) / 255);
-                                valuesInt[indPix] = (byte)x;
+                                x = (int)((compose * value + (255 - compose) * pixelBytes[indPix]) / 255);
+                                pixelBytes[indPix] = (byte)x;
 
                                 value = *At(TG, k);
-                                x = (int)((compose * value + (255 - compose) * valuesInt[indPix + 1]) / 255);
-                                valuesInt[indPix + 1] = (byte)x;
+                                x = (int)((compose * value + (255 - compose) * pixelBytes[indPix + 1]) / 255);
+                                pixelBytes[indPix + 1] = (byte)x;
 
 
                                 value = *At(TR, k);
-                                x = (int)((compose * value + (255 - compose) * valuesInt[indPix + 2]) / 255);
-                                valuesInt[indPix + 2] = (byte)x;
+                                x = (int)((compose * value + (255 - compose) * pixelBytes[indPix + 2]) / 255);
+                                pixelBytes[indPix + 2] = (byte)x;
                                 // k walks the channel buffers in row-major order, one step per
                                 // pixel, so the channel buffers must be laid out row by row with
-                                // exactly movingX entries per row.
+                                // exactly planeWidth entries per row.
                                 k++;
                             }
                         }
 
                         ptr = bitmapData.Scan0;
 
-                        System.Runtime.InteropServices.Marshal.Copy(valuesInt, 0, ptr, bitmapData.Stride * bitmapData.Height);
+                        System.Runtime.InteropServices.Marshal.Copy(pixelBytes, 0, ptr, bitmapData.Stride * bitmapData.Height);
                         bmp.UnlockBits(bitmapData);
                         // The blend is written back into bmp itself, so the caller's bitmap is
                         // changed; the returned clone is a separate 32bpp premultiplied ARGB copy.
@@ -877,7 +877,7 @@ internal partial class Module1
     {
         int i, j, ind;
 
-        byte[] valuesInt = null;
+        byte[] pixelBytes = null;
         System.Drawing.Imaging.BitmapData bitmapData = null;
 
         int width, height;
@@ -899,9 +899,9 @@ internal partial class Module1
         IntPtr ptr = bitmapData.Scan0;
         
         // Declare an array to hold the bytes of the bitmap.
-        valuesInt = new byte[bitmapData.Stride * bitmapData.Height];
+        pixelBytes = new byte[bitmapData.Stride * bitmapData.Height];
 
-        System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, valuesInt, 0, bitmapData.Stride * bitmapData.Height);
+        System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, pixelBytes, 0, bitmapData.Stride * bitmapData.Height);
 
         if (bmp.PixelFormat == PixelFormat.Format24bppRgb)
         {
@@ -914,9 +914,9 @@ internal partial class Module1
                     // (blue) byte and IR the third, and the per-row Stride offset skips the
                     // padding that aligns each row to four bytes.
                     ind = (rowStart + (i * 3));
-                    *At(At(IB, (uint)j), (uint)i) = valuesInt[ind];
-                    *At(At(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
-                    *At(At(IR, (uint)j), (uint)i) = valuesInt[ind + 2];
+                    *At(At(IB, (uint)j), (uint)i) = pixelBytes[ind];
+                    *At(At(IG, (uint)j), (uint)i) = pixelBytes[ind + 1];
+                    *At(At(IR, (uint)j), (uint)i) = pixelBytes[ind + 2];
 
                 }
             }
@@ -932,9 +932,9 @@ internal partial class Module1
                     // 32bpp pixels are four bytes apart; the fourth (alpha or unused) byte is
                     // skipped, and the first three bytes go to IB, IG and IR as in the 24bpp case.
                     ind = (rowStart + (i * 4));
-                    *At(At(IB, (uint)j), (uint)i) = valuesInt[ind];
-                    *At(At(IG, (uint)j), (uint)i) = valuesInt[ind + 1];
-                    *At(At(IR, (uint)j), (uint)i) = valuesInt[ind + 2];
+                    *At(At(IB, (uint)j), (uint)i) = pixelBytes[ind];
+                    *At(At(IG, (uint)j), (uint)i) = pixelBytes[ind + 1];
+                    *At(At(IR, (uint)j), (uint)i) = pixelBytes[ind + 2];
 
                 }
             }
@@ -950,10 +950,10 @@ internal partial class Module1
                 for (i = 0; i < width; i++)
                 {
                     ind = rowStart  + i;
-                    *At(At(IR, (uint)j), (uint)i) = valuesInt[ind];
-                    *At(At(IG, (uint)j), (uint)i) = valuesInt[ind];
-                    *At(At(IB, (uint)j), (uint)i) = valuesInt[ind];
-                    *At(At(IM, (uint)j), (uint)i) = valuesInt[ind];
+                    *At(At(IR, (uint)j), (uint)i) = pixelBytes[ind];
+                    *At(At(IG, (uint)j), (uint)i) = pixelBytes[ind];
+                    *At(At(IB, (uint)j), (uint)i) = pixelBytes[ind];
+                    *At(At(IM, (uint)j), (uint)i) = pixelBytes[ind];
                 }
             }
 

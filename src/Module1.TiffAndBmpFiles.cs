@@ -21,12 +21,12 @@ internal partial class Module1
 		TiffBitmapDecoder decoder = null;
 		BitmapSource frame = null;
 		byte[] buff = null;
-		byte[] buff3 = null;
-		byte[] buff4 = null;
-		byte[] buff5 = null;
+		byte[] buffBgr24 = null;
+		byte[] buffRgb24 = null;
+		byte[] buffBgr32 = null;
 		ushort[] buff16 = null;
 		float[] buffF = null;
-		int w, h, h3, frameCount;
+		int w, h, frameSize, frameCount;
 		int i, j, k, l;
 		// Any exception thrown while decoding or copying ends in false, and the stream is closed.
 		try
@@ -42,9 +42,9 @@ internal partial class Module1
 			if (frameCount == 1)
 			{
 				frame = decoder.Frames[0];
-				// h3 is the pixel count of one frame; every loop below indexes the flat arrays
-				// from 0 to h3-1 for each plane.
-				h = frame.PixelHeight; w = frame.PixelWidth; h3 = w * h;
+				// frameSize is the pixel count of one frame; every loop below indexes the flat arrays
+				// from 0 to frameSize-1 for each plane.
+				h = frame.PixelHeight; w = frame.PixelWidth; frameSize = w * h;
 				if (frame.Format == PixelFormats.Indexed8 || frame.Format == PixelFormats.Gray8)
 				{
 					buff = new byte[1 * w * h];
@@ -53,7 +53,7 @@ internal partial class Module1
 					frame.CopyPixels(buff, w, 0);
 					fs.Close();
 					IM.Resize(w, h); IR.Resize(w, h); IG.Resize(w, h); IB.Resize(w, h); 
-					for (i = 0; i< h3; i++)
+					for (i = 0; i< frameSize; i++)
 					{
 						// A gray source fills all four planes with the same value, so callers can
 						// treat it like a colour image.
@@ -63,13 +63,13 @@ internal partial class Module1
 				}
 				if (frame.Format == PixelFormats.Bgr24)
 				{
-					buff3 = new byte[1 * w * h * 3];
-					frame.CopyPixels(buff3, 1 * w * 3, 0);
+					buffBgr24 = new byte[1 * w * h * 3];
+					frame.CopyPixels(buffBgr24, 1 * w * 3, 0);
 					fs.Close();
 					IM.Resize(w, h); IR.Resize(w, h); IG.Resize(w, h); IB.Resize(w, h);k = 0;
-					for (i = 0; i< 3 * h3; i +=3)
+					for (i = 0; i< 3 * frameSize; i +=3)
 					{
-						IB[k] = buff3[i]; IG[k] = buff3[i+1]; IR[k] = buff3[i+2];
+						IB[k] = buffBgr24[i]; IG[k] = buffBgr24[i+1]; IR[k] = buffBgr24[i+2];
 						// The mean uses integer division and truncates; for channel values 10, 20
 						// and 31 the sum is 61 and IM gets 20.
 						j = (IB[k]+IG[k]+IR[k])/3; IM[k] = (byte)j; k ++;
@@ -77,26 +77,26 @@ internal partial class Module1
 				}
 				if (frame.Format == PixelFormats.Rgb24)
 				{
-					buff4 = new byte[1 * w * h * 3];
-					frame.CopyPixels(buff4, 1 * w * 3, 0);
+					buffRgb24 = new byte[1 * w * h * 3];
+					frame.CopyPixels(buffRgb24, 1 * w * 3, 0);
 					fs.Close();
 					IM.Resize(w, h); IR.Resize(w, h); IG.Resize(w, h); IB.Resize(w, h); k = 0;
-					for (i = 0; i < 3 * h3; i += 3)
+					for (i = 0; i < 3 * frameSize; i += 3)
 					{
-						IR[k] = buff4[i]; IG[k] = buff4[i+1]; IB[k] = buff4[i+2];
+						IR[k] = buffRgb24[i]; IG[k] = buffRgb24[i+1]; IB[k] = buffRgb24[i+2];
 						j = (IB[k] + IG[k]  + IR[k]) / 3; IM[k] = (byte)j; k ++;
 					} Type = 210; return true;;
 				}		
 				if (frame.Format == PixelFormats.Bgr32 || frame.Format == PixelFormats.Bgra32 || frame.Format == PixelFormats.Pbgra32)
 				{
-					buff5 = new byte[1 * w * h * 4];
-					frame.CopyPixels(buff5, 1 * w * 4, 0);
+					buffBgr32 = new byte[1 * w * h * 4];
+					frame.CopyPixels(buffBgr32, 1 * w * 4, 0);
 					fs.Close();
 					IM.Resize(w, h); IR.Resize(w, h); IG.Resize(w, h); IB.Resize(w, h); k = 0;
 					// Each pixel takes four bytes, and the fourth byte is never read.
-					for (i = 0; i < 4 * h3; i += 4)
+					for (i = 0; i < 4 * frameSize; i += 4)
 					{
-						IB[k] = buff5[i]; IG[k] = buff5[i + 1]; IR[k] = buff5[i + 2];
+						IB[k] = buffBgr32[i]; IG[k] = buffBgr32[i + 1]; IR[k] = buffBgr32[i + 2];
 						j = (IB[k] + IG[k]  + IR[k]) / 3; IM[k] = (byte)j;k ++;
 					} Type = 210; return true;
 				}
@@ -106,12 +106,12 @@ internal partial class Module1
 					frame.CopyPixels(buff16, 1 * w * 2, 0);
 					fs.Close();
 					II.Resize(w, h); IM.Resize(w, h); IR.Resize(w, h); IG.Resize(w, h); IB.Resize(w, h);
-					for (i = 0; i < h3; i++)
+					for (i = 0; i < frameSize; i++)
 					{ II[i] = buff16[i]; }
 					// The 16-bit data stays in II, and IR gets the 8-bit version made by
 					// F2ItoF2UC. The other planes copy IR.
 					F2ItoF2UC(ref II, ref IR);
-					for (i = 0; i < h3; i++)
+					for (i = 0; i < frameSize; i++)
 					{IG[i] = IR[i]; IB[i] = IR[i]; IM[i] = IR[i];} Type = 201; return true;
 				}
 				if (frame.Format == PixelFormats.Gray32Float)
@@ -120,10 +120,10 @@ internal partial class Module1
 					frame.CopyPixels(buffF, 1 * w * 4, 0);
 					fs.Close();
 					IF.Resize(w, h); IM.Resize(w, h); IR.Resize(w, h); IG.Resize(w, h); IB.Resize(w, h);
-					for (i = 0; i < h3; i++)
+					for (i = 0; i < frameSize; i++)
 					{ IF[i] = buffF[i]; }
 					F2FtoF2UC(ref IF, ref IR);
-					for (i = 0; i < h3; i++)
+					for (i = 0; i < frameSize; i++)
 					{ IG[i] = IR[i]; IB[i] = IR[i]; IM[i] = IR[i]; } Type = 202; return true;
 				}
 				// Тип не определен
@@ -135,7 +135,7 @@ internal partial class Module1
 				// Size and format come from frame 0 only. Every later frame is read into buffers
 				// of that size, so all frames must share width, height and format.
 				frame = decoder.Frames[0];
-				h = frame.PixelHeight; w = frame.PixelWidth; h3 = w * h;
+				h = frame.PixelHeight; w = frame.PixelWidth; frameSize = w * h;
 				if (frame.Format == PixelFormats.Indexed8 || frame.Format == PixelFormats.Gray8)
 				{
 					k = 0;
@@ -143,10 +143,10 @@ internal partial class Module1
 					{
 						frame = decoder.Frames[l];
 						// The buffer and volume are allocated once on the first frame and reused.
-						// k runs across all frames, so frame l fills VUC[l*h3] to VUC[(l+1)*h3-1].
+						// k runs across all frames, so frame l fills VUC[l*frameSize] to VUC[(l+1)*frameSize-1].
 						if (l == 0) { buff = new byte[1 * w * h]; VUC.Resize(w, h, frameCount); }
 						frame.CopyPixels(buff, 1 * w, 0);
-						for (i = 0; i< h3; i++)
+						for (i = 0; i< frameSize; i++)
 						{
 							VUC[k] = buff[i]; k++;
 						}
@@ -160,13 +160,13 @@ internal partial class Module1
 						frame = decoder.Frames[l];
 						if (l == 0)
 						{
-							buff3 = new byte[1 * w * h * 3];
+							buffBgr24 = new byte[1 * w * h * 3];
 							VUC.Resize(w, h, frameCount); VUCR.Resize(w, h, frameCount); VUCB.Resize(w, h, frameCount); VUCG.Resize(w, h, frameCount);
 						}
-						frame.CopyPixels(buff3, 1 * w * 3, 0);
-						for (i = 0; i < 3*h3; i += 3)
+						frame.CopyPixels(buffBgr24, 1 * w * 3, 0);
+						for (i = 0; i < 3*frameSize; i += 3)
 						{
-							VUCB[k] = buff3[i]; VUCG[k] = buff3[i + 1]; VUCR[k] = buff3[i + 2];
+							VUCB[k] = buffBgr24[i]; VUCG[k] = buffBgr24[i + 1]; VUCR[k] = buffBgr24[i + 2];
 							j = (VUCB[k] + VUCG[k] + VUCR[k]) / 3; VUC[k] = (byte)j; k++;
 						}
 
@@ -180,13 +180,13 @@ internal partial class Module1
 						frame = decoder.Frames[l];
 						if (l == 0)
 						{
-							buff4 = new byte[1 * w * h * 3];
+							buffRgb24 = new byte[1 * w * h * 3];
 							VUC.Resize(w, h, frameCount); VUCR.Resize(w, h, frameCount); VUCB.Resize(w, h, frameCount); VUCG.Resize(w, h, frameCount);
 						}
-						frame.CopyPixels(buff4, 1 * w * 3, 0);
-						for (i = 0; i < 3 * h3; i += 3)
+						frame.CopyPixels(buffRgb24, 1 * w * 3, 0);
+						for (i = 0; i < 3 * frameSize; i += 3)
 						{
-							VUCR[k] = buff4[i]; VUCG[k] = buff4[i + 1]; VUCB[k] = buff4[i + 2];
+							VUCR[k] = buffRgb24[i]; VUCG[k] = buffRgb24[i + 1]; VUCB[k] = buffRgb24[i + 2];
 							j = (VUCB[k] + VUCG[k] + VUCR[k]) / 3; VUC[k] = (byte)j; k++;
 						}
 
@@ -200,13 +200,13 @@ internal partial class Module1
 						frame = decoder.Frames[l];
 						if (l == 0)
 						{
-							buff5 = new byte[1 * w * h * 4];
+							buffBgr32 = new byte[1 * w * h * 4];
 							VUC.Resize(w, h, frameCount); VUCR.Resize(w, h, frameCount); VUCB.Resize(w, h, frameCount); VUCG.Resize(w, h, frameCount);
 						}
-						frame.CopyPixels(buff5, 1 * w * 4, 0);
-						for (i = 0; i < 4 * h3; i += 4)
+						frame.CopyPixels(buffBgr32, 1 * w * 4, 0);
+						for (i = 0; i < 4 * frameSize; i += 4)
 						{
-							VUCB[k] = buff5[i]; VUCG[k] = buff5[i + 1]; VUCR[k] = buff5[i + 2];
+							VUCB[k] = buffBgr32[i]; VUCG[k] = buffBgr32[i + 1]; VUCR[k] = buffBgr32[i + 2];
 							j = (VUCB[k] + VUCG[k] + VUCR[k]) / 3; VUC[k] = (byte)j; k++;
 						}
 
@@ -224,7 +224,7 @@ internal partial class Module1
 							VI.Resize(w, h, frameCount);
 						}
 						frame.CopyPixels(buff16, 1 * w * 2, 0);
-						for (i = 0; i< h3; i++)
+						for (i = 0; i< frameSize; i++)
 						{
 							VI[k] = buff16[i]; k++;
 						}
@@ -243,7 +243,7 @@ internal partial class Module1
 							VF.Resize(w, h, frameCount);
 						}
 						frame.CopyPixels(buffF, 1 * w * 4, 0);
-						for (i = 0; i < h3; i++)
+						for (i = 0; i < frameSize; i++)
 						{
 							VF[k] = buffF[i]; k++;
 						}
@@ -311,8 +311,8 @@ internal partial class Module1
     {
 		int i;
 		byte[] buff = null;
-		TiffBitmapEncoder egc=null;
-		BitmapSource fc = null;
+		TiffBitmapEncoder tiffEncoder=null;
+		BitmapSource frameSource = null;
 		// Использование более совершенных механизмов приводит к созданию моих собственных графических форматов, с плавающей точкой и переменной размерностью (3D, 4D,..).
 
 		// 1. Создание графического формата из библиотеки классов
@@ -326,12 +326,12 @@ internal partial class Module1
 			for (i = 0; i < w * h; i++)
 			{ buff[i] = I[i]; }
 		
-			egc = new TiffBitmapEncoder();
+			tiffEncoder = new TiffBitmapEncoder();
 			System.Windows.Media.PixelFormat pixelFormat;
 			pixelFormat = PixelFormats.Gray8;
-			fc = BitmapSource.Create(w, h, 96, 96,pixelFormat, BitmapPalettes.Gray256, buff,  1 * w);
-			egc.Frames.Add(BitmapFrame.Create(fc));
-			using (FileStream fs = File.Create(fn)) egc.Save(fs);
+			frameSource = BitmapSource.Create(w, h, 96, 96,pixelFormat, BitmapPalettes.Gray256, buff,  1 * w);
+			tiffEncoder.Frames.Add(BitmapFrame.Create(frameSource));
+			using (FileStream fs = File.Create(fn)) tiffEncoder.Save(fs);
 		}
 		catch (System.ArgumentException) { return false; }
 		return true;
@@ -342,8 +342,8 @@ internal partial class Module1
     {
 		int i;
 		short[] buff = null;
-		TiffBitmapEncoder egc = null;
-		BitmapSource fc = null;
+		TiffBitmapEncoder tiffEncoder = null;
+		BitmapSource frameSource = null;
 		// Использование более совершенных механизмов приводит к созданию моих собственных графических форматов, с плавающей точкой и переменной размерностью (3D, 4D,..).
 
 		// 1. Создание графического формата из библиотеки классов
@@ -355,13 +355,13 @@ internal partial class Module1
 			for (i = 0; i < w * h; i++)
 			{ buff[i] = (short)I[i]; }
 
-			egc = new TiffBitmapEncoder();
+			tiffEncoder = new TiffBitmapEncoder();
 			System.Windows.Media.PixelFormat pixelFormat;
 			pixelFormat = PixelFormats.Gray16;
-			fc = BitmapSource.Create(w, h, 96, 96, pixelFormat, BitmapPalettes.Gray16, buff, 1 * w * sizeof(short));
-			egc.Frames.Add(BitmapFrame.Create(fc));
+			frameSource = BitmapSource.Create(w, h, 96, 96, pixelFormat, BitmapPalettes.Gray16, buff, 1 * w * sizeof(short));
+			tiffEncoder.Frames.Add(BitmapFrame.Create(frameSource));
 			FileStream fs = File.Create(fn);
-			egc.Save(fs);
+			tiffEncoder.Save(fs);
 			fs.Close();
 		}
 		catch (System.ArgumentException ex) { return false; }
@@ -372,8 +372,8 @@ internal partial class Module1
     {
 	    int si, i, j;
 		byte[] buff = null;
-		TiffBitmapEncoder egc = null;
-		BitmapSource fc = null;
+		TiffBitmapEncoder tiffEncoder = null;
+		BitmapSource frameSource = null;
 		// Использование более совершенных механизмов приводит к созданию моих собственных графических форматов, с плавающей точкой и переменной размерностью (3D, 4D,..).
 
 		// 1. Создание графического формата из библиотеки классов
@@ -382,9 +382,9 @@ internal partial class Module1
 
 		try
 		{
-			int w = I.Width(), h = I.Height(), n = I.Deep(), h3 = w * h;
+			int w = I.Width(), h = I.Height(), n = I.Deep(), frameSize = w * h;
 
-			egc = new TiffBitmapEncoder();
+			tiffEncoder = new TiffBitmapEncoder();
 			buff = new byte[1 * w * h];
 			System.Windows.Media.PixelFormat pixelFormat;
 			pixelFormat = PixelFormats.Gray8;
@@ -392,18 +392,18 @@ internal partial class Module1
 			for (si = 0; si < n; si++)
 			{
 				// Slice si starts at si*w*h in the flat volume.
-				j = si * h3;
+				j = si * frameSize;
 				for (i = 0; i < w * h; i++)
 				{
 					// The one buffer is refilled for each slice, because BitmapSource.Create
 					// copies the pixels it is given.
 					buff[i] = I[j]; j++;
 				}
-				fc = BitmapSource.Create(w, h, 96, 96, pixelFormat, BitmapPalettes.Gray256, buff, 1 * w);
-				egc.Frames.Add(BitmapFrame.Create(fc));
+				frameSource = BitmapSource.Create(w, h, 96, 96, pixelFormat, BitmapPalettes.Gray256, buff, 1 * w);
+				tiffEncoder.Frames.Add(BitmapFrame.Create(frameSource));
 			}
 			FileStream fs = File.Create(fn);
-			egc.Save(fs);
+			tiffEncoder.Save(fs);
 			fs.Close();
 		}
 		catch (System.ArgumentException ex) { return false; }
@@ -414,8 +414,8 @@ internal partial class Module1
     {
 		int si, i, k, ir;
 		byte[] buff = null;
-		TiffBitmapEncoder egc  = null;
-		BitmapSource fc = null;
+		TiffBitmapEncoder tiffEncoder  = null;
+		BitmapSource frameSource = null;
 		// Использование более совершенных механизмов приводит к созданию моих собственных графических форматов, с плавающей точкой и переменной размерностью (3D, 4D,..).
 
 		// 1. Создание графического формата из библиотеки классов
@@ -426,10 +426,10 @@ internal partial class Module1
 		{
 			// The width comes from IR, the height from IG and the depth from IB. The two checks
 			// below require all three volumes to match before anything is written.
-			int w = IR.Width(), h = IG.Height(), n = IB.Deep(), h3 = w * h;
+			int w = IR.Width(), h = IG.Height(), n = IB.Deep(), frameSize = w * h;
 			if (IG.Width() != w || IG.Height() != h || IG.Deep() != n) { return false; }
 			if (IB.Width() != w || IB.Height() != h || IB.Deep() != n) { return false; }
-			egc = new TiffBitmapEncoder();
+			tiffEncoder = new TiffBitmapEncoder();
 			buff = new byte[3 * w * h];
 			System.Windows.Media.PixelFormat pixelFormat;
 			pixelFormat = PixelFormats.Rgb24;
@@ -448,11 +448,11 @@ internal partial class Module1
 					buff[k] = IB[ir]; k++;
 					ir++;
 				}
-				fc = BitmapSource.Create(w, h, 96, 96, pixelFormat, BitmapPalettes.Gray256, buff, 3 * w);
-				egc.Frames.Add(BitmapFrame.Create(fc));
+				frameSource = BitmapSource.Create(w, h, 96, 96, pixelFormat, BitmapPalettes.Gray256, buff, 3 * w);
+				tiffEncoder.Frames.Add(BitmapFrame.Create(frameSource));
 			}
 			FileStream fs = File.Create(fn);
-			egc.Save(fs);
+			tiffEncoder.Save(fs);
 			fs.Close();
 		}
 		catch (System.ArgumentException) { return false; }
@@ -464,33 +464,33 @@ internal partial class Module1
     {
 	    short[] buff = null;
 		int si, i, j;
-		TiffBitmapEncoder egc = null;
-		BitmapSource fc = null;
+		TiffBitmapEncoder tiffEncoder = null;
+		BitmapSource frameSource = null;
 		// Использование более совершенных механизмов приводит к созданию моих собственных графических форматов, с плавающей точкой и переменной размерностью (3D, 4D,..).
 
 		// 1. Создание графического формата из библиотеки классов
 
 		try
 		{
-			int w = I.Width(), h = I.Height(), n = I.Deep(), h3 = w * h;
+			int w = I.Width(), h = I.Height(), n = I.Deep(), frameSize = w * h;
 
-			egc = new TiffBitmapEncoder();
+			tiffEncoder = new TiffBitmapEncoder();
 			buff = new short[1 * w * h];
 			System.Windows.Media.PixelFormat pixelFormat;
 			pixelFormat = PixelFormats.Gray16;
 
 			for (si = 0; si < n; si++)
 			{
-				j = si * h3;
+				j = si * frameSize;
 				for (i = 0; i < w * h; i++)
 				{
 					buff[i] = (short)I[j]; j++;
 				}
-				fc = BitmapSource.Create(w, h, 96, 96, pixelFormat, BitmapPalettes.Gray16, buff, 1*w*sizeof(short));
-				egc.Frames.Add(BitmapFrame.Create(fc));
+				frameSource = BitmapSource.Create(w, h, 96, 96, pixelFormat, BitmapPalettes.Gray16, buff, 1*w*sizeof(short));
+				tiffEncoder.Frames.Add(BitmapFrame.Create(frameSource));
 			}
 			FileStream fs = File.Create(fn);
-			egc.Save(fs);
+			tiffEncoder.Save(fs);
 			fs.Close();
 		}
 		catch (System.ArgumentException ex) { return false; }
@@ -515,7 +515,7 @@ internal partial class Module1
 		// GDI+ pads each row to a multiple of 4 bytes. For w=5 at 3 bytes per pixel a row holds 15
 		// bytes of data and the stride is 16, so the buffer is sized by stride and the padding
 		// bytes stay zero.
-		byte[] mas = new byte[dataFile.Stride * dataFile.Height];
+		byte[] paddedBytes = new byte[dataFile.Stride * dataFile.Height];
 		k = 0;
 		// j is the start of each row in the padded buffer, and k counts pixels in the unpadded
 		// planes.
@@ -524,9 +524,9 @@ internal partial class Module1
 			for (i = j; i < j + w * 3; i += 3)
 			{
 				// GDI+ keeps 24-bit pixels in blue, green, red order.
-				mas[i] = TB[k];
-				mas[i+1] = TG[k];
-				mas[i+2] = TR[k];
+				paddedBytes[i] = TB[k];
+				paddedBytes[i+1] = TG[k];
+				paddedBytes[i+2] = TR[k];
 				k++;
 			}
 		}
@@ -534,7 +534,7 @@ internal partial class Module1
 		IntPtr pNative = dataFile.Scan0;
 
 		// The whole padded buffer is copied at once. Its length matches the locked region exactly.
-		Marshal.Copy(mas, 0, pNative, dataFile.Stride * dataFile.Height);
+		Marshal.Copy(paddedBytes, 0, pNative, dataFile.Stride * dataFile.Height);
 
 		bmpFile.UnlockBits(dataFile);
 
@@ -571,20 +571,20 @@ internal partial class Module1
 		Bitmap bmpFile = new Bitmap(w, h, PixelFormat.Format8bppIndexed);
 		Rectangle rct = new Rectangle(0, 0, bmpFile.Width, bmpFile.Height);
 		BitmapData dataFile = bmpFile.LockBits(rct, ImageLockMode.ReadWrite, PixelFormat.Format8bppIndexed);
-		byte[] mas = new byte[dataFile.Stride * dataFile.Height];
+		byte[] paddedBytes = new byte[dataFile.Stride * dataFile.Height];
 		k = 0;
 		for (j = 0; j < h * dataFile.Stride; j += dataFile.Stride)
 		{
 			for (i = j; i < j + w * 1; i += 1)
 			{
-				mas[i] = TR[k];
+				paddedBytes[i] = TR[k];
 				k++;
 			}
 		}
 
 		IntPtr pNative = dataFile.Scan0;
 
-		Marshal.Copy(mas, 0, pNative, dataFile.Stride * dataFile.Height);
+		Marshal.Copy(paddedBytes, 0, pNative, dataFile.Stride * dataFile.Height);
 
 		bmpFile.UnlockBits(dataFile);
 		// Bitmap.Palette returns a copy, so the edited palette has to be assigned back for the

@@ -27,7 +27,7 @@ unsafe partial class Module1
 
         *W = bmp.Width;
         *H = bmp.Height;
-        int rgb24;
+        int rowOffset;
         int* p;
         int* t1;
         int* t2;
@@ -69,12 +69,12 @@ unsafe partial class Module1
             {
                 // Each row starts at j*Stride, not j*W*3, because rows are padded to a multiple of
                 // 4 bytes. A 5-pixel row at 24 bits holds 15 bytes of data but has a stride of 16.
-                rgb24 = j * bmpData.Stride;
+                rowOffset = j * bmpData.Stride;
                 for (i = 0; i < *W; i++)
                 {
                     // Three bytes per pixel in blue, green, red order. t1 gets blue and t3 gets
                     // red, which does not matter for the plain average below.
-                    m = rgb24 + i * 3;
+                    m = rowOffset + i * 3;
                     *(t1 + l) = s[m];
                     *(t2 + l) = s[m + 1];
                     *(t3 + l) = s[m + 2];
@@ -87,12 +87,12 @@ unsafe partial class Module1
 
             for (j = 0; j < *H; j++)
             {
-                rgb24 = j * bmpData.Stride;
+                rowOffset = j * bmpData.Stride;
                 for (i = 0; i < *W; i++)
                 {
                     // Four bytes per pixel. The fourth byte, alpha or unused, is skipped and has
                     // no effect on the grey value.
-                    m = rgb24 + i * 4;
+                    m = rowOffset + i * 4;
                     *(t1 + l) = s[m];
                     *(t2 + l) = s[m + 1];
                     *(t3 + l) = s[m + 2];
@@ -106,10 +106,10 @@ unsafe partial class Module1
         {
             for (j = 0; j < *H; j++)
             {
-                rgb24 = j * bmpData.Stride;
+                rowOffset = j * bmpData.Stride;
                 for (i = 0; i < *W; i++)
                 {
-                    *(p + l) = s[rgb24 + i];
+                    *(p + l) = s[rowOffset + i];
                     l++;
                 }
             }
@@ -149,7 +149,7 @@ unsafe partial class Module1
         byte[] s = null;
         *W = bmp.Width;
         *H = bmp.Height;
-        int rgb24;
+        int rowOffset;
         byte* p;
         byte* t1;
         byte* t2;
@@ -173,10 +173,10 @@ unsafe partial class Module1
         {
             for (j = 0; j < *H; j++)
             {
-                rgb24 = j * bmpData.Stride;
+                rowOffset = j * bmpData.Stride;
                 for (i = 0; i < *W; i++)
                 {
-                    m = rgb24 + i * 3;
+                    m = rowOffset + i * 3;
                     *(t1 + l) = s[m];
                     *(t2 + l) = s[m + 1];
                     *(t3 + l) = s[m + 2];
@@ -191,10 +191,10 @@ unsafe partial class Module1
 
             for (j = 0; j < *H; j++)
             {
-                rgb24 = j * bmpData.Stride;
+                rowOffset = j * bmpData.Stride;
                 for (i = 0; i < *W; i++)
                 {
-                    m = rgb24 + i * 4;
+                    m = rowOffset + i * 4;
                     *(t1 + l) = s[m];
                     *(t2 + l) = s[m + 1];
                     *(t3 + l) = s[m + 2];
@@ -207,10 +207,10 @@ unsafe partial class Module1
         {
             for (j = 0; j < *H; j++)
             {
-                rgb24 = j * bmpData.Stride;
+                rowOffset = j * bmpData.Stride;
                 for (i = 0; i < *W; i++)
                 {
-                    *(p + l) = s[rgb24 + i];
+                    *(p + l) = s[rowOffset + i];
                     l++;
                 }
             }
@@ -309,21 +309,21 @@ unsafe partial class Module1
         if (*number >= tiffDecoder.Frames.Count) *number = tiffDecoder.Frames.Count - 1;
         if (*number < 0) *number = 0;
 
-        BitmapSource bss = tiffDecoder.Frames[*number];
+        BitmapSource tiffFrame = tiffDecoder.Frames[*number];
         // The WPF frame is re-encoded as PNG in memory so that System.Drawing can load it as a
         // Bitmap.
         MemoryStream ms = new MemoryStream();
         BitmapEncoder encoder = new PngBitmapEncoder();
-        encoder.Frames.Add(BitmapFrame.Create(bss));
+        encoder.Frames.Add(BitmapFrame.Create(tiffFrame));
         encoder.Save(ms);
         ms.Seek(0, SeekOrigin.Begin);
-        Bitmap bmpUI = new Bitmap(ms);
+        Bitmap decodedBitmap = new Bitmap(ms);
         f.Close();
-        BmpToV2UC(bmpUI, IM, IMR, IMG, IMB);
-        bmpUI.Dispose();
+        BmpToV2UC(decodedBitmap, IM, IMR, IMG, IMB);
+        decodedBitmap.Dispose();
         // The Gray16 test uses the source frame's format, because the Bitmap built from the PNG
         // may hold a different format. A 16-bit grey frame reports -10 instead of the frame count.
-        if (bss.Format == System.Windows.Media.PixelFormats.Gray16) return -10;
+        if (tiffFrame.Format == System.Windows.Media.PixelFormats.Gray16) return -10;
         return tiffDecoder.Frames.Count;
     }
 
@@ -377,9 +377,9 @@ unsafe partial class Module1
     unsafe static internal bool BmpToV2UC(string fnIN, std.V2UC* IM, std.V2UC* IR, std.V2UC* IG, std.V2UC* IB)
     {
         FileStream f = null;
-        Bitmap bmpUI = null;
+        Bitmap decodedBitmap = null;
         TiffBitmapDecoder tiffDecoder=null;
-        BitmapSource bss=null;
+        BitmapSource tiffFrame=null;
         MemoryStream ms = null;
         BitmapEncoder encoder = null;
         if (!File.Exists(fnIN)) return false;
@@ -398,13 +398,13 @@ unsafe partial class Module1
                     return false;
                 }
                 // Only the first frame of a multi-page TIFF is used.
-                bss = tiffDecoder.Frames[0];
+                tiffFrame = tiffDecoder.Frames[0];
                 ms = new MemoryStream();
                 encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(bss));
+                encoder.Frames.Add(BitmapFrame.Create(tiffFrame));
                 encoder.Save(ms);
                 ms.Seek(0, SeekOrigin.Begin);
-                bmpUI = new Bitmap(ms);
+                decodedBitmap = new Bitmap(ms);
                 f.Close();
             }
             catch (FileFormatException)
@@ -414,7 +414,7 @@ unsafe partial class Module1
                 f.Seek(0, SeekOrigin.Begin);
                 ms = new MemoryStream();
                 f.CopyTo(ms);
-                bmpUI = new Bitmap(ms);
+                decodedBitmap = new Bitmap(ms);
                 f.Close();
             }
         }
@@ -438,7 +438,7 @@ unsafe partial class Module1
             if (f != null) f.Close();
             return false;
         }
-        return BmpToV2UC(bmpUI, IM, IR, IG, IB);
+        return BmpToV2UC(decodedBitmap, IM, IR, IG, IB);
     }
 
     /**
@@ -452,7 +452,7 @@ unsafe partial class Module1
     {
         FileStream f = null;
         int * l;
-        Bitmap bmpUI = null;
+        Bitmap decodedBitmap = null;
         TiffBitmapDecoder tiffDecoder = null;
         BitmapSource b = null;
         MemoryStream ms = null;
@@ -480,7 +480,7 @@ unsafe partial class Module1
                 encoder.Frames.Add(BitmapFrame.Create(b));
                 encoder.Save(ms);
                 ms.Seek(0, SeekOrigin.Begin);
-                bmpUI = new Bitmap(ms);
+                decodedBitmap = new Bitmap(ms);
                 f.Close();
             }
             catch (FileFormatException)
@@ -488,7 +488,7 @@ unsafe partial class Module1
                 f.Seek(0, SeekOrigin.Begin);
                 ms = new MemoryStream();
                 f.CopyTo(ms);
-                bmpUI = new Bitmap(ms);
+                decodedBitmap = new Bitmap(ms);
                 f.Close();
             }
         }
@@ -511,7 +511,7 @@ unsafe partial class Module1
             if (f != null) f.Close();
             return null;
         }
-        l = BmpToI(bmpUI, W, H);
+        l = BmpToI(decodedBitmap, W, H);
         return l;
     }
 
@@ -519,22 +519,22 @@ unsafe partial class Module1
     {
         int i, j;
         int width, height;
-        int hw;
+        int outIndex;
         byte* t;
         height = GetH(TR);
         // An empty plane yields null rather than a zero-length buffer.
         if (height == 0) return null;
         width = GetW(TR);
         if (width == 0) return null;
-        hw = 0;
+        outIndex = 0;
         // Row-major copy: pixel (i, j) lands at j*width + i.
         t = (byte *)malloc((uint)(width * height));
         for (j = 0; j < height; j++)
         {
             for (i = 0; i < width; i++)
             {
-                *(t + hw) = *At(At(TR, (uint)j), (uint)i);
-                hw++;
+                *(t + outIndex) = *At(At(TR, (uint)j), (uint)i);
+                outIndex++;
             }
         }
         return t;
@@ -545,7 +545,7 @@ unsafe partial class Module1
         int i, j;
         Bitmap ret = null;
         System.Drawing.Imaging.BitmapData bmpData = null;
-        int width, height, rgb24;
+        int width, height, rowOffset;
         byte[] s = null;
         // Planes with differing sizes, or with zero size, produce a 1 x 1 bitmap, so callers never
         // receive null.
@@ -564,13 +564,13 @@ unsafe partial class Module1
 
         for (j = 0; j < height; j++)
         {
-            rgb24 = j * bmpData.Stride;
+            rowOffset = j * bmpData.Stride;
             for (i = 0; i < width; i++)
             {
                 // The 24-bit layout stores each pixel as blue, green, red bytes.
-                s[rgb24 + i * 3] = *At(At(TB, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 1] = *At(At(TG, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 2] = *At(At(TR, (uint)j), (uint)i);
+                s[rowOffset + i * 3] = *At(At(TB, (uint)j), (uint)i);
+                s[rowOffset + i * 3 + 1] = *At(At(TG, (uint)j), (uint)i);
+                s[rowOffset + i * 3 + 2] = *At(At(TR, (uint)j), (uint)i);
             }
         }
         IntPtr ptr2 = bmpData.Scan0;
@@ -604,7 +604,7 @@ unsafe partial class Module1
         int i, j;
         Bitmap ret = null;
         System.Drawing.Imaging.BitmapData bmpData = null;
-        int width, height, rgb24;
+        int width, height, rowOffset;
         byte[] s = null;
         if (GetW(TR) != GetW(TG) || GetW(TG) != GetW(TB)) return false;
         if (GetH(TR) != GetH(TG) || GetH(TG) != GetH(TB)) return false;
@@ -625,11 +625,11 @@ unsafe partial class Module1
         s = new byte[bmpData.Stride * bmpData.Height];
         
         for (j = 0;j < height; j++) {
-            rgb24 = j * bmpData.Stride;
+            rowOffset = j * bmpData.Stride;
             for (i = 0;i < width; i++) {
-                s[rgb24 + i * 3] = *At(At(TB, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 1] = *At(At(TG, (uint)j), (uint)i);
-                s[rgb24 + i * 3 + 2] = *At(At(TR, (uint)j), (uint)i);
+                s[rowOffset + i * 3] = *At(At(TB, (uint)j), (uint)i);
+                s[rowOffset + i * 3 + 1] = *At(At(TG, (uint)j), (uint)i);
+                s[rowOffset + i * 3 + 2] = *At(At(TR, (uint)j), (uint)i);
             }
         }
         IntPtr  ptr2 = bmpData.Scan0;
@@ -717,7 +717,7 @@ unsafe partial class Module1
     {
         FileStream myFile = null;
         string s = null;
-        StreamReader sdr = null;
+        StreamReader lineReader = null;
         if (File.Exists(fn))
         {
             try
@@ -725,7 +725,7 @@ unsafe partial class Module1
                 // Open the file for reading and writing
                 myFile = new FileStream(fn, FileMode.Open);
                 // Display the text in the file to the console
-                sdr = new StreamReader(myFile);
+                lineReader = new StreamReader(myFile);
                 // The whole file is locked while it is read, so other processes cannot write to it
                 // in the meantime.
                 myFile.Lock(0, myFile.Length);
@@ -735,20 +735,20 @@ unsafe partial class Module1
                 return "";
             }
             // A file with no NEWTITRE marker, or an open failure, gives an empty string.
-            s = sdr.ReadLine();
+            s = lineReader.ReadLine();
             while (s != null) {
                 // The title is the line after the first NEWTITRE marker. If the marker is the last
                 // line, ReadLine gives null and null is returned.
                 if (s == "NEWTITRE") {
-                    s = sdr.ReadLine();
+                    s = lineReader.ReadLine();
                     myFile.Unlock(0, myFile.Length);
-                    sdr.Close();
+                    lineReader.Close();
                     return s;
                 }
-                s=sdr.ReadLine();
+                s=lineReader.ReadLine();
             }
             myFile.Unlock(0, myFile.Length);
-            sdr.Close();
+            lineReader.Close();
         }
         return "";
     }
@@ -756,7 +756,7 @@ unsafe partial class Module1
     unsafe static internal bool LectureXYLEGENDTITRECUR(string fn, ref string Titre, ref string XLegend, ref string YLegend, bool *xcenter, bool *ycenter)
     {
         FileStream myFile = null;
-        StreamReader sdr = null;
+        StreamReader lineReader = null;
         string s1 = null;
         if (File.Exists(fn))
         {
@@ -765,7 +765,7 @@ unsafe partial class Module1
                 // Open the file for reading and writing
                 myFile = new FileStream(fn, FileMode.Open);
                 // Display the text in the file to the console
-                sdr = new StreamReader(myFile);
+                lineReader = new StreamReader(myFile);
                 myFile.Lock(0,myFile.Length);
             }
             catch (Exception)
@@ -775,7 +775,7 @@ unsafe partial class Module1
                 // that case the ref strings and centre flags keep the caller's values.
                 return true;
             }
-            s1=sdr.ReadLine();
+            s1=lineReader.ReadLine();
             while (s1!=null)
             {
                 // Every marker is checked on every line, so a later occurrence overwrites an
@@ -783,32 +783,32 @@ unsafe partial class Module1
                 // it to false.
                 if (s1 =="NEWTITRE") 
                 {
-                    Titre = sdr.ReadLine();
+                    Titre = lineReader.ReadLine();
                 }
                 if (s1 == "NEWLEGENDX")
                 {
-                    XLegend = sdr.ReadLine();
+                    XLegend = lineReader.ReadLine();
                     *xcenter = false;
                 }
                 if (s1 == "NEWLEGENDY")
                 {
-                    YLegend = sdr.ReadLine();
+                    YLegend = lineReader.ReadLine();
                     *ycenter = false;
                 }
                 if (s1 == "NEWLEGENDXCENTER")
                 {
-                    XLegend = sdr.ReadLine();
+                    XLegend = lineReader.ReadLine();
                     *xcenter = true;
                 }
                 if (s1 == "NEWLEGENDYCENTER")
                 {
-                    YLegend = sdr.ReadLine();
+                    YLegend = lineReader.ReadLine();
                     *ycenter = true;
                 }
-                s1=sdr.ReadLine();
+                s1=lineReader.ReadLine();
             }
             myFile.Unlock(0, myFile.Length);
-            sdr.Close();
+            lineReader.Close();
         }
         return true;
     }
@@ -840,7 +840,7 @@ unsafe partial class Module1
         // A thickness of 0 is written as 1. Other values, including negative ones, pass through
         // unchanged.
         if (_tt1==0) _tt1=1;
-        double titi, toto;
+        double ordinate, abscissa;
         byte tR1, tG1, tB1, tA1;
         int t1=_tt1;
         sw.WriteLine(t1.ToString());
@@ -856,11 +856,11 @@ unsafe partial class Module1
         // points.
         if (SizeOf(tabMinute) == SizeOf(tabIntensity)) {
             for (i = 0;i < SizeOf(tabMinute); i++) {
-                titi = *At(tabIntensity, i);
-                toto = *At(tabMinute, i);
+                ordinate = *At(tabIntensity, i);
+                abscissa = *At(tabMinute, i);
                 // The space separator with culture-dependent numbers means a comma decimal writes
                 // "1,5 2,25".
-                sw.WriteLine((toto.ToString() + " ") + titi.ToString());
+                sw.WriteLine((abscissa.ToString() + " ") + ordinate.ToString());
             }
         }
         sw.Close();
@@ -883,15 +883,15 @@ unsafe partial class Module1
         uint i;
         StreamWriter sw = null;
         int _tt1;
-        CultureInfo cul = null;
+        CultureInfo dotCulture = null;
         sw = new StreamWriter(fn, notnew);
         // English formatting forces a dot as the decimal separator, so the file reads the same
         // whatever the machine's culture.
-        cul = CultureInfo.CreateSpecificCulture("en-EN");
+        dotCulture = CultureInfo.CreateSpecificCulture("en-EN");
         sw.WriteLine("NEW");
         _tt1=_tt;
         if (_tt1==0) _tt1=1;
-        double titi, toto;
+        double ordinate, abscissa;
         byte tR1, tG1, tB1, tA1;
         int t1=_tt1;
         // The header integers use the default ToString. They have no fractional part, so culture
@@ -907,9 +907,9 @@ unsafe partial class Module1
         sw.WriteLine(tA1.ToString());
         if (SizeOf(tabMinute) == SizeOf(tabIntensity)) {
             for (i = 0;i < SizeOf(tabMinute); i++) {
-                titi = *At(tabIntensity, i);
-                toto = *At(tabMinute, i);
-                sw.WriteLine((toto.ToString(cul) + " ") + titi.ToString(cul));
+                ordinate = *At(tabIntensity, i);
+                abscissa = *At(tabMinute, i);
+                sw.WriteLine((abscissa.ToString(dotCulture) + " ") + ordinate.ToString(dotCulture));
             }
         }
         sw.Close();
