@@ -17,7 +17,7 @@ internal partial class Module1
         width = I->nx;
         height = I->ny;
         nbre = width * height;
-        VMAX = -1.7976931348623157E+308;
+        VMAX = -double.MaxValue;
         VMIN = double.MaxValue;
         i = 0;
         while (i < nbre)
@@ -306,8 +306,8 @@ internal partial class Module1
         nbre = width * height * depth;
         Module1.Resize(R, width, height, depth);
         // The bounds start at the opposite ends of the int range, so the first voxel sets both.
-        maxvalue = -2147483648.000000;
-        minvalue = 2147483647.000000;
+        maxvalue = int.MinValue;
+        minvalue = int.MaxValue;
         i = 0;
         while (i < nbre)
         {
@@ -399,8 +399,8 @@ internal partial class Module1
         depth = I->nz;
         nbre = width * height * depth;
         Module1.Resize(R, width, height, depth);
-        maxvalue = -3.40282347E+38F;
-        minvalue = 3.40282347E+38F;
+        maxvalue = -float.MaxValue;
+        minvalue = float.MaxValue;
         i = 0;
         while (i < nbre)
         {
@@ -444,8 +444,8 @@ internal partial class Module1
         depth = I->nz;
         nbre = width * height * depth;
         Module1.Resize(R, width, height, depth);
-        maxvalue = 3.40282347E+38F;
-        minvalue = -3.40282347E+38F;
+        maxvalue = float.MaxValue;
+        minvalue = -float.MaxValue;
         i = 0;
         while (i < nbre)
         {
@@ -506,8 +506,8 @@ internal partial class Module1
         depth = I->nz;
         nbre = width * height * depth;
         Module1.Resize(R, width, height, depth);
-        maxvalue = -1.7976931348623157E+308;
-        minvalue = 1.7976931348623157E+308;
+        maxvalue = -double.MaxValue;
+        minvalue = double.MaxValue;
         i = 0;
         while (i < nbre)
         {
@@ -549,8 +549,8 @@ internal partial class Module1
         depth = I->nz;
         nbre = width * height * depth;
         Module1.Resize(R, width, height, depth);
-        maxvalue = 1.7976931348623157E+308;
-        minvalue = -1.7976931348623157E+308;
+        maxvalue = double.MaxValue;
+        minvalue = -double.MaxValue;
         i = 0;
         while (i < nbre)
         {
@@ -679,8 +679,8 @@ internal partial class Module1
         width = I->nx;
         height = I->ny;
         nbre = width * height;
-        *VMAX = -1.7976931348623157E+308;
-        *VMIN = 1.7976931348623157E+308;
+        *VMAX = -double.MaxValue;
+        *VMIN = double.MaxValue;
         i = 0;
         while (i < nbre)
         {
@@ -711,8 +711,8 @@ internal partial class Module1
         height = I->ny;
         depth = I->nz;
         nbre = width * height * depth;
-        *VMAX = -1.7976931348623157E+308;
-        *VMIN = 1.7976931348623157E+308;
+        *VMAX = -double.MaxValue;
+        *VMIN = double.MaxValue;
         i = 0;
         while (i < nbre)
         {

@@ -907,13 +907,13 @@ internal partial class Module1
 			value = *At(I, i);
 			// Values are clamped to the int range before the cast, and the cast truncates toward
 			// zero: 3e9 becomes 2147483647 and -2.7 becomes -2.
-			if (value > 2147483647.0)
+			if (value > int.MaxValue)
 			{
-				value = 2147483647.0;
+				value = int.MaxValue;
 			}
-			if (value < -2147483648.0)
+			if (value < int.MinValue)
 			{
-				value = -2147483648.0;
+				value = int.MinValue;
 			}
 			*At(R, i) = (int)value;
 		}
@@ -1021,8 +1021,8 @@ internal partial class Module1
 		int count = iDimX * iDimY;
 		Resize(R, iDimX, iDimY);
 		// The starting bounds are the int limits, so any int element replaces them.
-		double max = -2147483648.0;
-		double min = 2147483647.0;
+		double max = int.MinValue;
+		double min = int.MaxValue;
 		for (int i = 0; i < count; i++)
 		{
 			if (*At(I, i) > max)

@@ -40,19 +40,19 @@ unsafe partial class Module1
         // Pixel counts above 1073741823 would overflow a uint once multiplied by 4 bytes, so the
         // size saturates at the uint maximum instead of wrapping. For example, 1000 x 1000 pixels
         // gives 4,000,000 bytes.
-        if (count <= 1073741823) sizeP = count * 4; else sizeP = 4294967295;
+        if (count <= 1073741823) sizeP = count * 4; else sizeP = uint.MaxValue;
         p = (int*)malloc(sizeP);
         count = (uint)(*W * *H);
         uint sizeT1;
-        if (count <= 1073741823) sizeT1 = count * 4; else sizeT1 = 4294967295;
+        if (count <= 1073741823) sizeT1 = count * 4; else sizeT1 = uint.MaxValue;
         t1 = (int*)malloc(sizeT1);
         count = (uint)(*W * *H);
         uint sizeT2;
-        if (count <= 1073741823) sizeT2 = count * 4; else sizeT2 = 4294967295;
+        if (count <= 1073741823) sizeT2 = count * 4; else sizeT2 = uint.MaxValue;
         t2 = (int*)malloc(sizeT2);
         count = (uint)(*W * *H);
         uint sizeT3;
-        if (count <= 1073741823) sizeT3 = count * 4; else sizeT3 = 4294967295;
+        if (count <= 1073741823) sizeT3 = count * 4; else sizeT3 = uint.MaxValue;
         t3 = (int*)malloc(sizeT3);
 
         // RectangleF(X,Y,Width,Height); 
