@@ -106,37 +106,37 @@ unsafe partial class Module1
     }
 
     /// <summary>
-    /// Horizontal keystone warp. For each row, the left and right source edges l and r are
-    /// interpolated from (x0, x1) at the top to (x2, x3) at the bottom. The span l..r is then
-    /// stretched over the full width.
+    /// Horizontal keystone warp. For each row, the left and right source edges are interpolated
+    /// from (x0, x1) at the top to (x2, x3) at the bottom. The span left..right is then stretched
+    /// over the full width.
     /// </summary>
     internal static bool ParalaxeX(ref F2UC I, ref F2UC Out, int x0, int x1, int x2, int x3)
     {
-        int x, y, h, l, a;
+        int row, col, srcCol, left, height;
 
         int w = I.w;
-        a = I.h;
+        height = I.h;
 
-        Resize(ref Out, w, a);
-        for (x = 0; x < a; x++)
+        Resize(ref Out, w, height);
+        for (row = 0; row < height; row++)
         {
-            l = x0 + (x2 - x0) * x / a;
-            int r = x1 + (x3 - x1) * x / a;
-            for (y = 0; y < w; y++)
+            left = x0 + (x2 - x0) * row / height;
+            int right = x1 + (x3 - x1) * row / height;
+            for (col = 0; col < w; col++)
             {
-                if (r != l)
+                if (right != left)
                 {
-                    // Maps output column y from the span l..r onto source columns 0..w. Columns
-                    // that map outside are written as 0.
-                    h = (y - l) * w / (r - l);
+                    // Maps output column col from the span left..right onto source columns 0..w.
+                    // Columns that map outside are written as 0.
+                    srcCol = (col - left) * w / (right - left);
                 }
                 else
                 {
-                    h = l;
+                    srcCol = left;
                 }
 
-                if (h >= 0 && h < w) Out.v[x, y] = I.v[x, h];
-                else Out.v[x, y] = 0;
+                if (srcCol >= 0 && srcCol < w) Out.v[row, col] = I.v[row, srcCol];
+                else Out.v[row, col] = 0;
 
             }
         }
@@ -150,29 +150,29 @@ unsafe partial class Module1
     /// </summary>
     internal static bool ParalaxeY(ref F2UC I, ref F2UC Out, int y0, int y1, int y2, int y3)
     {
-        int x, y, h, l, a;
+        int row, col, srcRow, top, height;
 
         int w = I.w;
-        a = I.h;
+        height = I.h;
 
-        Resize(ref Out, w, a);
-        for (y = 0; y < w; y++)
+        Resize(ref Out, w, height);
+        for (col = 0; col < w; col++)
         {
-            l = y0 + (y2 - y0) * y / w;
-            int r = y1 + (y3 - y1) * y / w;
-            for (x = 0; x < a; x++)
+            top = y0 + (y2 - y0) * col / w;
+            int bottom = y1 + (y3 - y1) * col / w;
+            for (row = 0; row < height; row++)
             {
-                if (r != l)
+                if (bottom != top)
                 {
-                    h = (x - l) * a / (r - l);
+                    srcRow = (row - top) * height / (bottom - top);
                 }
                 else
                 {
-                    h = l;
+                    srcRow = top;
                 }
 
-                if (h >= 0 && h < a) Out.v[x, y] = I.v[h, y];
-                else Out.v[x, y] = 0;
+                if (srcRow >= 0 && srcRow < height) Out.v[row, col] = I.v[srcRow, col];
+                else Out.v[row, col] = 0;
 
             }
         }
@@ -185,48 +185,48 @@ unsafe partial class Module1
     /// </summary>
     internal static bool ParalaxeXY(ref F2UC I, ref F2UC Out, int x0, int x1, int x2, int x3, int y0, int y1, int y2, int y3)
     {
-        int x, y, hx, hy, l, a;
+        int row, col, left, srcCol, srcRow, height;
 
-        int w1 = I.w;
-        a = I.h;
+        int width = I.w;
+        height = I.h;
 
-        Resize(ref Out, w1, a);
-        for (x = 0; x < a; x++)
+        Resize(ref Out, width, height);
+        for (row = 0; row < height; row++)
         {
-            hx = x0 + (x2 - x0) * x / a;
-            int r2 = x1 + (x3 - x1) * x / a;
+            left = x0 + (x2 - x0) * row / height;
+            int right = x1 + (x3 - x1) * row / height;
 
-            for (y = 0; y < w1; y++)
+            for (col = 0; col < width; col++)
             {
-                int r = y0 + (y2 - y0) * y / w1;
-                int r1 = y1 + (y3 - y1) * y / w1;
+                int top = y0 + (y2 - y0) * col / width;
+                int bottom = y1 + (y3 - y1) * col / width;
                 
-                if (r2 != hx)
+                if (right != left)
                 {
-                    hy = (y - hx) * w1 / (r2 - hx);
+                    srcCol = (col - left) * width / (right - left);
                 }
                 else
                 {
-                    hy = hx;
+                    srcCol = left;
                 }
 
-                if (r1 != r)
+                if (bottom != top)
                 {
-                    l = (x - r) * a / (r1 - r);
+                    srcRow = (row - top) * height / (bottom - top);
                 }
                 else
                 {
-                    l = r;
+                    srcRow = top;
                 }
 
 
-                if (hy >= 0 && hy < w1 && l >= 0 && l < a)
+                if (srcCol >= 0 && srcCol < width && srcRow >= 0 && srcRow < height)
                 {
-                    Out.v[x, y] = I.v[l, hy];
+                    Out.v[row, col] = I.v[srcRow, srcCol];
                 }
                 else
                 {
-                    Out.v[x, y] = 0;
+                    Out.v[row, col] = 0;
                 }
 
             }
@@ -241,28 +241,28 @@ unsafe partial class Module1
     /// </summary>
     internal static bool ParalaxeXY(int x, int y, ref int xf, ref int yf, int W, int H, int x0, int x1, int x2, int x3, int y0, int y1, int y2, int y3)
     {
-        int a;
-        int hx = x0 + (x2 - x0) * y / H;
-        int hx1 = x1 + (x3 - x1) * y / H;
-        a = y0 + (y2 - y0) * x / W;
-        int hy = y1 + (y3 - y1) * x / W;
+        int top;
+        int left = x0 + (x2 - x0) * y / H;
+        int right = x1 + (x3 - x1) * y / H;
+        top = y0 + (y2 - y0) * x / W;
+        int bottom = y1 + (y3 - y1) * x / W;
 
-        if (hx1 != hx)
+        if (right != left)
         {
-            xf = (x - hx) * W / (hx1 - hx);
+            xf = (x - left) * W / (right - left);
         }
         else
         {
-            xf = hx;
+            xf = left;
         }
 
-        if (hy != a)
+        if (bottom != top)
         {
-            yf = (y - a) * H / (hy - a);
+            yf = (y - top) * H / (bottom - top);
         }
         else
         {
-            yf = a;
+            yf = top;
         }
 
         return true;
