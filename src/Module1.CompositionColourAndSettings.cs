@@ -374,25 +374,25 @@ unsafe partial class Module1
     /// </summary>
     internal static bool RGBNVGConvert(ref F2UC IR, ref F2UC IG, ref F2UC IB, ref F2UC L, ref F2D FR, ref F2D FG, ref F2D FB)
     {
-        int u;
-        int u1 = IR.w;
-        if (u1 != IG.w) return false;
-        if (u1 != IB.w) return false;
+        int i;
+        int width = IR.w;
+        if (width != IG.w) return false;
+        if (width != IB.w) return false;
 
-        int v = IR.h;
-        if (v != IG.h) return false;
-        if (v != IB.h) return false;
+        int height = IR.h;
+        if (height != IG.h) return false;
+        if (height != IB.h) return false;
 
-        int L0 = u1 * v;
+        int count = width * height;
 
-        Resize(ref L, u1, v);
-        Resize(ref FR, u1, v);
-        Resize(ref FG, u1, v);
-        Resize(ref FB, u1, v);
+        Resize(ref L, width, height);
+        Resize(ref FR, width, height);
+        Resize(ref FG, width, height);
+        Resize(ref FB, width, height);
 
-        for (u = 0; u < L0; u++)
+        for (i = 0; i < count; i++)
         {
-            RGBNVGConvert(IR.v[u], IG.v[u], IB.v[u], ref L.v[u], ref FR.v[u], ref FG.v[u], ref FB.v[u]);
+            RGBNVGConvert(IR.v[i], IG.v[i], IB.v[i], ref L.v[i], ref FR.v[i], ref FG.v[i], ref FB.v[i]);
         }
 
         return true;
@@ -429,26 +429,26 @@ unsafe partial class Module1
     /// </summary>
     internal static bool NVGRGBConvert(ref F2UC L, ref F2D FR, ref F2D FG, ref F2D FB, ref F2UC IR, ref F2UC IG, ref F2UC IB)
     {
-        int u;
-        int u1 = L.w;
-        if (u1 != FR.w) return false;
-        if (u1 != FG.w) return false;
-        if (u1 != FB.w) return false;
+        int i;
+        int width = L.w;
+        if (width != FR.w) return false;
+        if (width != FG.w) return false;
+        if (width != FB.w) return false;
 
-        int v = L.h;
-        if (v != FR.h) return false;
-        if (v != FG.h) return false;
-        if (v != FB.h) return false;
+        int height = L.h;
+        if (height != FR.h) return false;
+        if (height != FG.h) return false;
+        if (height != FB.h) return false;
 
-        int L0 = u1 * v;
+        int count = width * height;
 
-        Resize(ref IR, u1, v);
-        Resize(ref IG, u1, v);
-        Resize(ref IB, u1, v);
+        Resize(ref IR, width, height);
+        Resize(ref IG, width, height);
+        Resize(ref IB, width, height);
 
-        for (u = 0; u < L0; u++)
+        for (i = 0; i < count; i++)
         {
-            NVGRGBConvert(L.v[u], FR.v[u], FG.v[u], FB.v[u], ref IR.v[u], ref IG.v[u], ref IB.v[u]);
+            NVGRGBConvert(L.v[i], FR.v[i], FG.v[i], FB.v[i], ref IR.v[i], ref IG.v[i], ref IB.v[i]);
         }
 
         return true;
@@ -520,21 +520,21 @@ unsafe partial class Module1
     internal static bool ApplyLUT(ref cLUT lut, ref F2UC IR, ref F2UC IG, ref F2UC IB)
     {
         int x;
-        int b = IR.w;
-        if (b != IG.w) return false;
-        if (b != IB.w) return false;
+        int width = IR.w;
+        if (width != IG.w) return false;
+        if (width != IB.w) return false;
 
-        int b1 = IR.h;
-        if (b1 != IG.h) return false;
-        if (b1 != IB.h) return false;
+        int height = IR.h;
+        if (height != IG.h) return false;
+        if (height != IB.h) return false;
 
-        int x0 = b * b1;
+        int count = width * height;
 
         if (lut.type == 0 && lut.High == lut.N - 1 && lut.Low == 0) return false; // If the LUT has no effect, no need to compute
 
         // Each plane is looked up through its own table in place. Every table therefore needs an
         // entry for every byte value, so N must be at least 256.
-        for (x = 0; x < x0; x++)
+        for (x = 0; x < count; x++)
         {
             IR.v[x] = lut.R[IR.v[x]];
             IG.v[x] = lut.G[IG.v[x]];
@@ -659,29 +659,29 @@ unsafe partial class Module1
     /// </summary>
     internal static bool HeatColor(ref cLUT lut, int ind, ref byte icr, ref byte icg, ref byte icb)
     {
-        int x = 50;
-        int y = 150;
+        int lowBreak = 50;
+        int highBreak = 150;
 
         double ar, arj, ag;
 
-        if (ind < x)
+        if (ind < lowBreak)
         {
             ar = ind;
-            ar = ar * 225.0 / x;
+            ar = ar * 225.0 / lowBreak;
             icr = (byte)ar;
 
-            ag = ind * 225.0 / y;
+            ag = ind * 225.0 / highBreak;
             icg = (byte)ag;
 
             ag = ind;
             icb = (byte)(ag / 2.0);
 
         }
-        else if (ind >= x && ind < y)
+        else if (ind >= lowBreak && ind < highBreak)
         {
             icr = 225;
             ag = ind;
-            ag = ag * 225.0 / y;
+            ag = ag * 225.0 / highBreak;
             icg = (byte)ag;
 
             ag = ind;
@@ -691,15 +691,15 @@ unsafe partial class Module1
         {
             arj = 255.0;
             ar = ind;
-            ar = (ar - y) * (arj - y / 2) / ((255.0 - y)) + (double)y / 2.0;
+            ar = (ar - highBreak) * (arj - highBreak / 2) / ((255.0 - highBreak)) + (double)highBreak / 2.0;
             icb = (byte)ar;
 
             ar = ind;
-            ar = (ar - y) * 30.0 / ((255.0 - y)) + 225.0;
+            ar = (ar - highBreak) * 30.0 / ((255.0 - highBreak)) + 225.0;
             icr = (byte)ar;
 
             ag = ind;
-            ag = (ag - y) * 30.0 / ((255.0 - y)) + 225.0;
+            ag = (ag - highBreak) * 30.0 / ((255.0 - highBreak)) + 225.0;
             icg = (byte)ag;
         }
 
