@@ -181,37 +181,27 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int GetFormat(F3UC* A)
     {
-        int result;
-        result = 300;
-        return result;
+        return 300;
     }
 
     internal static unsafe int GetFormat(F3I* A)
     {
-        int result;
-        result = 301;
-        return result;
+        return 301;
     }
 
     internal static unsafe int GetFormat(F3F* A)
     {
-        int result;
-        result = 302;
-        return result;
+        return 302;
     }
 
     internal static unsafe int GetFormat(F3D* A)
     {
-        int result;
-        result = 303;
-        return result;
+        return 303;
     }
 
     internal static unsafe int GetFormat(F3CX* A)
     {
-        int result;
-        result = 304;
-        return result;
+        return 304;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]

@@ -665,26 +665,22 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int GetFormat(FD* A)
 	{
-		int result = 100;
-		return result;
+		return 100;
 	}
 
 	internal unsafe static int GetFormat(FUC* A)
 	{
-		int result = 101;
-		return result;
+		return 101;
 	}
 
 	internal unsafe static int GetFormat(FI* A)
 	{
-		int result = 102;
-		return result;
+		return 102;
 	}
 
 	internal unsafe static int GetFormat(V1D_x64* A)
 	{
-		int result = 103;
-		return result;
+		return 103;
 	}
 
 	internal static float DoubletoFloat(double dValue)
@@ -798,32 +794,27 @@ internal partial class Module1
 
 	internal unsafe static int GetFormat(F2UC* A)
 	{
-		int result = 200;
-		return result;
+		return 200;
 	}
 
 	internal unsafe static int GetFormat(F2I* A)
 	{
-		int result = 201;
-		return result;
+		return 201;
 	}
 
 	internal unsafe static int GetFormat(F2F* A)
 	{
-		int result = 202;
-		return result;
+		return 202;
 	}
 
 	internal unsafe static int GetFormat(F2D* A)
 	{
-		int result = 203;
-		return result;
+		return 203;
 	}
 
 	internal unsafe static int GetFormat(F2CX* A)
 	{
-		int result = 204;
-		return result;
+		return 204;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
