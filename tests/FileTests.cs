@@ -289,14 +289,14 @@ public unsafe class FileTests
             Assert.Equal(4, Module1.RawType(plain, 3, 2, 2));
 
         // A bare file name stays in the current folder.
-        string cwd = Environment.CurrentDirectory;
+        string startDirectory = Environment.CurrentDirectory;
         Environment.CurrentDirectory = dir;
         try
         {
             Assert.True(Module1.V3DToRaw(&b, "bare1.raw", true));
             Assert.True(Module1.V3DToRaw(&f, "bare2.raw", true));
         }
-        finally { Environment.CurrentDirectory = cwd; }
+        finally { Environment.CurrentDirectory = startDirectory; }
         Assert.Equal(8, Module1.RawType(Path.Combine(dir, "bare1-3-2-2.raw")));
         Assert.Equal(8, Module1.RawType(Path.Combine(dir, "bare2-3-2-2.raw")));
     }
